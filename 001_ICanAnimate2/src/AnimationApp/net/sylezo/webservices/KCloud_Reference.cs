@@ -1,0 +1,8 @@
+namespace AnimationApp.net.sylezo.webservices {
+  using System.Web.Services;
+  using System.Web.Services.Protocols;
+  using System.Xml.Serialization;
+  
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+  public delegate void QueryForProductUpdateCompletedEventHandler(object sender, QueryForProductUpdateCompletedEventArgs e);
+}

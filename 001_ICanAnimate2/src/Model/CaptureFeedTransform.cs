@@ -1,0 +1,17 @@
+using System;
+using System.Windows;
+using ICanAnimate2.ReactiveModel;
+using Num = System.Single;
+using ICanAnimate2.Capture;
+
+namespace ICanAnimate2.Model {
+  /// <summary>
+  /// Rotate180 is equivalent to flipping both horizontally and vertically.
+  /// </summary>
+  public enum CaptureFeedTransform {
+    None,
+    FlipHorizontal,
+    FlipVertical,
+    Rotate180
+  }
+}

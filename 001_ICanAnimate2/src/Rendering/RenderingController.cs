@@ -1,0 +1,9 @@
+namespace ICanAnimate2.Rendering
+{
+    public class RenderingController
+    {
+        public RenderingController()
+        {
+        }
+    }
+}

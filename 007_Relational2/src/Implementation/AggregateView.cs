@@ -1,0 +1,66 @@
+/*
+ * Folds every tuple of a source relation into one value and exposes it as a single one-column
+ * tuple. The value is computed in the constructor and recomputed from the full source on each
+ * source change. Subscribers then get the new tuple as added and the previous one as removed.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Relational2.Implementation
+{
+    public class AggregateView<TAccumulate> : Relation
+    {
+        private Relation source;
+        private TAccumulate seed;
+        private Func<TAccumulate, object, TAccumulate> accumulate;
+        private string columnName;
+
+        private RTuple value;
+
+        public AggregateView(Relation source, string columnName, TAccumulate seed, Func<TAccumulate, object, TAccumulate> accumulate)
+        {
+            this.source = source;
+            this.columnName = columnName;
+            this.seed = seed;
+            this.accumulate = accumulate;
+            Recalculate();
+        }
+
+        private void Recalculate()
+        {
+            // Each whole RTuple is passed as the object argument to accumulate, and an empty
+            // source yields seed.
+            value = RTuple.MakeSingle(columnName, source.Tuples.Aggregate(seed, (acc, x) => accumulate(acc, x)));
+        }
+
+        public IDisposable Subscribe(RelationChangeListener listener)
+        {
+            return source.Subscribe(change =>
+                {
+                    var valueBeforeUpdate = value;
+                    Recalculate();
+                    // The pair is sent on every source change, even when the recomputed value
+                    // matches the old one.
+                    var convertedChange = new RelationChange(Enumerable.Repeat(value, 1), Enumerable.Repeat(valueBeforeUpdate, 1));
+                    listener.OnChange(convertedChange);
+                });
+        }
+
+        public IEnumerable<RTuple> Tuples
+        {
+            get 
+            {
+                yield return value;
+            }
+        }
+
+        public IEnumerable<Column> Columns
+        {
+            get 
+            {
+                yield return new Column(typeof(TAccumulate), columnName);
+            }
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using wpf = System.Windows.Controls;
+
+namespace ICanAnimate2.View2.Tracks
+{
+	/// <summary>
+	/// An immutable drag payload for an existing audio clip: its id, its duration and the
+	/// horizontal offset given when the drag started.
+	/// </summary>
+	public class AudioClipDragData
+	{
+		public AudioClipDragData(
+			int audioClipId,
+			TimeSpan duration,
+			double dragMouseXOffset)
+		{
+			this.audioClipId = audioClipId;
+			this.Duration = duration;
+			this.DragMouseXOffset = dragMouseXOffset;
+		}
+
+		public int audioClipId { get; private set; }
+
+		public TimeSpan Duration { get; private set; }
+
+		public double DragMouseXOffset { get; private set; }
+	}
+
+
+}

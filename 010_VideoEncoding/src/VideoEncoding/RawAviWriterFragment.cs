@@ -1,0 +1,13 @@
+namespace VideoEncoding
+{
+    /// <summary>
+    /// Empty base with no members or logic.
+    /// </summary>
+    internal abstract class RawAviWriterFragment
+    {
+        public RawAviWriterFragment()
+        {
+
+        }
+    }
+}

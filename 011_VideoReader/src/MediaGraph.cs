@@ -1,0 +1,48 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace VideoReader
+{
+	public abstract partial class MediaGraph : IDisposable
+	{
+		protected virtual void OnComplete()
+		{
+		}
+
+		protected virtual void OnAbort()
+		{
+		}
+
+		InvisibleWindow window;
+
+		bool isDisposed;
+
+		protected unsafe IGraphBuilder* graph;
+
+		protected unsafe ICaptureGraphBuilder2* capture;
+
+		protected unsafe IMediaEventEx* mediaEvent;
+
+		protected unsafe IMediaControl* mediaControl;
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool m) 
+		{
+			// Cleanup runs only when the argument is true; with false this method does nothing.
+			if (m) 
+			{
+				fv();
+			}
+		}
+		
+		/// <summary>
+		/// Destroys this instance of MediaGraph.
+		/// </summary>
+		public void Dispose() 
+		{
+			Dispose(true);
+
+			// Finalization is skipped because cleanup has already run.
+			GC.SuppressFinalize(this);
+		}
+	}
+}
