@@ -160,6 +160,10 @@ namespace Relational2
             }
 
             RTuple other = (RTuple)obj;
+            if (other.values.Count != values.Count)
+            {
+                return false;
+            }
 
             foreach(var x in values)
             {
@@ -169,7 +173,7 @@ namespace Relational2
                 }
                 else
                 {
-                    if(!x.Value.Equals(other.values[x.Key]))
+                    if(!object.Equals(x.Value, other.values[x.Key]))
                     {
                         return false;
                     }
@@ -193,7 +197,7 @@ namespace Relational2
             // XOR of every key hash and value hash: with key a and value 1 the result is 0 ^
             // hash(a) ^ 1. XOR does not depend on order, so the same pairs give the same hash
             // however the dictionary lists them.
-            this.cachedHashCode = this.values.OrderBy(x => x.Key).Aggregate(0, (acc, item) => acc ^ item.Key.GetHashCode() ^ item.Value.GetHashCode());
+            this.cachedHashCode = this.values.OrderBy(x => x.Key).Aggregate(0, (acc, item) => acc ^ item.Key.GetHashCode() ^ (item.Value == null ? 0 : item.Value.GetHashCode()));
 
             return this.cachedHashCode.Value;
         }

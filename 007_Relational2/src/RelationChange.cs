@@ -75,12 +75,12 @@ namespace Relational2
         /// <returns>A new change that describes replacement of one item with another by first removing <c>oldItem</c> then adding <c>newItem</c>.</returns>
         public static RelationChange ReplaceChange(dynamic oldItem, dynamic newItem)
         {
-            // Because the arguments are dynamic, the constructor call is bound at run time, so
-            // both items must be RTuple values or binding fails. The new item goes in the added
-            // list and the old one in the removed list.
+            // The dynamic arguments are converted to RTuple at run time, and a null item leaves its
+            // list empty. The new item goes in the added list and the old one in the removed list.
+            RTuple oldTuple = oldItem, newTuple = newItem;
             return new RelationChange(
-                Enumerable.Repeat(newItem, 1),
-                Enumerable.Repeat(oldItem, 1));
+                newTuple == null ? Enumerable.Empty<RTuple>() : Enumerable.Repeat(newTuple, 1),
+                oldTuple == null ? Enumerable.Empty<RTuple>() : Enumerable.Repeat(oldTuple, 1));
         }
     }
 }

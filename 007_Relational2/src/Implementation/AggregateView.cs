@@ -36,13 +36,16 @@ namespace Relational2.Implementation
 
         public IDisposable Subscribe(RelationChangeListener listener)
         {
+            // Each subscriber keeps the value it was last sent, so it is told to remove exactly that
+            // one; its first change, from the source's snapshot, only adds.
+            RTuple valueBeforeUpdate = null;
             return source.Subscribe(change =>
                 {
-                    var valueBeforeUpdate = value;
                     Recalculate();
                     // The pair is sent on every source change, even when the recomputed value
                     // matches the old one.
-                    var convertedChange = new RelationChange(Enumerable.Repeat(value, 1), Enumerable.Repeat(valueBeforeUpdate, 1));
+                    var convertedChange = new RelationChange(Enumerable.Repeat(value, 1), valueBeforeUpdate == null ? Enumerable.Empty<RTuple>() : Enumerable.Repeat(valueBeforeUpdate, 1));
+                    valueBeforeUpdate = value;
                     listener.OnChange(convertedChange);
                 });
         }

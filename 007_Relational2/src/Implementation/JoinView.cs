@@ -75,8 +75,16 @@ namespace Relational2.Implementation
                                                        Join(change.ItemsRemoved, right.Tuples));
                     listener.OnChange(converted);
                 });
+            // The left side's first change already joins every current tuple of both sides, so the
+            // right side's first change, its snapshot, is skipped.
+            bool rightInitialized = false;
             var rightDispose = right.Subscribe(change =>
                 {
+                    if (!rightInitialized)
+                    {
+                        rightInitialized = true;
+                        return;
+                    }
                     var converted = new RelationChange(Join(left.Tuples, change.ItemsAdded),
                                                        Join(left.Tuples, change.ItemsRemoved));
                     listener.OnChange(converted);

@@ -14,11 +14,7 @@ namespace Relational2.Implementation
     {
         public static IDisposable MemoizeTo(Relation source, Table target)
         {
-            foreach (var item in source.Tuples)
-            {
-                target.Insert(item);
-            }
-
+            // Subscribing replays the current tuples as added, which copies them in.
             return source.Subscribe(change =>
                 {
                     // Removals run before additions, so a change that removes and re-adds an equal
