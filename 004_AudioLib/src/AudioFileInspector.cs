@@ -50,11 +50,11 @@ namespace AudioLib
         {
             if (filename.ToLowerInvariant().EndsWith(".mp3"))
             {
-                return AudioType.Mp3;
+                return AudioType.MP3;
             }
             else if (filename.ToLowerInvariant().EndsWith(".wav"))
             {
-                return AudioType.Wav;
+                return AudioType.Wave;
             }
             else
                 return null;
@@ -102,7 +102,7 @@ namespace AudioLib
         {
             try
             {
-                if (type == AudioType.Mp3)
+                if (type == AudioType.MP3)
                 {
 
                     var f = new Mp3FileReader(stream);
@@ -110,7 +110,7 @@ namespace AudioLib
                     f.Dispose();
                     return new Some<TimeSpan>(duration);
                 }
-                else if (type == AudioType.Wav)
+                else if (type == AudioType.Wave)
                 {
 
                     var f = new WaveFileReader(stream);

@@ -17,9 +17,9 @@ namespace AudioLib
         {
             switch (type)
             {
-                case AudioType.Wav:
+                case AudioType.Wave:
                     return GetWavStream(source, requresPcm16at44khz);
-                case AudioType.Mp3:
+                case AudioType.MP3:
                     return GetMp3Stream(source);
                 default:
                     // Types other than wav and mp3 give None without touching the stream.

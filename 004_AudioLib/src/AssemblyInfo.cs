@@ -1,0 +1,6 @@
+/*
+ * Lets the test project reach the internal recording classes.
+ */
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("ICanAnimate2.Tests")]
