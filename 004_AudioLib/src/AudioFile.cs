@@ -133,9 +133,10 @@ namespace AudioLib
 
             summaryDataPipe.Write(e.Buffer, 0, e.BytesRecorded);
 
-            // Example: 88200 bytes per second / 1600 = 55.125, truncated to 55 bytes per summary
-            // entry.
+            // Example: 88200 bytes per second / 1600 = 55.125, truncated to 55 bytes and rounded
+            // down to whole frames, 54 bytes per summary entry.
             long summaryBlockSize = (long)(format.AverageBytesPerSecond / SummaryPixelsPerSecond);
+            summaryBlockSize -= summaryBlockSize % format.BlockAlign;
             while (summaryDataPipe.Length >= summaryBlockSize)
             {
                 byte[] summaryBuffer = new byte[summaryBlockSize];

@@ -88,11 +88,11 @@ namespace AudioLib
             const int bytesPerSample = 2;
             // Example: 0.5 s at 88200 bytes per second is byte 44100; an odd result would be
             // rounded down to stay on a sample boundary.
-            long startByte = (long)(position.TotalSeconds * writer.WaveFormat.AverageBytesPerSecond);
+            long startByte = (long)(position.TotalSeconds * waveInStream.WaveFormat.AverageBytesPerSecond);
             startByte -= startByte % (bytesPerSample);
             cachedCopy.Seek(startByte, SeekOrigin.Begin);
 
-            long lengthBytes = (long)(sampleLength.TotalSeconds * writer.WaveFormat.AverageBytesPerSecond);
+            long lengthBytes = (long)(sampleLength.TotalSeconds * waveInStream.WaveFormat.AverageBytesPerSecond);
 
             byte[] buffer = new byte[lengthBytes - lengthBytes % bytesPerSample];
 

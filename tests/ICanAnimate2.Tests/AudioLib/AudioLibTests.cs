@@ -106,14 +106,15 @@ namespace ICanAnimate2.Tests.AudioLib
                 AssertMixOfTwoClips(mix.Mixer);
             }
 
+            var streams = files.Select(File.OpenRead).ToList();
             var mixer = PlaybackMixing.ConstructMixer(Enumerable.Range(0, 2).Select(i => new MixClip
             {
-                Data = File.OpenRead(files[i]), AudioType = AudioType.Wave,
+                Data = streams[i], AudioType = AudioType.Wave,
                 StartTime = start[i], SourceOffset = offset[i], SourceLength = length[i], Volume = volume[i]
             }).ToList());
             AssertMixOfTwoClips(mixer.Item1);
             mixer.Item2.Dispose();
-            File.Delete(a);
+            Assert.All(streams, stream => Assert.False(stream.CanRead));
         }
 
         [Fact]
