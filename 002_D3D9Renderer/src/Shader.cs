@@ -1,5 +1,4 @@
 using System;
-using Tao.Platform.Windows;
 using Tao.DirectX;
 using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;

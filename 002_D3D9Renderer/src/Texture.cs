@@ -1,4 +1,5 @@
 using System;
+using Tao.DirectX;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 

@@ -241,14 +241,15 @@ public class Direct3DRenderTarget : IRenderTarget, IDisposable
 
     private Vertex PointToVertex(Point point, Vector mins, Vector maxs)
     {
-        // Z = 1 places every vertex inside the projection's depth range of 0.001 to 1000.
+        // Z = 1 places every vertex inside the projection's depth range of 0.001 to 1000. The
+        // texture coordinate runs from 0 to 1 across the polygon's bounds, as over the quad.
         return new Vertex
                    {
                        X = (float)point.X,
                        Y = (float)point.Y,
                        Z = 1f,
-                       Tx = (float)(point.X - (mins.X * (maxs.X - mins.X))),
-                       Ty = (float)(point.Y - (mins.Y * (maxs.Y - mins.Y))),
+                       Tx = (float)((point.X - mins.X) / (maxs.X - mins.X)),
+                       Ty = (float)((point.Y - mins.Y) / (maxs.Y - mins.Y)),
                    };
     }
 

@@ -149,8 +149,10 @@ public static class ChromaKeying
                 Vector2 v = new(ycc.y, ycc.z);
                 Vector2.Normalize(ref v);
                 // kVd is the angle in radians, from 0 to π, between the pixel's chroma direction
-                // and the key's; a pixel with the key's hue gives 0 whatever its saturation.
-                var kVd = (float)Math.Acos(Vector2.Dot(ref vk, ref v));
+                // and the key's; a pixel with the key's hue gives 0 whatever its saturation. Rounding
+                // can carry the dot product of two unit vectors past 1, where Acos gives NaN, so it is
+                // clamped.
+                var kVd = (float)Math.Acos(Math.Min(1f, Vector2.Dot(ref vk, ref v)));
 
                 // With tolerance 0.5 and smoothing 1, keyWidth is 1.0 rad and smootherStep is
                 // 0.314 rad.
@@ -290,7 +292,7 @@ public static class ChromaKeying
                 var divisor = vlen == 0f ? 1f : vlen;
                 v.x = v.x / divisor;
                 v.y = v.y / divisor;
-                var kVd = (float)Math.Acos((vk.x * v.x) + (vk.y * v.y));
+                var kVd = (float)Math.Acos(Math.Min(1f, (vk.x * v.x) + (vk.y * v.y)));
               
                 float alpha = 1f;
                 if (kVd <= keyWidth)
