@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Interop;
+using VideoEncoding;
+using static DirectShow.Api;
 
 namespace MediaCapture
 {
@@ -19,6 +23,76 @@ namespace MediaCapture
         void *hdevnotify;
         ObservableCollection<CaptureStream> videoDevices;
         ObservableCollection<CaptureStream> audioDevices;
+        #endregion
+
+        #region Construction
+        /// <summary>
+        /// Lists the video and audio capture streams and asks, through a hidden window, to be told
+        /// when capture devices are plugged in or unplugged.
+        /// </summary>
+        public DeviceEnumerator(ILogger logger)
+        {
+            this.logger = logger;
+            videoDevices = new ObservableCollection<CaptureStream>(FindStreams(CLSID_VideoInputDeviceCategory));
+            audioDevices = new ObservableCollection<CaptureStream>(FindStreams(CLSID_AudioInputDeviceCategory));
+
+            try
+            {
+                window = new InvisibleWindow(WndProc);
+
+                Module1.DEV_BROADCAST_DEVICEINTERFACE filter = new Module1.DEV_BROADCAST_DEVICEINTERFACE();
+                filter.dbcc_size = sizeof(Module1.DEV_BROADCAST_DEVICEINTERFACE);
+                filter.dbcc_devicetype = Module1.DBT_DEVTYP_DEVICEINTERFACE;
+                filter.dbcc_classguid = Module1.KSCATEGORY_CAPTURE;
+                hdevnotify = Module1.RegisterDeviceNotification(window.Handle, &filter, Module1.DEVICE_NOTIFY_WINDOW_HANDLE);
+            }
+            catch (Exception e)
+            {
+                // Without a window system (no display) the lists stay as found here.
+                logger.LogException(e);
+            }
+        }
+
+        /// <summary>
+        /// Makes a stream of each device in the category.
+        /// </summary>
+        List<CaptureStream> FindStreams(Guid category)
+        {
+            var streams = new List<CaptureStream>();
+            ICreateDevEnum* devEnum;
+            IEnumMoniker* monikers;
+            IMoniker* moniker;
+
+            Marshal.ThrowExceptionForHR(CoCreateInstance(CLSID_SystemDeviceEnum, null, CLSCTX_INPROC_SERVER, IID_ICreateDevEnum, (void**)&devEnum));
+            try
+            {
+                // S_FALSE, with no enumerator, means that the category is empty.
+                if (devEnum->CreateClassEnumerator(category, &monikers, 0) != S_OK)
+                    return streams;
+
+                while (monikers->Next(1, &moniker, null) == S_OK)
+                {
+                    try
+                    {
+                        // The stream keeps the moniker's reference.
+                        var stream = new CaptureStream(moniker, 0);
+                        streams.Add(stream);
+                        logger.LogInfo("Found capture device " + stream.FriendlyName);
+                    }
+                    catch (Exception e)
+                    {
+                        moniker->Release();
+                        logger.LogException(e);
+                    }
+                }
+                monikers->Release();
+            }
+            finally
+            {
+                devEnum->Release();
+            }
+            return streams;
+        }
         #endregion
 
         #region Event handlers
@@ -52,6 +126,36 @@ namespace MediaCapture
             path1 = path1.Substring(path1.IndexOf("\\"));
             path2 = path2.Substring(path2.IndexOf("\\"));
             return path1.Equals(path2, StringComparison.InvariantCultureIgnoreCase);
+        }
+
+        void WndProc(uint msg, uint wParam, int lParam)
+        {
+            if (msg != Module1.WM_DEVICECHANGE)
+                return;
+
+            if (wParam == Module1.DBT_DEVICEARRIVAL)
+            {
+                DoAdd(videoDevices, FindStreams(CLSID_VideoInputDeviceCategory));
+                DoAdd(audioDevices, FindStreams(CLSID_AudioInputDeviceCategory));
+            }
+            else if (wParam == Module1.DBT_DEVICEREMOVECOMPLETE && lParam != 0)
+            {
+                var broadcast = (Module1.DEV_BROADCAST_DEVICEINTERFACE*)lParam;
+                if (broadcast->dbcc_devicetype == Module1.DBT_DEVTYP_DEVICEINTERFACE)
+                    DeviceRemoved(new string(&broadcast->dbcc_name));
+            }
+        }
+
+        void DoAdd(ObservableCollection<CaptureStream> collection, List<CaptureStream> found)
+        {
+            // Streams of devices already listed are made again by FindStreams and dropped here.
+            foreach (CaptureStream stream in found)
+            {
+                if (collection.Any(x => DevicePathsAreEqual(x.Path, stream.Path)))
+                    stream.Dispose();
+                else
+                    collection.Add(stream);
+            }
         }
 
         void DeviceRemoved(string path)

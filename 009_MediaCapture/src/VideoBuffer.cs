@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Windows;
 
 namespace MediaCapture
@@ -58,6 +60,55 @@ namespace MediaCapture
                 
                 // A negative biHeight marks a top-down bitmap, so -480 is reported as 480.
                 return Math.Abs(height);
+            }
+        }
+
+        /// <summary>
+        /// The picture's aspect ratio is XAspect:YAspect. The VIDEOINFOHEADER carries no aspect
+        /// ratio, so the pixels are square and the ratio is the frame's.
+        /// </summary>
+        public int XAspect
+        {
+            get { return MediaWidth; }
+        }
+
+        public int YAspect
+        {
+            get { return MediaHeight; }
+        }
+        #endregion
+
+        #region Public methods
+        /// <summary>
+        /// Copies the frame, 24-bit RGB rows as the grabber delivers them, into a 24bpp bitmap;
+        /// when the sizes differ the overlapping part is copied.
+        /// </summary>
+        public void CopyTo(Bitmap bitmap)
+        {
+            tagVIDEOINFOHEADER *header = (tagVIDEOINFOHEADER *)pType->pbFormat;
+            int height = MediaHeight;
+            int stride = (MediaWidth * 3 + 3) & ~3;
+            int length = pMediaSample->GetActualDataLength();
+            byte *data;
+            System.Runtime.InteropServices.Marshal.ThrowExceptionForHR(pMediaSample->GetPointer(&data));
+
+            BitmapData bits = bitmap.LockBits(
+                new Rectangle(0, 0, Math.Min(MediaWidth, bitmap.Width), Math.Min(height, bitmap.Height)),
+                ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+            try
+            {
+                for (int y = 0; y < bits.Height; y++)
+                {
+                    // A positive biHeight is a bottom-up bitmap: its first row is the picture's last.
+                    int row = header->bmiHeader.biHeight > 0 ? height - 1 - y : y;
+                    if ((row + 1) * stride > length)
+                        continue;
+                    Buffer.MemoryCopy(data + row * stride, (byte *)bits.Scan0 + y * bits.Stride, bits.Stride, bits.Width * 3);
+                }
+            }
+            finally
+            {
+                bitmap.UnlockBits(bits);
             }
         }
         #endregion
