@@ -1,6 +1,7 @@
 using System.Drawing;
+using NewMediaBuffer = VideoEncoding.MediaBuffer;
 
-namespace AnimationApp.NewExporting {
+namespace ICanAnimate2.NewExporting {
   /// <summary>
   /// The return value indicates whether the buffer was filled.
   /// </summary>

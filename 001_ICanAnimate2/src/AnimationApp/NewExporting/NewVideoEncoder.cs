@@ -13,8 +13,9 @@ using System.Runtime.InteropServices;
 using System.Diagnostics;
 using System.Threading;
 using System.Windows.Threading;
+using NewMediaBuffer = VideoEncoding.MediaBuffer;
 
-namespace AnimationApp.NewExporting
+namespace ICanAnimate2.NewExporting
 {
     public class NewVideoEncoder
     {

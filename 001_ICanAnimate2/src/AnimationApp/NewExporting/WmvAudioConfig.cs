@@ -10,7 +10,7 @@ using WindowsMediaLib;
 using System.Runtime.InteropServices;
 using WindowsMediaLib.Defs;
 
-namespace AnimationApp.NewExporting
+namespace ICanAnimate2.NewExporting
 {
     public static partial class WmvAudioConfig
     {

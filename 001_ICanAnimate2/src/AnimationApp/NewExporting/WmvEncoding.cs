@@ -13,7 +13,7 @@ using WindowsMediaLib.Defs;
 using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 
-namespace AnimationApp.NewExporting
+namespace ICanAnimate2.NewExporting
 {
     public static class WmvEncoding
     {

@@ -12,7 +12,7 @@ using WindowsMediaLib.Defs;
 using System.Drawing;
 using System.Runtime.InteropServices;
 
-namespace AnimationApp.NewExporting
+namespace ICanAnimate2.NewExporting
 {
     public static partial class WmvVideoConfig
     {
