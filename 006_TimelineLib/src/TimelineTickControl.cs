@@ -150,7 +150,7 @@ namespace TimelineLib
         }
     }
 
-    public class KVirtualScrollHelper
+    public class KVirtualScrollHelper : IDisposable
     {
         private FrameworkElement element;
         public KVirtualScrollHelper(FrameworkElement element)
@@ -186,6 +186,16 @@ namespace TimelineLib
         void container_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             element.InvalidateVisual();
+        }
+
+        /// <summary>
+        /// Unhooks the viewer, so it no longer redraws the element.
+        /// </summary>
+        public void Dispose()
+        {
+            if (container != null)
+                container.ScrollChanged -= container_ScrollChanged;
+            container = null;
         }
 
         private ScrollViewer container;
