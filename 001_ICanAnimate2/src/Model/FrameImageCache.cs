@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Windows.Media;
 using System.Drawing;
-using ICanAnimate2.Util;
 
 namespace ICanAnimate2.Model
 {

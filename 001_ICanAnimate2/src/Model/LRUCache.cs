@@ -40,6 +40,7 @@ namespace ICanAnimate2.Model
                     ((IDisposable)i.value).Dispose();
             }
             lruList.Clear();
+            currentSize = 0;
         }
 
         /// <summary>
