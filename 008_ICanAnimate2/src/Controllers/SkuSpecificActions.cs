@@ -1,13 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using ICanAnimate2.View.EditPage;
 using ICanAnimate2.ReactiveModel;
-using ICanAnimate2.Util;
 using ICanAnimate2.Model;
 using ICanAnimate2.WpfHelpers;
 using System.IO;
-using ICanAnimate2.Util.IO;
 using ICanAnimate2.Audio;
 using System.ComponentModel;
 using Rect = System.Windows.Rect;

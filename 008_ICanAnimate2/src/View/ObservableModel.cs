@@ -1,4 +1,3 @@
-using ICanAnimate2.Image;
 using ICanAnimate2.ReactiveModel;
 using System;
 

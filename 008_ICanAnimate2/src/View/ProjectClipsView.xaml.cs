@@ -1,10 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Tnf.Animation;
-using Tnf.MiscAlgo;
-using Tnf.FrameProcessing;
-using Tnf;
 
 namespace ICanAnimate2.View
 {

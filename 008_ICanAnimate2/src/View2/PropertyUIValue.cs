@@ -1,4 +1,3 @@
-using ICanAnimate2.Controller;
 using System;
 using System.Collections.Generic;
 using System.Linq;

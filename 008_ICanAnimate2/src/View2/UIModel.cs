@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using MvvmLib.Collections;
 using ICanAnimate2.Model;
 using ICanAnimate2.View;
 

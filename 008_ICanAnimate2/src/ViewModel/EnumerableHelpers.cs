@@ -8,7 +8,7 @@ namespace ICanAnimate2.ViewModel
 		/// <summary>
 		/// Zero-based position of the first match, or -1 when nothing matches or source is empty.
 		/// </summary>
-		public static int IndexOf<T>(IEnumerable<T> source, Predicate<T> predicate)
+		public static int IndexOf<T>(this IEnumerable<T> source, Predicate<T> predicate)
 		{
 			int currentIndex = 0;
 			foreach (var x in source)

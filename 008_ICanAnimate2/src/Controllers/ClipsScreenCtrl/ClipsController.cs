@@ -1,7 +1,6 @@
 using GongSolutions.Wpf.DragDrop;
 using ICanAnimate2.Model;
 using ICanAnimate2.ReactiveModel;
-using ICanAnimate2.View.Timelines;
 using ICanAnimate2.ViewModel;
 using ICanAnimate2.WpfHelpers;
 using System;

@@ -5,7 +5,6 @@ using ICanAnimate2.Model;
 using ICanAnimate2.ReactiveModel;
 using ICanAnimate2.ReactiveModelView;
 using ICanAnimate2.View;
-using ICanAnimate2.Util;
 using ICanAnimate2.ViewModel.MainView;
 using ICanAnimate2.ViewModel.EditorOverlays;
 using System.Windows;

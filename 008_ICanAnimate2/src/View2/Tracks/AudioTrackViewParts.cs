@@ -1,5 +1,3 @@
-using Adorners;
-using ICanAnimate2.ViewModel.Tracks;
 using System;
 using wpf = System.Windows.Controls;
 

@@ -1,4 +1,3 @@
-using ICanAnimate2.ViewModel.Tracks;
 using System;
 using dsw = System.Drawing;
 using img = System.Windows.Media.Imaging;

@@ -1,4 +1,3 @@
-using ICanAnimate2.ViewModel.Model.Timeline.Drawing;
 using System.Windows;
 using System.Windows.Input;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ICanAnimate2.Model;
 using System.Windows;
-using AmazedSaint.Elastic.Collections;
 
 namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
 {

@@ -1,14 +1,9 @@
-using Amazedsaint.Elastic.Utils.Disposables;
 using AudioLib;
 using ICanAnimate2.Model;
 using ICanAnimate2.ReactiveModel;
 using ICanAnimate2.ReactiveModelView;
-using ICanAnimate2.ViewModel.Dialogs;
-using ICanAnimate2.ViewModel.PageComponents;
-using ICanAnimate2.ViewModel.Transitions;
 using Microsoft.Win32;
 using MvvmLib;
-using Relational;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,12 +1,7 @@
-using Amazedsaint.Elastic.Utils.Disposables;
 using AnimationApp;
-using ColorPicker;
 using ICanAnimate2.Model;
 using ICanAnimate2.ReactiveModel;
 using ICanAnimate2.ReactiveModelView;
-using ICanAnimate2.View.PageElements;
-using ICanAnimate2.ViewModel.PageComponents;
-using ICanAnimate2.ViewModel.Transitions;
 using Microsoft.Win32;
 using MvvmLib;
 using System;
@@ -18,8 +13,6 @@ using System.Reactive.Subjects;
 using System.Windows;
 using System.Windows.Media;
 using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
-using ICanAnimate2.Source._3_View.Elements;
 using XamlTranslate;
 
 namespace ICanAnimate2.ViewModel.Pages

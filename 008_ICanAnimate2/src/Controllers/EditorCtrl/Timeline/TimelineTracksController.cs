@@ -11,7 +11,6 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
     using ICanAnimate2.View3.TimelineTracks;
     using ICanAnimate2.View2;
     using ICanAnimate2.View2.Tracks;
-    using ICanAnimate2.View.Main;
     using View;
     using ICanAnimate2.View3;
 
