@@ -26,10 +26,10 @@ namespace ICanAnimate2.ViewModel
 				// (1.33/2 ≈ 0.67, 1.0/2 = 0.5).
 				pathObj.KeyFrames.Add(0,
 					new DrawingKeyFrame(
-						pos: new Vector(-0.67, -0.5),
-						size: new Vector(1.33, 1.0),
-						angle: 0.0,
-						opacity: 0));
+						position: new Vector(-0.67, -0.5),
+						scale: new Vector(1.33, 1.0),
+						rotation: 0.0,
+						skew: 0));
 				pathObj.ImageResource.Current = imageRes;
 				pathObj.FillType.Current = FillType.Image;
 				pathObj.HasLine.Current = false;

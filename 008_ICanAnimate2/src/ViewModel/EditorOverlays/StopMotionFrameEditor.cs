@@ -98,7 +98,12 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 					var sel = latestSelection;
 					deselect();
 
-					commands.DeleteMaskShape(sel, frame, track, project);
+					// With nothing selected there is nothing to delete, and no undo step is
+					// recorded.
+					if (sel != null)
+					{
+						commands.DeleteMaskShape(sel, frame, track, project);
+					}
 					keyArgs.Handled = true;
 				}
 				else if (keyArgs.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control && latestSelection != null)

@@ -112,7 +112,7 @@ namespace ICanAnimate2.ViewModel.MainView
                     // Finished is sent only while a pick was active.
                     pickImage.Dispose();
                     pickImage = null;
-                    messaging.StoredColorPickFinished.OnNext(Unit.Default);
+                    messaging.StoredColorPickFinished.OnNext(Unit.unit);
                 }
             });
             return vm;

@@ -35,10 +35,10 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
             var tuple = TitlesFunctions.GetDataTuple(clipId, track);
 
             var item = new DraggedTitlesItem(
-                id: clipId,
-                xOffset: dragInfo.ItemDragStartPosition.X,
+                clipId: clipId,
+                mouseDragXOffset: dragInfo.ItemDragStartPosition.X,
                 track: track,
-                data: tuple,
+                clipTuple: tuple,
                 project: project);
 
             dragInfo.Data = item;
