@@ -16,12 +16,12 @@ namespace ICanAnimate2
         {
             Int64 ticks;
             // Ten million ticks per second, offset by the tick count of 1970-01-01. The result has
-            // Unspecified kind and holds UTC.
+            // Utc kind, so ToEpoch gives the same number back.
             ticks = (epoch * 10000000) + 621355968000000000;
             if (ticks < DateTime.MinValue.Ticks || ticks > DateTime.MaxValue.Ticks)
                 return DateTime.MinValue;
 
-            return new DateTime((Int64)ticks);
+            return new DateTime((Int64)ticks, DateTimeKind.Utc);
         }
     }
 }

@@ -81,7 +81,7 @@ namespace ICanAnimate2.Model
 
         void SaveOpenProject()
         {
-            if (screenState.ScreenType.Current != ScreenType.Projects)
+            if (screenState.ScreenType.Current != AppScreenType.Projects)
             {
                 Project project = screenState.CurrentProject;
                 Clip clip = screenState.CurrentClip;

@@ -458,8 +458,8 @@ namespace ICanAnimate2.Model
 			var dur = appModel.MediaRendering.VideoCache.GetDuration(resource.AbsolutePath);
 			// Only one clip per video track is rebuilt. It starts at zero in both the timeline and
 			// the source.
-			track.Clips.Insert(new d<int, ProjectResource, TimeSpan, TimeSpan, TimeSpan>(clipId, resource, 
-			                                                           TimeSpan.Zero, TimeSpan.Zero, dur));
+			track.Clips.Insert(new { id = clipId, resource = resource, 
+			                         startTime = TimeSpan.Zero, sourceStart = TimeSpan.Zero, length = dur });
 			return track;
 		}
 		
@@ -475,8 +475,9 @@ namespace ICanAnimate2.Model
 				
 			// A titles track always loads as a single scroll-up clip starting at time zero. Its
 			// scroll settings go in ScrollUpTable under the same clipId, which links the two rows.
-			track.Clips.Insert(new f<int, TitlesClipType, TimeSpan>(clipId, TitlesClipType.ScrollUp, TimeSpan.Zero));
-			track.ScrollUpTable.Insert(new g<int, double, double, string, string>(clipId, linesPerScreen, linesPerSecond, fontFamily, titleText));
+			// Version 1 files keep no text colour, so the default one is used.
+			track.Clips.Insert(new { id = clipId, type = TitlesClipType.ScrollUp, startTime = TimeSpan.Zero });
+			track.ScrollUpTable.Insert(new { id = clipId, linesPerScreen = linesPerScreen, linesPerSecond = linesPerSecond, fontFamily = fontFamily, text = titleText, textColor = TitlesDefaults.DefaultTextColor });
 			
 			
 			return track;

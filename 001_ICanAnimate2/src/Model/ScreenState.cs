@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ICanAnimate2.ReactiveModel;
 using System.Reactive.Linq;
-using ICanAnimate2.Utilities;
 using System.Threading;
 
 namespace ICanAnimate2.Model

@@ -77,7 +77,6 @@ namespace ICanAnimate2.Model
 
             var clip = project.AddEmptyClip(name);
             clip.BackgroundColor.Current = Colors.White;
-            project.Clips.Add(clip);
 
             var smTrack = new StopMotionTrack(Track.AllocId());
             clip.Tracks.Add(smTrack);
