@@ -1,0 +1,143 @@
+using System;
+using System.IO;
+using System.Linq;
+using ICanAnimate2.DocumentEnumeration;
+using ICanAnimate2.Model;
+using Ionic.Zip;
+using Xunit;
+
+namespace ICanAnimate2.Tests.Projects
+{
+    /// <summary>
+    /// The folder side of the projects library, as the projects screen drives it. Saving and
+    /// loading project.xml use WPF colours and cannot run under Mono.
+    /// </summary>
+    public class ProjectsLibraryTests : IDisposable
+    {
+        readonly string documents = Path.Combine(Path.GetTempPath(), "library-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            if (Directory.Exists(documents))
+                Directory.Delete(documents, true);
+        }
+
+        ProjectsLibrary NewLibrary()
+        {
+            return new ProjectsLibrary(documents, null, "Movie {0}", null);
+        }
+
+        [Fact]
+        public void NewProjectsGetUniqueNamesAndOpenEmpty()
+        {
+            var library = NewLibrary();
+            int changes = 0;
+            library.PreviewsChanged.Subscribe(x => changes++);
+
+            var first = library.MakeNewProject(library.MakeUniqueProjectName());
+            var second = library.MakeNewProject(library.MakeUniqueProjectName());
+
+            Assert.True(first.Success && second.Success);
+            Assert.Equal(new[] { "Movie 1", "Movie 2" }, library.Previews.Select(x => x.ProjectName).OrderBy(x => x));
+            Assert.Equal(2, changes);
+            Assert.NotEqual(first.Result.ProjectId, second.Result.ProjectId);
+            Assert.False(library.MakeNewProject("Movie 1").Success);
+
+            Clip clip;
+            var project = library.OpenProject(first.Result, out clip);
+            Assert.Equal(first.Result.ProjectFolder, project.Folder);
+            Assert.Equal("Movie 1", project.ProjectName);
+            Assert.Empty(project.Clips);
+            Assert.Null(clip);
+        }
+
+        [Fact]
+        public void ListsPreviewsOfTheProjectFoldersInTheDocumentsFolder()
+        {
+            var folder = Path.Combine(documents, "Walk.icananimate2");
+            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(Path.Combine(documents, "not a project"));
+            File.WriteAllText(Path.Combine(folder, "preview.xml"),
+                "<ica2Preview formatVersion=\"1\"><dateCreated>1500000000</dateCreated><totalDuration>20000000</totalDuration>" +
+                "<totalFrames>12</totalFrames><preview frame0=\"preview0.jpg\" frame1=\"preview1.jpg\" /></ica2Preview>");
+
+            var preview = NewLibrary().Previews.Single();
+
+            Assert.Equal("Walk", preview.ProjectName);
+            Assert.Equal(12, preview.TotalFrames);
+            Assert.Equal(TimeSpan.FromSeconds(2), preview.TotalDuration);
+            Assert.Equal(new DateTime(2017, 7, 14, 2, 40, 0, DateTimeKind.Utc), preview.DateCreatedUtc);
+            Assert.Equal(new[] { "preview0.jpg", "preview1.jpg", null, null }, preview.PreviewFrames);
+        }
+
+        [Fact]
+        public void RenameMovesTheFolderOnlyForAValidUnusedName()
+        {
+            var library = NewLibrary();
+            var walk = library.MakeNewProject("Walk").Result;
+            library.MakeNewProject("Run");
+
+            Assert.Equal(FolderNameStatus.Used, library.IsDocumentNameValidAndUnused("Run"));
+            library.Rename(walk, "Run");
+            Assert.Equal(FolderNameStatus.Invalid, library.IsDocumentNameValidAndUnused("a/b"));
+            library.Rename(walk, "a/b");
+            Assert.Equal(new[] { "Run", "Walk" }, library.Previews.Select(x => x.ProjectName).OrderBy(x => x));
+
+            Assert.Equal(FolderNameStatus.ValidAndUnused, library.IsDocumentNameValidAndUnused("Jump"));
+            library.Rename(walk, "Jump");
+            Assert.Equal(new[] { "Jump", "Run" }, library.Previews.Select(x => x.ProjectName).OrderBy(x => x));
+            Assert.True(Directory.Exists(Path.Combine(documents, "Jump.icananimate2")));
+        }
+
+        [Fact]
+        public void DeleteRemovesTheProject()
+        {
+            var library = NewLibrary();
+            var walk = library.MakeNewProject("Walk").Result;
+
+            library.DeleteProject(walk);
+
+            Assert.Empty(library.Previews);
+            Assert.False(Directory.Exists(walk.ProjectFolder));
+        }
+
+        [Fact]
+        public void ImportUnpacksASharedPackageIntoANewProject()
+        {
+            var source = Path.Combine(documents, "source");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "preview.xml"),
+                "<ica2Preview formatVersion=\"1\"><dateCreated>0</dateCreated><totalDuration>0</totalDuration><totalFrames>3</totalFrames></ica2Preview>");
+            var package = Path.Combine(documents, "shared.ica2project");
+            using (var zip = new ZipFile())
+            {
+                zip.AddDirectory(source);
+                zip.Save(package);
+            }
+            var library = NewLibrary();
+
+            library.ImportProject(package, "Shared.icananimate2");
+
+            var preview = library.Previews.Single();
+            Assert.Equal("Shared", preview.ProjectName);
+            Assert.Equal(3, preview.TotalFrames);
+        }
+
+        [Fact]
+        public void PreviewDatesSurviveAnEpochRoundTripOutsideUtc()
+        {
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                Assert.Equal(1500000000L, DateTimeExtensions.FromEpoch(1500000000L).ToEpoch());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+    }
+}
