@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using System.Threading;
+using AudioLib;
 using ICanAnimate2.Capture;
 using ICanAnimate2.Logging;
 using ICanAnimate2.Rendering;

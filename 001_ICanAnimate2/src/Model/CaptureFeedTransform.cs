@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using ICanAnimate2.ReactiveModel;
 using Num = System.Single;
-using ICanAnimate2.Capture;
 
 namespace ICanAnimate2.Model {
   /// <summary>

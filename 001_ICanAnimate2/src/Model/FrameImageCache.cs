@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Windows.Media;
 using System.Drawing;
+using AudioLib;
 
 namespace ICanAnimate2.Model
 {

@@ -7,8 +7,6 @@ using System.Windows.Media;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 
-using AppKit;
-using AppKit.Drawing2D;
 
 using ICanAnimate2.ReactiveModel;
 

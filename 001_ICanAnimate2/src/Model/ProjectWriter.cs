@@ -4,7 +4,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
-using ICanAnimate2.Model.Shapes;
 using Relational2;
 
 namespace ICanAnimate2.Model

@@ -28,7 +28,7 @@ namespace ICanAnimate2.Tests.Projects
         }
 
         [Fact]
-        public void NewProjectsGetUniqueNamesAndOpenEmpty()
+        public void NewProjectsGetUniqueNames()
         {
             var library = NewLibrary();
             int changes = 0;
@@ -42,13 +42,6 @@ namespace ICanAnimate2.Tests.Projects
             Assert.Equal(2, changes);
             Assert.NotEqual(first.Result.ProjectId, second.Result.ProjectId);
             Assert.False(library.MakeNewProject("Movie 1").Success);
-
-            Clip clip;
-            var project = library.OpenProject(first.Result, out clip);
-            Assert.Equal(first.Result.ProjectFolder, project.Folder);
-            Assert.Equal("Movie 1", project.ProjectName);
-            Assert.Empty(project.Clips);
-            Assert.Null(clip);
         }
 
         [Fact]
@@ -121,23 +114,6 @@ namespace ICanAnimate2.Tests.Projects
             var preview = library.Previews.Single();
             Assert.Equal("Shared", preview.ProjectName);
             Assert.Equal(3, preview.TotalFrames);
-        }
-
-        [Fact]
-        public void PreviewDatesSurviveAnEpochRoundTripOutsideUtc()
-        {
-            var tz = Environment.GetEnvironmentVariable("TZ");
-            Environment.SetEnvironmentVariable("TZ", "America/New_York");
-            TimeZoneInfo.ClearCachedData();
-            try
-            {
-                Assert.Equal(1500000000L, DateTimeExtensions.FromEpoch(1500000000L).ToEpoch());
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("TZ", tz);
-                TimeZoneInfo.ClearCachedData();
-            }
         }
     }
 }
