@@ -10,7 +10,7 @@ namespace ICanAnimate2
         /// Empty input returns default(T). Ties keep the earliest item because the comparison is
         /// strict. The sequence is enumerated up to three times.
         /// </summary>
-        public static T Max<T, TCompare>(this IEnumerable<T> collection, Func<T,TCompare> func)
+        public static T Max<T, TCompare>(IEnumerable<T> collection, Func<T,TCompare> func)
             where TCompare : IComparable<TCompare>
         {
             if (collection.Count() == 0)
@@ -38,7 +38,7 @@ namespace ICanAnimate2
         /// Same rules as Max: empty gives default(T), ties keep the earliest item, and enumeration
         /// may happen more than once.
         /// </summary>
-        public static T Min<T, TCompare>(this IEnumerable<T> collection, Func<T, TCompare> func)
+        public static T Min<T, TCompare>(IEnumerable<T> collection, Func<T, TCompare> func)
             where TCompare : IComparable<TCompare>
         {
             if (collection.Count() == 0)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -31,11 +32,17 @@ namespace ICanAnimate2
     public class NaturalStringComparer : IComparer<string>
     {
         private static readonly Regex _re = new Regex(@"(?<=\D)(?=\d)|(?<=\d)(?=\D)", RegexOptions.Compiled);
+        private readonly CultureInfo culture;
+
+        public NaturalStringComparer(CultureInfo culture)
+        {
+            this.culture = culture;
+        }
 
         public int Compare(string x, string y)
         {
-            x = x.ToLower();
-            y = y.ToLower();
+            x = x.ToLower(culture);
+            y = y.ToLower(culture);
 
             // optimization: when one string is a prefix of the other, the shorter one sorts first
             if (0 == string.Compare(x, 0, y, 0, Math.Min(x.Length, y.Length)))

@@ -81,7 +81,7 @@ namespace Relational2
         /// <param name="relation">Relation to operate on.</param>
         /// <param name="predicate">Filter function. If it returns true, then the row is kept.</param>
         /// <returns>A relation with all non-matching tuples removed.</returns>
-        public static Relation Where(this Relation relation, Func<object, bool> predicate)
+        public static Relation Where(this Relation relation, Func<dynamic, bool> predicate)
         {
             // The predicate is given each source row, and only rows for which it returns true pass
             // through.
@@ -108,7 +108,7 @@ namespace Relational2
         /// <param name="newColumnName">Name of the column to store the new calculations in.</param>
         /// <param name="calc">Function to calculate the new value from the tuple.</param>
         /// <returns>A relation with a new column <c>newColumnName</c> with the value retrieved.</returns>
-        public static Relation Calculate<T>(this Relation relation, string newColumnName, Func<object, T> calc)
+        public static Relation Calculate<T>(this Relation relation, string newColumnName, Func<dynamic, T> calc)
         {
             // T is the type of the new column's values, and calc is given each source row to
             // produce one.
@@ -139,7 +139,7 @@ namespace Relational2
         /// <param name="seed">Starting value of the accumulator.</param>
         /// <param name="accumulate">Accumulation function.</param>
         /// <returns>A relation which will return a single tuple containing the final value as a column named <c>columnName</c>.</returns>
-        public static Relation Aggregate<TAccumulate>(this Relation source, string columnName, TAccumulate seed, Func<TAccumulate, object, TAccumulate> accumulate)
+        public static Relation Aggregate<TAccumulate>(this Relation source, string columnName, TAccumulate seed, Func<TAccumulate, dynamic, TAccumulate> accumulate)
         {
             // The seed is the accumulator before any tuple is seen, and accumulate folds in each
             // value of columnName. For example, seed 0 with (acc, v) => acc + (int)v over values

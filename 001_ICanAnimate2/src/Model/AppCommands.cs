@@ -515,7 +515,7 @@ namespace ICanAnimate2.Model
 
         public void SetTemplateValues(Project project, DrawingObject obj)
         {
-            var template = ViewState.TemplateObject;
+            DrawingObject template = ViewState.TemplateObject;
             if (obj is TextObject)
             {
                 ((TextObject)obj).FontFamily.Current = ViewState.TemplateTextObject.FontFamily.Current;
@@ -1221,8 +1221,8 @@ namespace ICanAnimate2.Model
                         if (frameOption.IsNone)
                         {
                             appModel.AutosaveController.DiskIOError();
-                            // On a disk error the method returns without EndBlock, and frames
-                            // added before it stay in the open block.
+                            // On a disk error the frames added so far stay, as one undo block.
+                            project.CommandBuffer.EndBlock();
                             return;
                         }
                         var frame = frameOption.Value;
@@ -1245,7 +1245,7 @@ namespace ICanAnimate2.Model
         {
             string[] sortedFilenames = fileNames.ToArray();
             // A natural sort puts numbered files in number order, for example img2 before img10.
-            Array.Sort(sortedFilenames, new NaturalComparer(CultureInfo.CurrentUICulture));
+            Array.Sort(sortedFilenames, new NaturalStringComparer(CultureInfo.CurrentUICulture));
             foreach (var filename in sortedFilenames)
             {
                 using (var fileStream = new FileStream(filename, FileMode.Open, FileAccess.Read))

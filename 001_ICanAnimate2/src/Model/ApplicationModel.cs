@@ -40,7 +40,7 @@ namespace ICanAnimate2.Model {
       // Entering the capture screen flushes the video, audio and audio summary caches. The
       // subscription ends when the lifetime token is cancelled.
       ScreenState.ScreenType.Subscribe(x => {
-        if(x == AppScreenType.Capture) {
+        if(x == AppScreenType.EditClip) {
           MediaRendering.VideoCache.Flush();
           MediaAudio.AudioController.Flush();
           MediaAudio.AudioSummaryCache.FlushCache();

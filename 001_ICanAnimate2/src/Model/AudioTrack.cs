@@ -60,7 +60,7 @@ namespace ICanAnimate2.Model
         /// covers the time, the answer is the end of the latest-ending such clip; only one step is
         /// taken, so that end may still fall inside another clip.
         /// </summary>
-        public TimeSpan GetFirstFreeSpace(TimeSpan desiredTime, int? idToIgnore)
+        public TimeSpan GetFirstFreeSpace(TimeSpan desiredTime, int? idToIgnore = null)
         {
             if (desiredTime < TimeSpan.Zero)
             {

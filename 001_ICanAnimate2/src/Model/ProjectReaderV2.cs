@@ -372,7 +372,7 @@ namespace ICanAnimate2.Model {
         var length = TimeSpan.FromTicks((long)videoClip.Attribute("length"));
         var id = VideoTrack.AllocID();
         var resource = project.ImportedVideo[resourceIndex];
-        track.Clips.Insert(new { Id = id, Resource = resource, StartTime = startTime, SourceStart = sourceStart, Length = length });
+        track.Clips.Insert(new { id = id, resource = resource, startTime = startTime, sourceStart = sourceStart, length = length });
       }
 
       return track;
@@ -393,8 +393,8 @@ namespace ICanAnimate2.Model {
           if (child.Element("textColor") != null) {
             textColor = DecodeColor((string)child.Element("textColor"));
           }
-          track.Clips.Insert(new { Id = id, Type = TitlesClipType.ScrollUp, StartTime = startTime });
-          track.ScrollUpTable.Insert(new { Id = id, LinesPerScreen = linesPerScreen, LinesPerSecond = linesPerSecond, FontFamily = fontFamily, Text = text, TextColor = textColor });
+          track.Clips.Insert(new { id = id, type = TitlesClipType.ScrollUp, startTime = startTime });
+          track.ScrollUpTable.Insert(new { id = id, linesPerScreen = linesPerScreen, linesPerSecond = linesPerSecond, fontFamily = fontFamily, text = text, textColor = textColor });
         }
         else if (child.Name == "centeredTitles") {
           var id = MyTitlesTrack.AllocID();
@@ -408,8 +408,8 @@ namespace ICanAnimate2.Model {
           if (child.Element("textColor") != null) {
             textColor = DecodeColor((string)child.Element("textColor"));
           }
-          track.Clips.Insert(new { Id = id, Type = TitlesClipType.Centered, StartTime = startTime });
-          track.CenteredTable.Insert(new { Id = id, FontHeight = fontHeight, Duration = duration, FontFamily = fontFamily, Text = text, TextColor = textColor });
+          track.Clips.Insert(new { id = id, type = TitlesClipType.Centered, startTime = startTime });
+          track.CenteredTable.Insert(new { id = id, fontHeight = fontHeight, duration = duration, fontFamily = fontFamily, text = text, textColor = textColor });
         }
         else if (child.Name == "subtitles") {
           var id = MyTitlesTrack.AllocID();
@@ -422,8 +422,8 @@ namespace ICanAnimate2.Model {
           if (child.Element("textColor") != null) {
             textColor = DecodeColor((string)child.Element("textColor"));
           }
-          track.Clips.Insert(new { Id = id, Type = TitlesClipType.Subtitles, StartTime = startTime });
-          track.SubtitlesTable.Insert(new { Id = id, FontHeight = fontHeight, Duration = duration, FontFamily = fontFamily, Text = text, TextColor = textColor });
+          track.Clips.Insert(new { id = id, type = TitlesClipType.Subtitles, startTime = startTime });
+          track.SubtitlesTable.Insert(new { id = id, fontHeight = fontHeight, duration = duration, fontFamily = fontFamily, text = text, textColor = textColor });
         }
       }
       return track;

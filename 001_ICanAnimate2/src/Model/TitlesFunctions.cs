@@ -39,7 +39,7 @@ namespace ICanAnimate2.Model
 				// height.
 				SizeF textSize = g.MeasureString(record.text, font, renderSize.Width, stringFormat);
                 double linesFloat = textSize.Height / fontEmSize;
-                int lines = (int)Math.Round(linesFloat);
+                double lines = Math.Round(linesFloat);
                 // Short or empty text still counts as two lines of scroll time.
                 lines = Math.Max(lines, 2);
                 lines += record.linesPerScreen;
@@ -86,7 +86,7 @@ namespace ICanAnimate2.Model
             return Durations(track, project).Where(x => x.id == id).Select("duration").FirstCellOrDefault<TimeSpan>();
 		}
 
-        public static Relation Durations(MyTitlesTrack track, Project project)
+        public static Relation Durations(this MyTitlesTrack track, Project project)
         {
             // Scrolling titles store no duration, so it is computed per row; the other kinds store
             // it.
@@ -97,13 +97,13 @@ namespace ICanAnimate2.Model
             return union;
         }
 
-        public static Relation EndTimes(MyTitlesTrack track, Project project)
+        public static Relation EndTimes(this MyTitlesTrack track, Project project)
         {
             // Only ids present in both the durations and the clip table get an end time.
             return Durations(track, project).Join(track.Clips).Calculate<dynamic>("endTime", x => x.startTime + x.duration).Select("id", "endTime");
         }
 
-        public static Relation TrackDuration(MyTitlesTrack track, Project project)
+        public static Relation TrackDuration(this MyTitlesTrack track, Project project)
         {
             // Track length is the latest end time, or zero for an empty track.
             return EndTimes(track, project).Aggregate("duration", TimeSpan.Zero, (acc, item) => (item.endTime > acc) ? item.endTime : acc);
@@ -116,21 +116,21 @@ namespace ICanAnimate2.Model
         public static int CreateCentered(int newId, TimeSpan startTime, MyTitlesTrack track)
         {
             track.Clips.Insert(new { id = newId, type = TitlesClipType.Centered, startTime = startTime});
-			track.CenteredTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontSize = 16.0, textColor = TitlesDefaults.DefaultTextColor});
+			track.CenteredTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = 16.0, textColor = TitlesDefaults.DefaultTextColor});
 			return newId;
         }
 
         public static int CreateSubtitles(int newId, TimeSpan startTime, MyTitlesTrack track)
         {
             track.Clips.Insert(new { id = newId, type = TitlesClipType.Subtitles, startTime = startTime });
-            track.SubtitlesTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontSize = 16.0, textColor = TitlesDefaults.DefaultTextColor });
+            track.SubtitlesTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = 16.0, textColor = TitlesDefaults.DefaultTextColor });
             return newId;
         }
 
         public static int CreateScrollUp(int newId, double linesPerScreen, double linesPerSecond, string fontFamily, string text, TimeSpan startTime, MyTitlesTrack track, System.Windows.Media.Color textColor)
         {
             track.Clips.Insert(new { id = newId, type = TitlesClipType.ScrollUp, startTime = startTime });
-            track.ScrollUpTable.Insert(new { id = newId, linesPerScreen = linesPerScreen, linesPerSecond = linesPerSecond, fontName = fontFamily, text = text , textColor=textColor });
+            track.ScrollUpTable.Insert(new { id = newId, linesPerScreen = linesPerScreen, linesPerSecond = linesPerSecond, fontFamily = fontFamily, text = text , textColor=textColor });
             return newId;
         }
 

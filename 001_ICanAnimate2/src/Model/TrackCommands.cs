@@ -74,11 +74,11 @@ namespace ICanAnimate2.Model
 
             track.Clips.Insert((object)new
             {
-                Id = id,
-                Resource = projectResource,
-                StartOffset = TimeSpan.Zero,
-                ClipStart = TimeSpan.Zero,
-                Duration = duration
+                id = id,
+                resource = projectResource,
+                startTime = TimeSpan.Zero,
+                sourceStart = TimeSpan.Zero,
+                length = duration
             });
             commandBuffer.Apply(new DelegateCommand(
                                     () => { clip.InsertTrackAboveAudio(track); },

@@ -10,7 +10,7 @@ namespace ICanAnimate2.Model
       /// Duration is the latest clip end time, so gaps and overlaps don't add up. With no clips it
       /// is TimeSpan.Zero.
       /// </summary>
-      public static Relation TrackDuration(VideoTrack track)
+      public static Relation TrackDuration(this VideoTrack track)
       {
          return EndTimes(track)
                   .Aggregate<TimeSpan>("duration", TimeSpan.Zero, (acc, item) => (acc > item.endTime) ? acc : item.endTime);

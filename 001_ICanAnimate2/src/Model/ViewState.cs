@@ -112,7 +112,7 @@ namespace ICanAnimate2.Model
 				SelectedTimelineItems.ChangesOut
 				.Select(delta => SelectedTimelineItems.Count == 0 ? null : SelectedTimelineItems.First().Track)
 				// Prime with initial selection state
-				.Prime(initial: null);
+				.Prime(null);
 		}
 	}
 }

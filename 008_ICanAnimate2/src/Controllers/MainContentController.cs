@@ -59,15 +59,15 @@ namespace ICanAnimate2.Controllers
             view.manualMenuItem.WhenClicked(lifetime, SkuSpecificActions.ShowManual);
 
             view.updatesMenuItem.WhenClicked(lifetime, () => {
-                appModel.ScreenState.ShowDialog(ModalDialog.UpdateRequired, null);
+                appModel.ScreenState.ShowDialog(ModalDialog.CheckForUpdates, null);
             });
 
             view.settingsMenuItem.WhenClicked(lifetime, () => {
-                appModel.ScreenState.ShowDialog(ModalDialog.Settings, null);
+                appModel.ScreenState.ShowDialog(ModalDialog.UserSettings, null);
             });
 
             view.aboutMenuItem.WhenClicked(lifetime, () => {
-                appModel.ScreenState.ShowDialog(ModalDialog.AboutApp, null);
+                appModel.ScreenState.ShowDialog(ModalDialog.About, null);
             });
             
             view.projectSettingsMenuItem.WhenClicked(lifetime, () => {
@@ -76,20 +76,20 @@ namespace ICanAnimate2.Controllers
 
             view.exportMenuItem.WhenClicked(lifetime, () => {
                 // Export is the only dialog given an argument, the project open at click time.
-                appModel.ScreenState.ShowDialog(ModalDialog.ExportProject, appModel.ScreenState.CurrentProject);
+                appModel.ScreenState.ShowDialog(ModalDialog.Export, appModel.ScreenState.CurrentProject);
             });
             
             view.registerMenuItem.WhenClicked(lifetime, () => {
                 // The item is hidden once registered, and the check is repeated here so a
                 // registered user never gets the dialog.
                 if (!appModel.RegistrationConfig.IsRegistered()) {
-                    appModel.ScreenState.ShowDialog(ModalDialog.RegisterNow, null);
+                    appModel.ScreenState.ShowDialog(ModalDialog.Registration, null);
                 }
             });
 
             appModel.ScreenState.ScreenType.LatestValue(lifetime, (screenType) => {
                 // The project menu exists only on the clip editing and project path screens.
-                bool showProjectMenu = screenType == AppScreenType.ClipEdit || screenType == AppScreenType.ProjectPath;
+                bool showProjectMenu = screenType == AppScreenType.EditClip || screenType == AppScreenType.Clips;
                 view.projectMenuItem.Visibility = showProjectMenu ? Visibility.Visible : Visibility.Collapsed;
             });
 
@@ -106,7 +106,7 @@ namespace ICanAnimate2.Controllers
             // Polls for updates every 30 seconds for the controller's lifetime.
             SimpleTimers.Every(lifetime, TimeSpan.FromSeconds(30), false, () => {
                 UpdateChecker.Check((result) => {
-                    view.updateButton.Visibility = result.Status == UpdateStatus.Available ? Visibility.Visible : Visibility.Collapsed;
+                    view.updateButton.Visibility = result.Status == UpdateStatus.UpdateAvailable ? Visibility.Visible : Visibility.Collapsed;
                     updateDownloadUrl = result.DownloadUrl;
                 });
             });
@@ -147,12 +147,12 @@ namespace ICanAnimate2.Controllers
                 // Leaving the project path saves first and moves to the projects screen only after
                 // the save finishes; clip editing returns to the clips of the current project; on
                 // other screens the button does nothing.
-                if (ss.ScreenType.Current == AppScreenType.ProjectPath) {
+                if (ss.ScreenType.Current == AppScreenType.Clips) {
                     appModel.AutosaveController.DoSave(() => {
                         ss.ProjectsScreen();
                     });
                 }
-                else if (ss.ScreenType.Current == AppScreenType.ClipEdit) {
+                else if (ss.ScreenType.Current == AppScreenType.EditClip) {
                     ss.ClipsScreen(ss.CurrentProject);
                 }
             };
@@ -162,7 +162,7 @@ namespace ICanAnimate2.Controllers
         {
             switch (screenType) {
                 // Only the title screen hides the button.
-                case AppScreenType.TitleScreen: return Visibility.Collapsed;
+                case AppScreenType.Projects: return Visibility.Collapsed;
 
                 default: return Visibility.Visible;
             }
@@ -171,11 +171,11 @@ namespace ICanAnimate2.Controllers
         private string GetNavText(AppScreenType screenType)
         {
             switch (screenType) {
-                case AppScreenType.TitleScreen:
+                case AppScreenType.Projects:
                     return "";
-                case AppScreenType.ProjectPath:
+                case AppScreenType.Clips:
                     return "< " + TranslationManager.TranslateString("NavigationProjects");
-                case AppScreenType.ClipEdit:
+                case AppScreenType.EditClip:
                     return "< " + TranslationManager.TranslateString("NavigationClips");
 
                 default:

@@ -44,14 +44,14 @@ namespace ICanAnimate2.Controllers
         {
             switch (screen.ScreenType.Current)
             {
-                case AppScreenType.Documents:
+                case AppScreenType.Projects:
                     DocumentsView view1 = new DocumentsView();
                     // The controller is not stored. Only the view goes back to the container.
                     DocumentsController c1 = new DocumentsController(lifetime, appModel, commands, queries, view1);
                     return view1;
                 case AppScreenType.Clips:
                     return BuildClipsView(lifetime, screen.CurrentProject, appModel, commands, queries);
-                case AppScreenType.Editor:
+                case AppScreenType.EditClip:
                     return BuildEditClipView(lifetime, screen.CurrentProject, screen.CurrentClip, appModel, commands, queries);
                 default:
                     // An unknown screen type throws instead of leaving the old content in place.

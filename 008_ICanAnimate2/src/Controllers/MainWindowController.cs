@@ -84,7 +84,7 @@ namespace ICanAnimate2.Controllers
                     bindings.GlobalBindings.KeyPressed(e.Key, Keyboard.Modifiers);
                     // Global bindings run first. Editor bindings run only while the editor screen
                     // is showing.
-                    if (appModel.ScreenState.ScreenType.Current == AppScreenType.Editor)
+                    if (appModel.ScreenState.ScreenType.Current == AppScreenType.EditClip)
                     {
                         bindings.EditorScreenBindings.KeyPressed(e.Key, Keyboard.Modifiers);
                     }
@@ -98,7 +98,7 @@ namespace ICanAnimate2.Controllers
                     }
                     // Releases carry only the key. Modifiers are read only on press.
                     bindings.GlobalBindings.KeyReleased(e.Key);
-                    if (appModel.ScreenState.ScreenType.Current == AppScreenType.Editor)
+                    if (appModel.ScreenState.ScreenType.Current == AppScreenType.EditClip)
                     {
                         bindings.EditorScreenBindings.KeyReleased(e.Key);
                     }

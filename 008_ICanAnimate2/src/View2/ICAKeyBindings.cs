@@ -28,24 +28,24 @@ namespace ICanAnimate2.View2
                 // closures share the single for variable, which ends at 10.
                 int numFrames = count;
                 // D1..D9 and NumPad1..NumPad9 are consecutive enum values, so Key.D0 + 3 is
-                // Key.D3. Both rows capture that many frames, and only on the Edit tab.
+                // Key.D3. Both rows capture that many frames, and only on the Capture tab.
                 EditorScreenBindings.Add(Key.D0 + numFrames, () => CaptureFrames(appModel, appCommands, numFrames), 
-                    () => ss.TabController.TabState.Current.SelectedTab == EditorTab.Edit);
+                    () => ss.TabController.TabState.Current.SelectedTab == EditorTab.Capture);
 
                 EditorScreenBindings.Add(Key.NumPad0 + numFrames, () => CaptureFrames(appModel, appCommands, numFrames),
-                    () => ss.TabController.TabState.Current.SelectedTab == EditorTab.Edit);
+                    () => ss.TabController.TabState.Current.SelectedTab == EditorTab.Capture);
             }
 
-            EditorScreenBindings.Add(Key.F1, () => appModel.ScreenState.ChangeToTab(EditorTab.Edit));
-            EditorScreenBindings.Add(Key.F2, () => appModel.ScreenState.ChangeToTab(EditorTab.Sound));
-            EditorScreenBindings.Add(Key.F3, () => appModel.ScreenState.ChangeToTab(EditorTab.Drawing));
-            EditorScreenBindings.Add(Key.F4, () => appModel.ScreenState.ChangeToTab(EditorTab.Color));
+            EditorScreenBindings.Add(Key.F1, () => appModel.ScreenState.ChangeToTab(EditorTab.Capture));
+            EditorScreenBindings.Add(Key.F2, () => appModel.ScreenState.ChangeToTab(EditorTab.Audio));
+            EditorScreenBindings.Add(Key.F3, () => appModel.ScreenState.ChangeToTab(EditorTab.Context));
+            EditorScreenBindings.Add(Key.F4, () => appModel.ScreenState.ChangeToTab(EditorTab.Timeline));
 
             EditorScreenBindings.Add(Key.D, ModifierKeys.Control, () =>
             {
                 // Does nothing unless the editor screen is showing, the same as CaptureFrames
                 // below.
-                if (appModel.ScreenState.ScreenType.Current == AppScreenType.Editor)
+                if (appModel.ScreenState.ScreenType.Current == AppScreenType.EditClip)
                 {
                     appCommands.DuplicateSelectedFramesAfterSelection(appModel.ScreenState.CurrentProject, appModel.ScreenState.CurrentClip);
                 }
@@ -55,7 +55,7 @@ namespace ICanAnimate2.View2
         void CaptureFrames(ApplicationModel appModel, AppCommands commands, int count)
         {
             var ss = appModel.ScreenState;
-            if (ss.ScreenType.Current == AppScreenType.Editor)
+            if (ss.ScreenType.Current == AppScreenType.EditClip)
             {
                 commands.CaptureFrames(ss.CurrentProject, ss.CurrentClip, count);
             }

@@ -59,7 +59,7 @@ namespace ICanAnimate2.ViewControllers
                         RegistrationController.Build(lifetime, view, appModel, commands);
                         return view;
                     }
-                case ModalDialog.CheckForUpdate:
+                case ModalDialog.CheckForUpdates:
                     {
                         var view = new CheckForUpdateView();
                         CheckForUpdateController.Build(lifetime, view, appModel.ScreenState);
@@ -87,7 +87,7 @@ namespace ICanAnimate2.ViewControllers
                     // exception.
                     return BuildShareView(lifetime, arg, appModel.ScreenState);
 
-                case ModalDialog.SaveFailure:
+                case ModalDialog.SaveFail:
                     {
                         var view = new SaveFailView();
                         SaveFailController.Build(lifetime, view, appModel.AutosaveController);
@@ -133,7 +133,7 @@ namespace ICanAnimate2.ViewControllers
         {
             // Timelapse needs the editor's current project and clip, so it is refused on any other
             // screen.
-            if (appModel.ScreenState.ScreenType.Current != AppScreenType.Editor)
+            if (appModel.ScreenState.ScreenType.Current != AppScreenType.EditClip)
                 return null;
             var view = new TimelapseView();
             TimelapseController.Build(lifetime, view, appModel, appCommands, 

@@ -108,13 +108,13 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             {
                 // A click outside the stop-motion tab only switches tabs. A frame is captured only
                 // from within that tab.
-                if (appModel.ScreenState.TabController.TabState.Current.SelectedTab == EditorTab.StopMotion)
+                if (appModel.ScreenState.TabController.TabState.Current.SelectedTab == EditorTab.Capture)
                 {
                     commands.CaptureFrames(project, clip, 1);
                 }
                 else //switch back to stop motion
                 {
-                    appModel.ScreenState.TabController.ChangeTab(EditorTab.StopMotion);
+                    appModel.ScreenState.TabController.ChangeTab(EditorTab.Capture);
                 }
             });
         }
@@ -153,7 +153,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
 
 
             //update capture timeline
-            appModel.ScreenState.TabController.TabState.Select(x=>x.SelectedTab).DistinctUntilChanged().Where(x=>x == EditorTab.StopMotion).Subscribe(x =>
+            appModel.ScreenState.TabController.TabState.Select(x=>x.SelectedTab).DistinctUntilChanged().Where(x=>x == EditorTab.Capture).Subscribe(x =>
             {
                 SeekToEndOfStopMotion(clip);
             }, lifetime);

@@ -85,7 +85,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
                         return capturePageView;
                     }
 
-                case EditorTab.Edit:
+                case EditorTab.Timeline:
                     return new EditPage(project, clip, commands, queries, appModel);
                 case EditorTab.Audio:
                     return new AudioPage(project, clip, commands, queries, appModel);

@@ -38,7 +38,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             // Headers are added in enum order. Each header's DragId holds its EditorTab, which the
             // selection code below casts back.
             view.tabHeaderContainer.Items.Add(ConstructTabHeader("EditorTabCapture", EditorTab.Capture));
-            view.tabHeaderContainer.Items.Add(ConstructTabHeader("EditorTabTimeline", EditorTab.Edit));
+            view.tabHeaderContainer.Items.Add(ConstructTabHeader("EditorTabTimeline", EditorTab.Timeline));
             view.tabHeaderContainer.Items.Add(ConstructTabHeader("EditorTabAudio", EditorTab.Audio));
             view.tabHeaderContainer.Items.Add(ConstructContextTabHeader());
             

@@ -1,5 +1,6 @@
 	using AudioLib;
 	using ICanAnimate2.Model;
+	using AudioClip = ICanAnimate2.Model.AudioClip;
 	using System;
 	using System.Collections.Generic;
 	using System.ComponentModel;

@@ -14,7 +14,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
             context.commands.SetTemplateValues(context.project, path);
             // Override the template so a freehand stroke is always a line with no fill.
             path.HasLine.Current = true;
-            path.FillType.Current = ICanAnimate2.Model.FillType.NoFill;
+            path.FillType.Current = ICanAnimate2.Model.FillType.None;
             path.StartPoint = point * context.screenToDrawing();
             context.commands.AddDrawingObject(context.project, path, context.track, context.frame);
             

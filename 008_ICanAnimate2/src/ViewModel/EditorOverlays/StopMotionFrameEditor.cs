@@ -30,7 +30,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 			// Used as the frame size when no thumbnail is available, so the screen mapping still
 			// gets a 4:3 aspect.
 			var frameSize = new Size(4, 3);
-            var image = project.ImageCache.GetFrameImage(frame, FrameQuality.Thumbnail);
+            var image = project.ImageCache.GetFrameImage(frame, FrameQuality.Thumb);
             if(image.IsSome)
             {
                 frameSize = new Size((double)image.Value.Value.Width, (double)image.Value.Value.Height);

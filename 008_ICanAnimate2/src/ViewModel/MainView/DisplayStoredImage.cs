@@ -67,15 +67,15 @@ namespace ICanAnimate2.ViewModel.MainView
                         // picked colour. For other pick types nothing is rendered into it.
                         pickImage = new Bitmap(size.Width, size.Height, 
                             System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                        if (x.Item2 == ColorPickType.Wet)     
+                        if (x.Item2 == ColorPickType.Composited)     
                         {
                             RenderFrame(queries, appModel, project, clip, pickImage);
                         }
-                        else if (x.Item2 == ColorPickType.StopmotionWithoutAlpha)
+                        else if (x.Item2 == ColorPickType.StopMotion)
                         {   
                             var time = clip.ThumbPosition.Current;
                             var frameIndex = clip.GetFrameIndex(time);
-                            appModel.MediaRendering.RenderController.RenderStopMotionWithoutAlpha(pickImage, project, clip, frameIndex, FrameQuality.Thumbnail);
+                            appModel.MediaRendering.RenderController.RenderStopMotionWithoutAlpha(pickImage, project, clip, frameIndex, FrameQuality.Thumb);
                         }
                     })
                     .Select(x => true));

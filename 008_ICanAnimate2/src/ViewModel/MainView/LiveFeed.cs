@@ -88,7 +88,7 @@ namespace ICanAnimate2.ViewModel.MainView
             }));
 
             vm.RegisterOutput("ReportErrorVisibility",
-                queries.CameraStatus().Select(x => x == CameraStatus.CameraNotOn ?
+                queries.CameraStatus().Select(x => x == CameraStatus.Error ?
                     System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed)
                     .Prime(System.Windows.Visibility.Collapsed));
 
@@ -97,7 +97,7 @@ namespace ICanAnimate2.ViewModel.MainView
             // produced a value.
             var message = queries.NumVideoDevices().CombineLatest(queries.CameraStatus(), Tuple.Create).Select(x =>
                     x.Item1 == 0 ? "No camera" :
-                    x.Item2 == CameraStatus.CameraNotOn ? "Error connecting to camera\nThe camera may be in use by another application" :
+                    x.Item2 == CameraStatus.Error ? "Error connecting to camera\nThe camera may be in use by another application" :
                     null
                 );
 
@@ -109,7 +109,7 @@ namespace ICanAnimate2.ViewModel.MainView
             // Starts false, turns true on each CameraNotOn and false after sending, so each
             // failure allows one report. It is also handed to the SendReport command.
             var canSendReport = new BehaviorSubject<bool>(false);
-            queries.CameraStatus().Where(x => x == CameraStatus.CameraNotOn).Subscribe (x => canSendReport.OnNext(true));
+            queries.CameraStatus().Where(x => x == CameraStatus.Error).Subscribe (x => canSendReport.OnNext(true));
 
             vm.RegisterOutput("ReportErrorText", canSendReport.Select(x => x ? "Report this error" : "Report sent"));
 

@@ -122,7 +122,7 @@ namespace ICanAnimate2.ViewModel.Pages
                 commands.DrawingSetHasLine(project, track, drawingObjects, true);
             });
 
-            RegisterFillMode(tempChildVM, project, track, drawingObjects, commands, "IsFillNoneChecked", FillType.NoFill);
+            RegisterFillMode(tempChildVM, project, track, drawingObjects, commands, "IsFillNoneChecked", FillType.None);
             RegisterFillMode(tempChildVM, project, track, drawingObjects, commands, "IsFillColorChecked", FillType.Color);
             RegisterFillMode(tempChildVM, project, track, drawingObjects, commands, "IsFillImageChecked", FillType.Image);
 
@@ -174,7 +174,7 @@ namespace ICanAnimate2.ViewModel.Pages
             {
                 // The key tags the request. The reply on StoredColorPickChanged carries it back in
                 // Item2, and the filters below keep line and fill picks apart.
-                messaging.RequestStoredPickColor.OnNext(Tuple.Create((object)"lineColor", ColorPickType.Popup));
+                messaging.RequestStoredPickColor.OnNext(Tuple.Create((object)"lineColor", ColorPickType.Composited));
             });
 
             tempChildVM.AddToDisposeList(messaging.StoredColorPickChanged.Where(x=>x.Item2.Equals("lineColor")).Subscribe(x =>
@@ -184,7 +184,7 @@ namespace ICanAnimate2.ViewModel.Pages
 
             tempChildVM.RegisterCommand("PickFillColor").Subscribe(x =>
             {
-                messaging.RequestStoredPickColor.OnNext(Tuple.Create((object)"fillColor", ColorPickType.Popup));
+                messaging.RequestStoredPickColor.OnNext(Tuple.Create((object)"fillColor", ColorPickType.Composited));
             });
 
             tempChildVM.AddToDisposeList(messaging.StoredColorPickChanged.Where(x => x.Item2.Equals("fillColor")).Subscribe(x =>

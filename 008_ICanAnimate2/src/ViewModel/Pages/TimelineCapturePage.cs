@@ -57,7 +57,7 @@ namespace ICanAnimate2.ViewModel.Pages
             // RegisterTool maps the maskEditTool changes from DrawingState into a simple boolean setting for the
             // checkbutton.
             RegisterTool(tempChildVm, drawingState, "IsSelectChecked", MaskEditTool.Select);
-            RegisterTool(tempChildVm, drawingState, "IsVertexChecked", MaskEditTool.VertexEdit);
+            RegisterTool(tempChildVm, drawingState, "IsVertexChecked", MaskEditTool.Vertex);
             RegisterTool(tempChildVm, drawingState, "IsPolygonChecked", MaskEditTool.Polygon);
 
             // This is the selected frame with the lowest track index, not the first item in
@@ -109,7 +109,7 @@ namespace ICanAnimate2.ViewModel.Pages
             // And the color picker commands.
 
             tempChildVm.RegisterCommand("StartPickingColor").Subscribe(
-                x => messaging.RequestStoredPickColor.OnNext(new System.Tuple<object, ColorPickType>(true, ColorPickType.ChromaColor)));
+                x => messaging.RequestStoredPickColor.OnNext(new System.Tuple<object, ColorPickType>(true, ColorPickType.StopMotion)));
 
             // The subscription is kept in the dispose list so that disposing TempChildVM stops
             // colour picks from editing these frames.

@@ -42,7 +42,7 @@ namespace ICanAnimate2.ViewModel.Pages
 
                 // The length follows from the attributes, so it must be computed before
                 // CreateSpace, which needs it.
-                TimeSpan length = TitlesFunctions.ScrollUpDuration (project, new RTuple (new { size, speed, font, characters }));
+                TimeSpan length = TitlesFunctions.ScrollUpDuration (project, new RTuple (new { linesPerScreen = size, linesPerSecond = speed, fontFamily = font, text = characters }));
 
                 project.CommandBuffer.BeginBlock ();
                 track.CreateSpace (insertTime, length);
@@ -122,7 +122,7 @@ namespace ICanAnimate2.ViewModel.Pages
                     .Where (x => x.id == selectedClipId.Value)
                     .Select ("type")
                     .FirstCellOrDefault<TitlesClipType> ();
-                if (selectedType == TitlesClipType.Scroll) {
+                if (selectedType == TitlesClipType.ScrollUp) {
                     selectedProperties = new ScrollingProperties (track, (int)selectedClipId, commands);
                 }
                 else if (selectedType == TitlesClipType.Centered) {

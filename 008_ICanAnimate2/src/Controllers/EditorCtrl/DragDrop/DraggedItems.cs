@@ -80,7 +80,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.DragDrop
         public readonly int clipId;
         public readonly double MouseDragXOffset;
         private double pps;
-        public readonly object tuple;
+        public readonly dynamic tuple;
         private TimeSpan duration;
 
         public TimeSpan StartTime { get; private set; }

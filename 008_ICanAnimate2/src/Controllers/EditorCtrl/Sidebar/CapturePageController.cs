@@ -227,12 +227,12 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Sidebar
             queries.CameraStatus().Subscribe(x =>
                 {
                     // Formats and the settings page only respond when the camera is Ready.
-                    view.formatsCombo.IsEnabled = x == CameraStatus.Ready;
+                    view.formatsCombo.IsEnabled = x == CameraStatus.On;
                 }, lifetime);
 
             queries.CameraStatus().Subscribe(x =>
                 {
-                    view.cameraSettingsButton.IsEnabled = x == CameraStatus.Ready;
+                    view.cameraSettingsButton.IsEnabled = x == CameraStatus.On;
                 }, lifetime);
 
         }

@@ -50,7 +50,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
             // drag.
             project.CommandBuffer.Apply(() => TitlesFunctions.Delete(clipId, track), () =>
                 {
-                    track.Clips.Insert(new c<int, TitlesClipType, TimeSpan>(item.clipId, item.type, initialStartTime));
+                    track.Clips.Insert(new { id = item.clipId, type = item.type, startTime = initialStartTime });
                     TitlesFunctions.InsertDataTuple(item.type, item.ClipTuple, track);
                 });
         }
@@ -75,7 +75,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
 
             project.CommandBuffer.Apply(() =>
                 {
-                    track.Clips.Insert(new c<int, TitlesClipType, TimeSpan>(move.clipId, move.type, startTime));
+                    track.Clips.Insert(new { id = move.clipId, type = move.type, startTime = startTime });
                     TitlesFunctions.InsertDataTuple(move.type, move.ClipTuple, track);
                 }, () => TitlesFunctions.Delete(move.clipId, track));
 

@@ -197,11 +197,11 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
 		{
 			switch (type)
 			{
-				case TitlesClipType.AddScrolling:
+				case TitlesClipType.ScrollUp:
 					return TranslationManager.TranslateString("TitlesAddScrolling");
-				case TitlesClipType.AddCentered:
+				case TitlesClipType.Centered:
 					return TranslationManager.TranslateString("TitlesAddCentered");
-				case TitlesClipType.AddSubtitles:
+				case TitlesClipType.Subtitles:
 					return TranslationManager.TranslateString("TitlesAddSubtitles");
 			}
 			// Types not listed get an empty label.

@@ -44,7 +44,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
             {
                 id = data.clipId,
                 resource = data.tuple.resource,
-                start = startTime,
+                startTime = startTime,
                 sourceStart = data.tuple.sourceStart,
                 length = data.tuple.length
             });
