@@ -39,7 +39,7 @@ namespace ICanAnimate2.Model
 				// height.
 				SizeF textSize = g.MeasureString(record.text, font, renderSize.Width, stringFormat);
                 double linesFloat = textSize.Height / fontEmSize;
-                double lines = Math.Round(linesFloat);
+                int lines = (int)Math.Round(linesFloat);
                 // Short or empty text still counts as two lines of scroll time.
                 lines = Math.Max(lines, 2);
                 lines += record.linesPerScreen;
