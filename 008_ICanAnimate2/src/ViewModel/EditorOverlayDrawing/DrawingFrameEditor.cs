@@ -218,9 +218,10 @@ namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
 			viewModel.RegisterOutput("Handles",
                 vertexSelectedItems.Select(x => VertexHandles(x, DrawingToScreen(project), frame)));
 
-            // Update selection bounds.
+            // Update selection bounds. The buffer signal is primed, since the buffer emits only on
+            // the next edit and a selection must show before one.
             var itemSelectionBounds = changeSelection
-                .CombineLatest(project.CommandBuffer.BufferChanged.Select(x => true), (items, invalidated) => items)
+                .CombineLatest(project.CommandBuffer.BufferChanged.Select(x => true).Prime(true), (items, invalidated) => items)
                 .Select(items => Rect.Transform(DrawingSpaceBounds(items.Where(x => track.Objects.Contains(x)), frame), DrawingToScreen(project)));
 
 			viewModel.RegisterOutput("SelectionVisibility",
