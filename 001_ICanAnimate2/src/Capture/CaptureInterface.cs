@@ -148,7 +148,7 @@ namespace ICanAnimate2.Capture
 		/// result is the same as the source but cropped or extended to have a
 		/// certain aspect.
 		/// </summary>
-		public static System.Drawing.Bitmap StretchToAspect(System.Drawing.Bitmap source, double targetAspect)
+		public static System.Drawing.Bitmap StretchToAspect(this System.Drawing.Bitmap source, double targetAspect)
 		{
 			System.Drawing.Size dimensions;
 			// Restrictive by width, need to give some height

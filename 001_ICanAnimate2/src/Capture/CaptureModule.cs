@@ -338,7 +338,10 @@ namespace ICanAnimate2.Capture {
   public enum CameraStatus {
     Off,
     Error,
-    On
+    On,
+    // The names the views test for the same two states.
+    Ready = On,
+    CameraNotOn = Error
   }
 
   /// <summary>

@@ -31,7 +31,7 @@ namespace ICanAnimate2.Model
         public void SetCaptureStream(CaptureInput stream)
         {
             appModel.CaptureModule.SetSelectedCaptureStream(
-                appModel.CaptureModule.GetCurrentDevices().FirstOrDefault(x => x == stream.Stream)
+                appModel.CaptureModule.GetCurrentDevices().FirstOrDefault(x => stream != null && x == stream.Stream)
             );
         }
 
@@ -58,12 +58,12 @@ namespace ICanAnimate2.Model
             }
         }
 
-        public void SetCameraProperty(CaptureDeviceProperty property, double value)
+        public void SetCameraProperty(DeviceProperty property, double value)
         {
             appModel.CaptureModule.SetCameraProperty(property, value);
         }
 
-        public void SetCameraPropertyIsAuto(CaptureDeviceProperty property, bool isAuto)
+        public void SetCameraPropertyIsAuto(DeviceProperty property, bool isAuto)
         {
             appModel.CaptureModule.SetCameraPropertyIsAuto(property, isAuto);
         }

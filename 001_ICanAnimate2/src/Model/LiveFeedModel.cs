@@ -8,6 +8,7 @@ using ICanAnimate2.Capture;
 using ICanAnimate2.CaptureNew;
 using ICanAnimate2.Logging;
 using ICanAnimate2.ReactiveModel;
+using ILogger = ICanAnimate2.Logging.ILogger;
 
 namespace ICanAnimate2.Model
 {
