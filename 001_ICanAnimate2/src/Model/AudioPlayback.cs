@@ -4,7 +4,6 @@ using System.Linq;
 using AudioLib;
 using System.IO;
 using System.Windows;
-using ICanAnimate2.UI;
 using System.Reactive;
 
 namespace ICanAnimate2.Model
