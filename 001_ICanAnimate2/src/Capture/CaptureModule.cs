@@ -338,10 +338,7 @@ namespace ICanAnimate2.Capture {
   public enum CameraStatus {
     Off,
     Error,
-    On,
-    // The names the views test for the same two states.
-    Ready = On,
-    CameraNotOn = Error
+    On
   }
 
   /// <summary>
