@@ -59,13 +59,13 @@ namespace ICanAnimate2.Rendering
                 if (source.PixelFormat == PixelFormat.Format24bppRgb)
                 {
                     // GDI+ 24bpp data is stored in B,G,R byte order.
-                    destination.SetPixels(lockHandle.BitmapData.Scan0, lockHandle.BitmapData.Stride, BufferPixelFormat.BGR);
+                    destination.SetPixels(lockHandle.BitmapData.Scan0, lockHandle.BitmapData.Stride, BufferPixelFormat.Rgb24);
                 }
                 else if (source.PixelFormat == PixelFormat.Format32bppArgb ||
                          source.PixelFormat == PixelFormat.Format32bppPArgb ||
                          source.PixelFormat == PixelFormat.Format32bppRgb)
                 {
-                    destination.SetPixels(lockHandle.BitmapData.Scan0, lockHandle.BitmapData.Stride, BufferPixelFormat.BGRA);
+                    destination.SetPixels(lockHandle.BitmapData.Scan0, lockHandle.BitmapData.Stride, BufferPixelFormat.Argb32);
                 }
             }
         }
