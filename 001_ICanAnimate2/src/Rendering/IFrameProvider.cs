@@ -1,4 +1,5 @@
 using System.Drawing;
+using AudioLib;
 using ICanAnimate2.Model;
 
 namespace ICanAnimate2.Rendering

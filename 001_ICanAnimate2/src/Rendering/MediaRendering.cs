@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Reactive.Subjects;
+using AudioLib;
 using ICanAnimate2.Logging;
 using ICanAnimate2.Model;
 using ICanAnimate2.VideoCacheing;
