@@ -10,6 +10,7 @@ using ICanAnimate2.ViewModel.EditorOverlays;
 using System.Windows;
 using System.Windows.Controls;
 using ICanAnimate2.ViewModel.EditorOverlayDrawing;
+using Frame = ICanAnimate2.Model.Frame;
 
 namespace ICanAnimate2.Controllers.EditorCtrl
 {

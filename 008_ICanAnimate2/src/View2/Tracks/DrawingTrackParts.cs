@@ -32,9 +32,11 @@ namespace ICanAnimate2.View2.Tracks
 
 			pixelsPerFrame.Subscribe(x => FrameList.FrameWidth = x, lifetime);
 
+			// The thumb renderer keeps stop-motion thumbs only, so drawing frames are rendered
+			// straight into the list's buffer.
 			FrameList.RenderFunc = (index, buffer) =>
 				{
-					appModel.MediaRendering.ThumbRenderer.Render(project, clip, track, index, buffer);
+					appModel.MediaRendering.RenderController.RenderTrackFrameOverCheckers(buffer, project, clip, track, index);
 				};
 
 			// Set while the list's selection is changed from the view state, so that change is not

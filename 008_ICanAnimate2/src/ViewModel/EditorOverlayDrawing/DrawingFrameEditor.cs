@@ -9,7 +9,6 @@ using System.Threading;
 using MvvmLib;
 using ICanAnimate2.Model;
 using ICanAnimate2.ReactiveModelView;
-using ICanAnimate2.Model.DrawingUtils;
 
 namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
 {

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ICanAnimate2.Imaging;
 using ICanAnimate2.Model;
-using ICanAnimate2.Model.Commands.MaskShapeCommands;
 using ICanAnimate2.ReactiveModelView;
 using MvvmLib;
 using Transitionals;

@@ -8,9 +8,6 @@ using System.Drawing;
 
 using ICanAnimate2.ReactiveModelView;
 using ICanAnimate2.Model;
-using IES = ICanAnimate2.ReactiveModel.IEnumerableExtensions;
-using ICA = ICanAnimate2.Model.ICAObservableExtensions;
-using ICADesignHelper = ICanAnimate2.View.DesignHelper;
 
 namespace ICanAnimate2.ViewModel.MainView
 {

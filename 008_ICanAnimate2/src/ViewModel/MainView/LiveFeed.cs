@@ -8,10 +8,6 @@ using ICanAnimate2.ReactiveModelView;
 using ICanAnimate2.Model;
 using ICanAnimate2.Capture;
 
-using IES = ICanAnimate2.ReactiveModel.IEnumerableExtensions;
-using ICA = ICanAnimate2.Model.ICAObservableExtensions;
-using ICADesignHelper = ICanAnimate2.View.DesignHelper;
-
 namespace ICanAnimate2.ViewModel.MainView
 {
     /// <summary>

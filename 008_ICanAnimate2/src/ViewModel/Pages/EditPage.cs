@@ -4,6 +4,7 @@ using System.Reactive.Linq;
 using System.Reactive;
 
 using ICanAnimate2.Model;
+using ICanAnimate2.ReactiveModelView;
 using MvvmLib;
 using System.Windows.Media;
 
