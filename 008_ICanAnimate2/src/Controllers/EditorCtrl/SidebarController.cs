@@ -52,6 +52,12 @@ namespace ICanAnimate2.Controllers.EditorCtrl
                   lastTabSelection = state.SelectedTab;
 
                   object sidebarContentViewModel = ViewModelForTab(pageLifetime.Token, state);
+                  // A page view model ends with its page, so an earlier page stops acting on
+                  // colour picks and other messages.
+                  if (sidebarContentViewModel is IDisposable)
+                  {
+                      pageLifetime.Token.Register(((IDisposable)sidebarContentViewModel).Dispose);
+                  }
                   view.sidebarContainer.Content = sidebarContentViewModel;
               });
         }

@@ -22,7 +22,7 @@ namespace ICanAnimate2.ViewModel.Pages
     /// shown values are read from the first one only. First() throws on an empty list, so
     /// drawingObjects must not be empty.
     /// </summary>
-    public class DrawingObjectProperties : ViewModelBase
+    public class DrawingObjectProperties : ViewModelBase, IDisposable
     {
         public FRPViewModel TempChildVM { get { return tempChildVM; } }
         private FRPViewModel tempChildVM = new FRPViewModel();
@@ -185,6 +185,14 @@ namespace ICanAnimate2.ViewModel.Pages
                 commands.DrawingSetFillColor(project, track, drawingObjects, x.Item1);
             }));
         }
+        /// <summary>
+        /// Ends the panel's subscriptions, so it no longer recolours its objects on a pick.
+        /// </summary>
+        public void Dispose()
+        {
+            tempChildVM.Dispose();
+        }
+
         AppCommands commands;
         AppQueries queries;
         Project project;

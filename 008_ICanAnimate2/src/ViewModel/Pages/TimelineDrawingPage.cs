@@ -98,7 +98,8 @@ namespace ICanAnimate2.ViewModel.Pages
                                                (changed, mode) => GetEditingObjects(getSelection(), mode, viewState));
 
             // An empty editing set gives a null panel. Each emission builds a new
-            // DrawingObjectProperties for the current objects and frame.
+            // DrawingObjectProperties for the current objects and frame, and disposes the one
+            // before it.
             tempChildVm.RegisterOutput<DrawingObjectProperties>("ObjectProperties",
                 objects.Select(x => !x.Any()
                     ? null
@@ -111,7 +112,7 @@ namespace ICanAnimate2.ViewModel.Pages
                             drawingState,
                             currentFrame,
                             TemplateMode(x, viewState),
-                            messaging)));
+                            messaging)), true);
 
             // This uses the same emptiness test as ObjectProperties, so the panel is enabled
             // exactly when it is non-null.
