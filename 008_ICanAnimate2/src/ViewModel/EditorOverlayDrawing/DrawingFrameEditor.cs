@@ -282,12 +282,12 @@ namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
             var state = false;
             return Observable.Create<bool>(observer =>
                 {
-                    source.Subscribe(x =>
+                    // Unsubscribing stops the source, so the caret timer ends with the editor.
+                    return source.Subscribe(x =>
                     {
                         state = !state;
                         observer.OnNext(state);
                     });
-                    return () => {};
                 });
         }
 

@@ -136,7 +136,12 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Sidebar
 
             WpfEventObserver.SelectionChanged(lifetime, view.onionSkinCombo, () =>
             {
-                viewState.OnionSkinLayers.Current = view.onionSkinCombo.SelectedIndex;
+                // Clearing the selection on a language change raises SelectionChanged with no
+                // selection. Skipping it keeps the layer count, which is selected again next.
+                if (view.onionSkinCombo.SelectedIndex >= 0)
+                {
+                    viewState.OnionSkinLayers.Current = view.onionSkinCombo.SelectedIndex;
+                }
             });
 
             viewState.OnionSkinBalance.LatestValue(lifetime, x =>
