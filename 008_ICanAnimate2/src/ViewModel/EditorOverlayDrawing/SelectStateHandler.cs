@@ -254,9 +254,9 @@ namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
             
             // Per-axis scale is the ratio of the current offset from the anchor to the last
             // offset. For example, anchor x 0, last x 50, now x 60 gives 1.2. Crossing the anchor
-            // gives a negative ratio and mirrors. A zero last offset is checked so the division is
-            // never by zero.
-            var scale = new Vector(lastDelta.X == 0 ? 0 : thisDelta.X / lastDelta.X, lastDelta.Y == 0 ? 0 : thisDelta.Y / lastDelta.Y);
+            // gives a negative ratio and mirrors. A zero last offset leaves that axis as it is, so
+            // the division is never by zero and the objects never collapse.
+            var scale = new Vector(lastDelta.X == 0 ? 1 : thisDelta.X / lastDelta.X, lastDelta.Y == 0 ? 1 : thisDelta.Y / lastDelta.Y);
             var matrix = new Matrix();
             matrix.ScaleAt(scale.X, scale.Y, anchorDrawing.X, anchorDrawing.Y);
             context.commands.TransformDrawingObjects(context.project, CurrentState.SelectedItems, context.frame, matrix, context.track);

@@ -277,8 +277,9 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 
 				// Each axis scales by the ratio of the current to the previous offset from the
 				// anchor. For example, anchor (0,0), last (2,1) and current (3,1) give a scale of
-				// (1.5, 1).
-				var scale = new Vector(lastDelta.X == 0 ? 0 : curDelta.X / lastDelta.X, lastDelta.Y == 0 ? 0 : curDelta.Y / lastDelta.Y);
+				// (1.5, 1). A zero previous offset leaves that axis as it is, so the shape never
+				// collapses.
+				var scale = new Vector(lastDelta.X == 0 ? 1 : curDelta.X / lastDelta.X, lastDelta.Y == 0 ? 1 : curDelta.Y / lastDelta.Y);
 				Matrix matrix = new Matrix();
 			    matrix.ScaleAt(scale.X, scale.Y, anchor.X, anchor.Y);
                 commands.TransformMaskShape(oldShape.Shape, matrix, track, frame, project);
