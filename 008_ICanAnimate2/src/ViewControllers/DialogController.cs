@@ -7,6 +7,7 @@ using XamlTranslate;
 using ICanAnimate2.Model;
 using ICanAnimate2.Controllers.Dialogs;
 using System.Threading;
+using UserSettings = ICanAnimate2.View3.Dialogs.UserSettings;
 
 namespace ICanAnimate2.ViewControllers
 {
@@ -25,6 +26,9 @@ namespace ICanAnimate2.ViewControllers
             {
                 ModalDialog dialog = dialogValue.Item1;
                 object arg = dialogValue.Item2;
+                // The previous dialog's handlers and timers end with it.
+                dialogLifetimeSrc.Cancel();
+                dialogLifetimeSrc = CancellationTokenSource.CreateLinkedTokenSource(lifetime);
                 mainContent.modalHost.Content = GetContentForDialog(dialogLifetimeSrc.Token, dialog, arg, appModel, commands);
             });
         }
@@ -59,7 +63,7 @@ namespace ICanAnimate2.ViewControllers
                         RegistrationController.Build(lifetime, view, appModel, commands);
                         return view;
                     }
-                case ModalDialog.CheckForUpdate:
+                case ModalDialog.CheckForUpdates:
                     {
                         var view = new CheckForUpdateView();
                         CheckForUpdateController.Build(lifetime, view, appModel.ScreenState);
@@ -87,7 +91,7 @@ namespace ICanAnimate2.ViewControllers
                     // exception.
                     return BuildShareView(lifetime, arg, appModel.ScreenState);
 
-                case ModalDialog.SaveFailure:
+                case ModalDialog.SaveFail:
                     {
                         var view = new SaveFailView();
                         SaveFailController.Build(lifetime, view, appModel.AutosaveController);
@@ -133,7 +137,7 @@ namespace ICanAnimate2.ViewControllers
         {
             // Timelapse needs the editor's current project and clip, so it is refused on any other
             // screen.
-            if (appModel.ScreenState.ScreenType.Current != AppScreenType.Editor)
+            if (appModel.ScreenState.ScreenType.Current != AppScreenType.EditClip)
                 return null;
             var view = new TimelapseView();
             TimelapseController.Build(lifetime, view, appModel, appCommands, 

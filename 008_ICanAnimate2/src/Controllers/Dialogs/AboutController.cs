@@ -19,7 +19,7 @@ namespace ICanAnimate2.Controllers.Dialogs
             view.creditsBlock.Text = XamlTranslate.TranslationManager.TranslateString("AboutCredits") + " " + "Jordan Ellis";
             view.closeButton.WhenClicked(lifetime, () =>
             {
-                screenState.ShowDialog(ModalDialog.HideDialog);
+                screenState.ShowDialog(ModalDialog.None, null);
             });
         }
     }

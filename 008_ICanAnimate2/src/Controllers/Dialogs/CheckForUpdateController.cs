@@ -20,7 +20,7 @@ namespace ICanAnimate2.Controllers.Dialogs
             // else, which is shown as up to date.
             UpdateChecker.Check(result =>
             {
-                if (result.Status == UpdateStatus.ErrorGettingUpdate)
+                if (result.Status == UpdateStatus.Error)
                 {
                     view.message.Text = XamlTranslate.TranslationManager.TranslateString("UpdatesError");
                 }
@@ -43,7 +43,7 @@ namespace ICanAnimate2.Controllers.Dialogs
 
             view.closeButton.WhenClicked(lifetime, () =>
             {
-                screenState.ShowDialog(ModalDialog.HideDialog);
+                screenState.ShowDialog(ModalDialog.None, null);
             });
         }
     }

@@ -18,13 +18,13 @@ namespace ICanAnimate2.Controllers.Dialogs
         public static void Build(CancellationToken lifetime, Border viewContainer, Project project, ApplicationModel model, AppCommands commands)
         {
             // Cancelling during progress and closing the complete view both just hide the dialog.
-            Action close = () => model.ScreenState.ShowDialog(ModalDialog.HideDialog);
+            Action close = () => model.ScreenState.ShowDialog(ModalDialog.None, null);
 
             var setupView = new ExportSetup();
             viewContainer.Child = setupView;
             ExportSetupController.BuildSetup(lifetime, setupView, project, () =>
             {
-                model.ScreenState.ShowDialog(ModalDialog.HideDialog);
+                model.ScreenState.ShowDialog(ModalDialog.None, null);
             }, (ouputType, size, format) =>
             {
                 // The output type is the setup list index: 0 is a single video and 1 is separate
@@ -93,12 +93,12 @@ namespace ICanAnimate2.Controllers.Dialogs
         {
             var dialog = new SaveFileDialog();
             dialog.FileName = projectName;
-            if (format == ExportVideoFormat.WmvSingleVideo)
+            if (format == ExportVideoFormat.Asf)
             {
                 dialog.DefaultExt = ".wmv";
                 dialog.Filter = XamlTranslate.TranslationManager.TranslateString("ExportWmvDescription") + "|*.wmv";
             }
-            else if (format == ExportVideoFormat.Uncompressed)
+            else if (format == ExportVideoFormat.UncompressedAvi)
             {
                 dialog.DefaultExt = ".avi";
                 dialog.Filter = XamlTranslate.TranslationManager.TranslateString("ExportAviSaveDialog") + "|*.avi";

@@ -51,8 +51,8 @@ namespace ICanAnimate2.Controllers.Dialogs
     {
         public static void BuildSetup(CancellationToken lifetime, ExportSetup setupView, Project project, Action cancel, Action<int, SizeViewModel, VideoTypeViewModel> export)
         {
-            setupView.formats.Items.Add(new VideoTypeViewModel(ExportVideoFormat.WmvSingleVideo, XamlTranslate.TranslationManager.TranslateString("ExportWmvDescription")));
-            setupView.formats.Items.Add(new VideoTypeViewModel(ExportVideoFormat.Uncompressed, XamlTranslate.TranslationManager.TranslateString("ExportAviDescription")));
+            setupView.formats.Items.Add(new VideoTypeViewModel(ExportVideoFormat.Asf, XamlTranslate.TranslationManager.TranslateString("ExportWmvDescription")));
+            setupView.formats.Items.Add(new VideoTypeViewModel(ExportVideoFormat.UncompressedAvi, XamlTranslate.TranslationManager.TranslateString("ExportAviDescription")));
             setupView.formats.SelectedIndex = 0;
 
             // Width follows the project's aspect ratio for the given height, then rounds up to a

@@ -31,12 +31,12 @@ namespace ICanAnimate2.Controllers.Dialogs
                 Dispatcher.CurrentDispatcher.BeginInvoke((Action)(() =>
                     appModel.Library.ImportProject(filename, documentFolderName)), DispatcherPriority.Render);
                 
-                appModel.ScreenState.ShowDialog(ModalDialog.HideDialog);
+                appModel.ScreenState.ShowDialog(ModalDialog.None, null);
             });
 
             view.cancelButton.WhenClicked(lifetime, () =>
             {
-                appModel.ScreenState.ShowDialog(ModalDialog.HideDialog);
+                appModel.ScreenState.ShowDialog(ModalDialog.None, null);
             });
 
             // Validates again on every text change. OK is enabled only for a valid, unused name,
@@ -44,9 +44,9 @@ namespace ICanAnimate2.Controllers.Dialogs
             BindingListener.TrackValue(lifetime, view.nameBox, TextBox.TextProperty, (string value) =>
             {
                 var status = appModel.Library.IsDocumentNameValidAndUnused(value);
-                view.okButton.IsEnabled = status == DocumentEnumeration.FolderNameStatus.Valid;
-                view.invalidLabel.Visibility = status == DocumentEnumeration.FolderNameStatus.InvalidName ? Visibility.Visible : Visibility.Hidden;
-                view.nameUsedLabel.Visibility = status == DocumentEnumeration.FolderNameStatus.NameInUse ? Visibility.Visible : Visibility.Hidden;
+                view.okButton.IsEnabled = status == DocumentEnumeration.FolderNameStatus.ValidAndUnused;
+                view.invalidLabel.Visibility = status == DocumentEnumeration.FolderNameStatus.Invalid ? Visibility.Visible : Visibility.Hidden;
+                view.nameUsedLabel.Visibility = status == DocumentEnumeration.FolderNameStatus.Used ? Visibility.Visible : Visibility.Hidden;
             });
 
         }

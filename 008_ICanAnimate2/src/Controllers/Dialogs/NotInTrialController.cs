@@ -16,7 +16,7 @@ namespace ICanAnimate2.Controllers.Dialogs
 
             view.closeButton.WhenClicked(lifetime, () =>
             {
-                screenState.ShowDialog(ModalDialog.HideDialog);
+                screenState.ShowDialog(ModalDialog.None, null);
             });
         }
     }

@@ -39,7 +39,7 @@ namespace ICanAnimate2.Controllers.Dialogs
 
             view.closeButton.WhenClicked(lifetime, () =>
             {
-                appModel.ScreenState.ShowDialog(ModalDialog.HideDialog);
+                appModel.ScreenState.ShowDialog(ModalDialog.None, null);
             });
 
             BindingListener.WhenChanged(lifetime, view.fpsList, ListBox.SelectedItemProperty, (double value) =>
@@ -82,7 +82,7 @@ namespace ICanAnimate2.Controllers.Dialogs
         {
             switch (AspectRatio)
             {
-                case AspectRatio.WideScreen:
+                case AspectRatio.Wide:
                     return XamlTranslate.TranslationManager.TranslateString("ProjectSettingsAspectWide");
                 case AspectRatio.Standard:
                     return XamlTranslate.TranslationManager.TranslateString("ProjectSettingsAspectStandard");

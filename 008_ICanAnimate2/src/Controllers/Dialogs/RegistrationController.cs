@@ -24,7 +24,7 @@ namespace ICanAnimate2.Controllers.Dialogs
             RegistrationState state = GetRegistrationState(model.RegistrationConfig);
 
             //The label and explanation will initially be in "prompt" mode
-            if (state == RegistrationState.Trial)
+            if (state == RegistrationState.InTrial)
             {
                 int trialTimeLeftDays = RegistrationStatus.TrialDaysLeft(model.RegistrationConfig);
                 // The title is joined before formatting, so the translated text must hold the {0}

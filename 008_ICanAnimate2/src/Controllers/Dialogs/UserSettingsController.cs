@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using XamlTranslate;
+using UserSettings = ICanAnimate2.View3.Dialogs.UserSettings;
 
 namespace ICanAnimate2.Controllers.Dialogs
 {
