@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using ICanAnimate2.NewExporting;
+using WindowsMediaLib.Defs;
+using Xunit;
+
+namespace ICanAnimate2.Tests.Export
+{
+    public class WmvEncodingTests
+    {
+        [Fact]
+        public void EncoderWritesEachAudioBlockAndFrameInOrder()
+        {
+            const int width = 16, height = 8, fps = 25, frames = 3;
+            // As NewVideoEncoder computes it: 1/25 s of 16-bit stereo 44.1 kHz audio.
+            const int audioBufferSize = 7056;
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wmv");
+            var written = new List<Tuple<int, long, byte[]>>();
+            try
+            {
+                var state = WmvEncoding.CreateEncoder(file, width, height, fps, PixelFormat.Format24bppRgb, true, 44100, 2, 16, audioBufferSize);
+                WmvEncoding.Begin(state);
+                using (var frame = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+                {
+                    for (int i = 0; i < frames; i++)
+                    {
+                        var time = i * TimeSpan.FromSeconds(1.0 / fps).Ticks;
+                        var audio = Enumerable.Range(0, audioBufferSize).Select(x => (byte)(x * (i + 1))).ToArray();
+                        WmvEncoding.WriteSample(state, 1, time, audio.Length, false, buf => Marshal.Copy(audio, 0, buf, audio.Length));
+                        written.Add(Tuple.Create(1, time, audio));
+
+                        using (var g = Graphics.FromImage(frame))
+                            g.Clear(Color.FromArgb(40 * i, 255 - 40 * i, 7));
+                        frame.SetPixel(i, i, Color.White);
+                        var bits = frame.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, frame.PixelFormat);
+                        var pixels = new byte[Math.Abs(bits.Stride * bits.Height)];
+                        Marshal.Copy(bits.Scan0, pixels, 0, pixels.Length);
+                        WmvEncoding.WriteSample(state, 0, time, pixels.Length, false, buf => Marshal.Copy(pixels, 0, buf, pixels.Length));
+                        frame.UnlockBits(bits);
+                        written.Add(Tuple.Create(0, time, pixels));
+                    }
+                }
+                WmvEncoding.End(state);
+                WmvEncoding.Dispose(state);
+
+                // The stand-in's layout (stubs/WindowsMediaLib/Writer.cs): inputs, then the samples.
+                using (var reader = new BinaryReader(File.OpenRead(file)))
+                {
+                    Assert.Equal("WMSI", Encoding.ASCII.GetString(reader.ReadBytes(4)));
+                    Assert.Equal(2, reader.ReadInt32());
+                    var subTypes = new List<Guid>();
+                    for (int input = 0; input < 2; input++)
+                    {
+                        reader.ReadBytes(16);
+                        subTypes.Add(new Guid(reader.ReadBytes(16)));
+                        reader.ReadBytes(16);
+                        reader.ReadBytes(reader.ReadInt32());
+                    }
+                    Assert.Equal(new[] { MediaSubType.RGB24, MediaSubType.PCM }, subTypes);
+                    foreach (var sample in written)
+                    {
+                        Assert.Equal(sample.Item1, reader.ReadInt32());
+                        Assert.Equal(sample.Item2, reader.ReadInt64());
+                        Assert.Equal((int)SampleFlag.None, reader.ReadInt32());
+                        Assert.Equal(sample.Item3, reader.ReadBytes(reader.ReadInt32()));
+                    }
+                    Assert.Equal(reader.BaseStream.Length, reader.BaseStream.Position);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
