@@ -107,7 +107,7 @@ namespace ICanAnimate2.Controllers.ClipsScreenCtrl
             {
                 // Renders the frame at the thumb position in low quality; every thumb change
                 // invalidates it.
-                appModel.MediaRendering.RenderController.RenderProjectFrame(buffer, project, timelineThumbPosition.Current, FrameQuality.Low, false);
+                appModel.MediaRendering.RenderController.RenderProjectFrame(buffer, project, timelineThumbPosition.Current, FrameQuality.Preview, false);
             });
             timelineThumbPosition.Listen(lifetime, imageProvider.Invalidate);
             view.frameView.Source = imageProvider;

@@ -88,7 +88,7 @@ namespace ICanAnimate2.Controllers.DocumentsScreen
                 var dialog = GetImportFileDialog();
                 if (dialog.ShowDialog() == true)
                 {
-                    appModel.ScreenState.ShowDialog(ModalDialog.ShowImport, dialog.FileName);
+                    appModel.ScreenState.ShowDialog(ModalDialog.Import, dialog.FileName);
                 }
             });
             view.openProjectButton.WhenClicked(lifetime, () =>
@@ -103,7 +103,7 @@ namespace ICanAnimate2.Controllers.DocumentsScreen
                     if (dialog.ShowDialog() == true)
                     {
                         var result = SelectedProject.SavePackage(dialog.FileName);
-                        appModel.ScreenState.ShowDialog(ModalDialog.SharingProgress, result);
+                        appModel.ScreenState.ShowDialog(ModalDialog.Share, result);
                     }
                 }
             });
@@ -115,7 +115,7 @@ namespace ICanAnimate2.Controllers.DocumentsScreen
                     // Export works on an opened project rather than a preview, so the project is
                     // opened first. The initial clip is not used here.
                     var project = appModel.Library.OpenProject(SelectedProject, out initialClip);
-                    appModel.ScreenState.ShowDialog(ModalDialog.ShowExport, project);
+                    appModel.ScreenState.ShowDialog(ModalDialog.Export, project);
                 }
             });
             view.renameButton.WhenClicked(lifetime, () =>
