@@ -7,6 +7,7 @@ using XamlTranslate;
 using ICanAnimate2.Model;
 using ICanAnimate2.Controllers.Dialogs;
 using System.Threading;
+using UserSettings = ICanAnimate2.View3.Dialogs.UserSettings;
 
 namespace ICanAnimate2.ViewControllers
 {
@@ -25,6 +26,9 @@ namespace ICanAnimate2.ViewControllers
             {
                 ModalDialog dialog = dialogValue.Item1;
                 object arg = dialogValue.Item2;
+                // The previous dialog's handlers and timers end with it.
+                dialogLifetimeSrc.Cancel();
+                dialogLifetimeSrc = CancellationTokenSource.CreateLinkedTokenSource(lifetime);
                 mainContent.modalHost.Content = GetContentForDialog(dialogLifetimeSrc.Token, dialog, arg, appModel, commands);
             });
         }
