@@ -130,6 +130,7 @@ namespace ICanAnimate2.Controllers
 
             ss.ViewState.CurUILanguage.LatestValue(lifetime, (value) => {
                 refreshNavText();
+                view.TranslateMenu();
             });
 
             ss.ScreenType.LatestValue(lifetime, (value) => {

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Media;
+using XamlTranslate;
 
 
 namespace ICanAnimate2.View3
@@ -23,6 +24,22 @@ namespace ICanAnimate2.View3
             overlay.Visibility = System.Windows.Visibility.Visible;
 
             navButton.Foreground = new SolidColorBrush(Colors.Black);
+        }
+
+        /// <summary>
+        /// Sets the texts of the nav button's menu and of the update button in the current language.
+        /// </summary>
+        public void TranslateMenu()
+        {
+            registerMenuItem.Header = TranslationManager.TranslateString("MenuRegister");
+            updatesMenuItem.Header = TranslationManager.TranslateString("MenuUpdates");
+            settingsMenuItem.Header = TranslationManager.TranslateString("MenuSettings");
+            manualMenuItem.Header = TranslationManager.TranslateString("MenuManual");
+            aboutMenuItem.Header = TranslationManager.TranslateString("MenuAbout");
+            projectMenuItem.Header = TranslationManager.TranslateString("MenuProject");
+            projectSettingsMenuItem.Header = TranslationManager.TranslateString("MenuProjectSettings");
+            exportMenuItem.Header = TranslationManager.TranslateString("MenuExport");
+            updateButton.Content = TranslationManager.TranslateString("UpdatesAvailable");
         }
 
         private void AddDictionary(string relativePath)
