@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using ICanAnimate2.Model;
 using GongSolutions.Wpf.DragDrop;
 using ICanAnimate2.ReactiveModel;
-using ICanAnimate2.View3.Screens;
 using ICanAnimate2.WpfHelpers;
 using ICanAnimate2.View3;
 using ICanAnimate2.View;
