@@ -9,7 +9,6 @@ using System.Threading;
 using MvvmLib;
 using ICanAnimate2.Model;
 using ICanAnimate2.ReactiveModelView;
-using ICanAnimate2.Model.DrawingUtils;
 
 namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
 {
@@ -218,9 +217,10 @@ namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
 			viewModel.RegisterOutput("Handles",
                 vertexSelectedItems.Select(x => VertexHandles(x, DrawingToScreen(project), frame)));
 
-            // Update selection bounds.
+            // Update selection bounds. The buffer signal is primed, since the buffer emits only on
+            // the next edit and a selection must show before one.
             var itemSelectionBounds = changeSelection
-                .CombineLatest(project.CommandBuffer.BufferChanged.Select(x => true), (items, invalidated) => items)
+                .CombineLatest(project.CommandBuffer.BufferChanged.Select(x => true).Prime(true), (items, invalidated) => items)
                 .Select(items => Rect.Transform(DrawingSpaceBounds(items.Where(x => track.Objects.Contains(x)), frame), DrawingToScreen(project)));
 
 			viewModel.RegisterOutput("SelectionVisibility",
@@ -282,12 +282,12 @@ namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
             var state = false;
             return Observable.Create<bool>(observer =>
                 {
-                    source.Subscribe(x =>
+                    // Unsubscribing stops the source, so the caret timer ends with the editor.
+                    return source.Subscribe(x =>
                     {
                         state = !state;
                         observer.OnNext(state);
                     });
-                    return () => {};
                 });
         }
 

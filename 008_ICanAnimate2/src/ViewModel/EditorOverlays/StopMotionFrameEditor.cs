@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using ICanAnimate2.Imaging;
 using ICanAnimate2.Model;
-using ICanAnimate2.Model.Commands.MaskShapeCommands;
 using ICanAnimate2.ReactiveModelView;
 using MvvmLib;
 using Transitionals;
@@ -98,7 +97,12 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 					var sel = latestSelection;
 					deselect();
 
-					commands.DeleteMaskShape(sel, frame, track, project);
+					// With nothing selected there is nothing to delete, and no undo step is
+					// recorded.
+					if (sel != null)
+					{
+						commands.DeleteMaskShape(sel, frame, track, project);
+					}
 					keyArgs.Handled = true;
 				}
 				else if (keyArgs.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control && latestSelection != null)
@@ -273,8 +277,9 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 
 				// Each axis scales by the ratio of the current to the previous offset from the
 				// anchor. For example, anchor (0,0), last (2,1) and current (3,1) give a scale of
-				// (1.5, 1).
-				var scale = new Vector(lastDelta.X == 0 ? 0 : curDelta.X / lastDelta.X, lastDelta.Y == 0 ? 0 : curDelta.Y / lastDelta.Y);
+				// (1.5, 1). A zero previous offset leaves that axis as it is, so the shape never
+				// collapses.
+				var scale = new Vector(lastDelta.X == 0 ? 1 : curDelta.X / lastDelta.X, lastDelta.Y == 0 ? 1 : curDelta.Y / lastDelta.Y);
 				Matrix matrix = new Matrix();
 			    matrix.ScaleAt(scale.X, scale.Y, anchor.X, anchor.Y);
                 commands.TransformMaskShape(oldShape.Shape, matrix, track, frame, project);

@@ -8,9 +8,6 @@ using System.Drawing;
 
 using ICanAnimate2.ReactiveModelView;
 using ICanAnimate2.Model;
-using IES = ICanAnimate2.ReactiveModel.IEnumerableExtensions;
-using ICA = ICanAnimate2.Model.ICAObservableExtensions;
-using ICADesignHelper = ICanAnimate2.View.DesignHelper;
 
 namespace ICanAnimate2.ViewModel.MainView
 {
@@ -112,7 +109,7 @@ namespace ICanAnimate2.ViewModel.MainView
                     // Finished is sent only while a pick was active.
                     pickImage.Dispose();
                     pickImage = null;
-                    messaging.StoredColorPickFinished.OnNext(Unit.Default);
+                    messaging.StoredColorPickFinished.OnNext(Unit.unit);
                 }
             });
             return vm;
