@@ -23,11 +23,9 @@ namespace ICanAnimate2.ViewModel.Pages
         {
             var row = track.ScrollUpTable.Where(x => x.id == clipId);
 
-            RelationalVM.RegisterOutput<string>(tempChildVm, "Text", row.Select("text"));
-            tempChildVm.RegisterInput<string>("Text").Subscribe(x => commands.SetScrollUpTitlesText(track, clipId, x));
-
-            RelationalVM.RegisterOutput<Color>(tempChildVm, "TextColor", row.Select("textColor"));
-            tempChildVm.RegisterInput<Color>("TextColor").Subscribe(x => commands.SetScrollUpTitlesTextColor(track, clipId, x));
+            TitlesProperties.RegisterText(tempChildVm, row,
+                x => commands.SetScrollUpTitlesText(track, clipId, x),
+                x => commands.SetScrollUpTitlesTextColor(track, clipId, x));
 
             TitlesProperties.RegisterNumber(tempChildVm, "LinesPerSecond", row, "linesPerSecond",
                 x => commands.SetScrollUpTitlesLinesPerSecond(track, clipId, x));
@@ -51,11 +49,9 @@ namespace ICanAnimate2.ViewModel.Pages
         {
             var row = track.CenteredTable.Where(x => x.id == clipId);
 
-            RelationalVM.RegisterOutput<string>(tempChildVm, "Text", row.Select("text"));
-            tempChildVm.RegisterInput<string>("Text").Subscribe(x => commands.SetCenteredTitlesText(track, clipId, x));
-
-            RelationalVM.RegisterOutput<Color>(tempChildVm, "TextColor", row.Select("textColor"));
-            tempChildVm.RegisterInput<Color>("TextColor").Subscribe(x => commands.SetCenteredTitlesTextColor(track, clipId, x));
+            TitlesProperties.RegisterText(tempChildVm, row,
+                x => commands.SetCenteredTitlesText(track, clipId, x),
+                x => commands.SetCenteredTitlesTextColor(track, clipId, x));
 
             TitlesProperties.RegisterDuration(tempChildVm, row,
                 x => commands.SetCenteredTitlesDuration(track, clipId, x));
@@ -79,11 +75,9 @@ namespace ICanAnimate2.ViewModel.Pages
         {
             var row = track.SubtitlesTable.Where(x => x.id == clipId);
 
-            RelationalVM.RegisterOutput<string>(tempChildVm, "Text", row.Select("text"));
-            tempChildVm.RegisterInput<string>("Text").Subscribe(x => commands.SetSubtitlesText(track, clipId, x));
-
-            RelationalVM.RegisterOutput<Color>(tempChildVm, "TextColor", row.Select("textColor"));
-            tempChildVm.RegisterInput<Color>("TextColor").Subscribe(x => commands.SetSubtitlesTextColor(track, clipId, x));
+            TitlesProperties.RegisterText(tempChildVm, row,
+                x => commands.SetSubtitlesText(track, clipId, x),
+                x => commands.SetSubtitlesTextColor(track, clipId, x));
 
             TitlesProperties.RegisterDuration(tempChildVm, row,
                 x => commands.SetSubtitlesDuration(track, clipId, x));
@@ -97,6 +91,18 @@ namespace ICanAnimate2.ViewModel.Pages
 
     static class TitlesProperties
     {
+        /// <summary>
+        /// The text and its colour, which every kind of titles clip has.
+        /// </summary>
+        public static void RegisterText(FRPViewModel vm, Relation row, Action<string> setText, Action<Color> setColor)
+        {
+            RelationalVM.RegisterOutput<string>(vm, "Text", row.Select("text"));
+            vm.RegisterInput<string>("Text").Subscribe(setText);
+
+            RelationalVM.RegisterOutput<Color>(vm, "TextColor", row.Select("textColor"));
+            vm.RegisterInput<Color>("TextColor").Subscribe(setColor);
+        }
+
         /// <summary>
         /// A number edited as text, as LineWidth is on the drawing page: text that doesn't parse
         /// sets nothing.
