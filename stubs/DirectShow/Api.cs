@@ -3,8 +3,10 @@
  * DirectShow, camera or video decoder can be had here). It offers the calls the capture (009),
  * encoding (010) and video reading (011) parts make: CoCreateInstance for the filter graph, the
  * capture graph builder, the system device enumerator, the sample grabber and the null renderer;
- * one stand-in camera (StandInCamera.cs) and one file source for uncompressed AVI files
- * (AviFileSource.cs). GUIDs are made from names and passed by value, Guid.Empty standing for NULL.
+ * one stand-in camera (StandInCamera.cs), one file source for uncompressed AVI files and the
+ * WindowsMediaLib stand-in's files (FileSource.cs), a push source base class (CSource) and the
+ * AVI multiplexer with its file writer (AviMux.cs). GUIDs are made from names and passed by
+ * value, Guid.Empty standing for NULL.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -58,7 +60,10 @@ namespace DirectShow
         public static readonly Guid MEDIATYPE_Audio = Named("MEDIATYPE_Audio");
         public static readonly Guid MEDIATYPE_Interleaved = Named("MEDIATYPE_Interleaved");
         public static readonly Guid MEDIASUBTYPE_RGB24 = Named("MEDIASUBTYPE_RGB24");
+        public static readonly Guid MEDIASUBTYPE_PCM = Named("MEDIASUBTYPE_PCM");
+        public static readonly Guid MEDIASUBTYPE_Avi = Named("MEDIASUBTYPE_Avi");
         public static readonly Guid FORMAT_VideoInfo = Named("FORMAT_VideoInfo");
+        public static readonly Guid FORMAT_WaveFormatEx = Named("FORMAT_WaveFormatEx");
 
         public static readonly Guid IID_IGraphBuilder = IidOf(typeof(IGraphBuilder));
         public static readonly Guid IID_ICaptureGraphBuilder2 = IidOf(typeof(ICaptureGraphBuilder2));

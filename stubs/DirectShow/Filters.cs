@@ -1,7 +1,8 @@
 /*
- * Part of the DirectShow stand-in: filters, pins, samples and the two helper filters (sample
- * grabber, null renderer). Every stream is 24-bit RGB video (bottom-up DIB rows); a pin hands
- * samples straight to the filter it is connected to, on the source's streaming thread.
+ * Part of the DirectShow stand-in: filters, pins, samples, the two helper filters (sample
+ * grabber, null renderer) and the base classes' push source (CSource). A stream is 24-bit RGB
+ * video (DIB rows) or PCM audio; a pin hands samples straight to the filter it is connected to,
+ * on the source's streaming thread.
  */
 using System;
 using System.Collections.Generic;
@@ -12,9 +13,25 @@ using static DirectShow.Api;
 namespace DirectShow
 {
     /// <summary>
+    /// The format of a stream, made from and into a media type.
+    /// </summary>
+    internal abstract class MediaFormat
+    {
+        public abstract unsafe void ToMediaType(_AMMediaType* mt);
+
+        /// <summary>
+        /// The format a media type describes, or null when the stand-in has none for it.
+        /// </summary>
+        public static unsafe MediaFormat FromMediaType(_AMMediaType* mt)
+        {
+            return mt->formattype == FORMAT_WaveFormatEx ? (MediaFormat)AudioFormat.FromMediaType(mt) : VideoFormat.FromMediaType(mt);
+        }
+    }
+
+    /// <summary>
     /// A 24-bit RGB video format; a positive height marks bottom-up rows.
     /// </summary>
-    internal sealed class VideoFormat
+    internal sealed class VideoFormat : MediaFormat
     {
         public readonly int Width, Height;
         public readonly long AvgTimePerFrame;
@@ -30,7 +47,7 @@ namespace DirectShow
 
         public int ImageSize { get { return Stride * Math.Abs(Height); } }
 
-        public unsafe void ToMediaType(_AMMediaType* mt)
+        public override unsafe void ToMediaType(_AMMediaType* mt)
         {
             *mt = new _AMMediaType();
             mt->majortype = MEDIATYPE_Video;
@@ -54,7 +71,7 @@ namespace DirectShow
         /// <summary>
         /// The format a media type describes, or null when it is no 24-bit RGB video.
         /// </summary>
-        public static unsafe VideoFormat FromMediaType(_AMMediaType* mt)
+        public static new unsafe VideoFormat FromMediaType(_AMMediaType* mt)
         {
             if (mt->formattype != FORMAT_VideoInfo || mt->pbFormat == null)
                 return null;
@@ -62,6 +79,39 @@ namespace DirectShow
             if (header->bmiHeader.biBitCount != 24 || header->bmiHeader.biCompression != 0)
                 return null;
             return new VideoFormat(header->bmiHeader.biWidth, header->bmiHeader.biHeight, header->AvgTimePerFrame);
+        }
+    }
+
+    /// <summary>
+    /// An uncompressed PCM audio format.
+    /// </summary>
+    internal sealed class AudioFormat : MediaFormat
+    {
+        public readonly tWAVEFORMATEX Wave;
+
+        public AudioFormat(tWAVEFORMATEX wave)
+        {
+            Wave = wave;
+        }
+
+        public override unsafe void ToMediaType(_AMMediaType* mt)
+        {
+            *mt = new _AMMediaType();
+            mt->majortype = MEDIATYPE_Audio;
+            mt->subtype = MEDIASUBTYPE_PCM;
+            mt->formattype = FORMAT_WaveFormatEx;
+            mt->bFixedSizeSamples = 1;
+            mt->lSampleSize = Wave.nBlockAlign;
+            mt->cbFormat = (uint)sizeof(tWAVEFORMATEX);
+            mt->pbFormat = (byte*)CoTaskMemAlloc(sizeof(tWAVEFORMATEX));
+            *(tWAVEFORMATEX*)mt->pbFormat = Wave;
+        }
+
+        public static new unsafe AudioFormat FromMediaType(_AMMediaType* mt)
+        {
+            if (mt->pbFormat == null || ((tWAVEFORMATEX*)mt->pbFormat)->wFormatTag != 1)
+                return null;
+            return new AudioFormat(*(tWAVEFORMATEX*)mt->pbFormat);
         }
     }
 
@@ -93,6 +143,19 @@ namespace DirectShow
         {
             return Length;
         }
+
+        public int GetSize()
+        {
+            return Size;
+        }
+
+        public int SetActualDataLength(int lLen)
+        {
+            if (lLen < 0 || lLen > Size)
+                return E_INVALIDARG;
+            Length = lLen;
+            return S_OK;
+        }
     }
 
     internal class Pin : ComObject, IPin.Impl
@@ -101,7 +164,7 @@ namespace DirectShow
         public readonly _PinDirection Direction;
         public readonly Guid Category, MajorType;
         public Pin Connected;
-        public VideoFormat Format;
+        public MediaFormat Format;
 
         public Pin(Filter owner, _PinDirection direction, Guid category, Guid majorType)
         {
@@ -150,12 +213,12 @@ namespace DirectShow
         /// <summary>
         /// Whether an input pin takes the format.
         /// </summary>
-        public virtual bool Accepts(Pin input, VideoFormat format) { return true; }
+        public virtual bool Accepts(Pin input, MediaFormat format) { return true; }
 
         /// <summary>
         /// The format an output pin offers.
         /// </summary>
-        public virtual VideoFormat OutputFormat(Pin output) { return null; }
+        public virtual MediaFormat OutputFormat(Pin output) { return null; }
 
         /// <summary>
         /// A sample arriving at an input pin; anything but S_OK stops the source.
@@ -203,9 +266,9 @@ namespace DirectShow
 
         protected Pin Output { get { return Pins[0]; } }
 
-        public override VideoFormat OutputFormat(Pin output) { return Format; }
+        public override MediaFormat OutputFormat(Pin output) { return Format; }
 
-        protected abstract VideoFormat Format { get; }
+        protected abstract MediaFormat Format { get; }
 
         /// <summary>
         /// The next sample, or null at the end of the stream or when stopping is set.
@@ -241,6 +304,56 @@ namespace DirectShow
                         Output.DeliverEndOfStream();
                     return;
                 }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The base classes' push source (a CSource with one CSourceStream): a filter with one output
+    /// pin of the media type it is made with, whose streaming thread asks FillBuffer for each
+    /// sample (of the media type's sample size) while the graph runs; anything but S_OK ends the
+    /// stream. The graph reaches it through QueryInterface, as a filter.
+    /// </summary>
+    public abstract unsafe class CSource
+    {
+        readonly SourceStream stream;
+
+        protected CSource(_AMMediaType* mediaType)
+        {
+            stream = new SourceStream(this, MediaFormat.FromMediaType(mediaType), (int)mediaType->lSampleSize);
+        }
+
+        public int QueryInterface(Guid riid, void** ppv)
+        {
+            return stream.QueryInterface(riid, ppv);
+        }
+
+        protected abstract int FillBuffer(IMediaSample* pSample);
+
+        sealed class SourceStream : SourceFilter
+        {
+            readonly CSource owner;
+            readonly MediaFormat format;
+            readonly MediaSample sample;
+
+            public SourceStream(CSource owner, MediaFormat format, int sampleSize)
+            {
+                this.owner = owner;
+                this.format = format;
+                sample = new MediaSample(sampleSize);
+                new Pin(this, _PinDirection.PINDIR_OUTPUT, Guid.Empty, format is AudioFormat ? MEDIATYPE_Audio : MEDIATYPE_Video);
+            }
+
+            protected override MediaFormat Format { get { return format; } }
+
+            protected override MediaSample NextSample(WaitHandle stopping)
+            {
+                if (stopping.WaitOne(0))
+                    return null;
+                IMediaSample* pointer = sample.Interface<IMediaSample>();
+                int hr = owner.FillBuffer(pointer);
+                pointer->Release();
+                return hr == S_OK ? sample : null;
             }
         }
     }
@@ -311,13 +424,13 @@ namespace DirectShow
             return S_OK;
         }
 
-        public override bool Accepts(Pin pin, VideoFormat format)
+        public override bool Accepts(Pin pin, MediaFormat format)
         {
             return (majorType == Guid.Empty || majorType == MEDIATYPE_Video)
                 && (subtype == Guid.Empty || subtype == MEDIASUBTYPE_RGB24);
         }
 
-        public override VideoFormat OutputFormat(Pin pin) { return input.Format; }
+        public override MediaFormat OutputFormat(Pin pin) { return input.Format; }
 
         public override void Run() { ended = false; }
 

@@ -1,7 +1,8 @@
 /*
  * Part of the DirectShow stand-in: the filter graph manager (adding filters, opening a file
  * source, run and stop, graph events, seeking through the source) and the capture graph builder
- * (finding an interface on a filter or its pins, connecting source -> filter -> renderer).
+ * (finding an interface on a filter or its pins, connecting source -> filter -> renderer, adding
+ * the AVI multiplexer and file writer for an output file).
  */
 using System;
 using System.Collections.Generic;
@@ -34,10 +35,10 @@ namespace DirectShow
         public int AddSourceFilter(string lpcwstrFileName, string lpcwstrFilterName, IBaseFilter** ppFilter)
         {
             *ppFilter = null;
-            AviFileSource source;
+            FileSource source;
             try
             {
-                source = new AviFileSource(lpcwstrFileName);
+                source = new FileSource(lpcwstrFileName);
             }
             catch (IOException)
             {
@@ -212,6 +213,23 @@ namespace DirectShow
                 if (from == null)
                     break;
             }
+            return S_OK;
+        }
+
+        /// <summary>
+        /// Adds the AVI multiplexer, which also writes the file (AviMux.cs), to the graph and hands
+        /// it out; there is no separate file writer to hand out as the sink.
+        /// </summary>
+        public int SetOutputFileName(Guid pType, string lpstrFile, IBaseFilter** ppf, void** ppSink)
+        {
+            *ppf = null;
+            if (pType != MEDIASUBTYPE_Avi)
+                return E_NOTIMPL;
+            IBaseFilter* mux = new AviMux(lpstrFile).Interface<IBaseFilter>();
+            graph.AddFilter(mux, "AVI Mux");
+            *ppf = mux;
+            if (ppSink != null)
+                *ppSink = null;
             return S_OK;
         }
     }

@@ -36,6 +36,17 @@ public struct tagBITMAPINFOHEADER
     public uint biClrImportant;
 }
 
+public struct tWAVEFORMATEX
+{
+    public ushort wFormatTag;
+    public ushort nChannels;
+    public uint nSamplesPerSec;
+    public uint nAvgBytesPerSec;
+    public ushort nBlockAlign;
+    public ushort wBitsPerSample;
+    public ushort cbSize;
+}
+
 public struct tagVIDEOINFOHEADER
 {
     public tagRECT rcSource;
@@ -88,12 +99,14 @@ public unsafe struct ICaptureGraphBuilder2
         int SetFiltergraph(IGraphBuilder* pfg);
         int FindInterface(Guid pCategory, Guid pType, IBaseFilter* pf, Guid riid, void** ppint);
         int RenderStream(Guid pCategory, Guid pType, IBaseFilter* pSource, IBaseFilter* pfCompressor, IBaseFilter* pfRenderer);
+        int SetOutputFileName(Guid pType, string lpstrFile, IBaseFilter** ppf, void** ppSink);
     }
     Impl This { get { return (Impl)ComObject.Of(self); } }
     public uint Release() { return ComObject.Of(self).Release(); }
     public int SetFiltergraph(IGraphBuilder* pfg) { return This.SetFiltergraph(pfg); }
     public int FindInterface(Guid pCategory, Guid pType, IBaseFilter* pf, Guid riid, void** ppint) { return This.FindInterface(pCategory, pType, pf, riid, ppint); }
     public int RenderStream(Guid pCategory, Guid pType, IBaseFilter* pSource, IBaseFilter* pfCompressor, IBaseFilter* pfRenderer) { return This.RenderStream(pCategory, pType, pSource, pfCompressor, pfRenderer); }
+    public int SetOutputFileName(Guid pType, string lpstrFile, IBaseFilter** ppf, void** ppSink) { return This.SetOutputFileName(pType, lpstrFile, ppf, ppSink); }
 }
 
 public unsafe struct IMediaControl
@@ -318,11 +331,15 @@ public unsafe struct IMediaSample
     {
         int GetPointer(byte** ppBuffer);
         int GetActualDataLength();
+        int GetSize();
+        int SetActualDataLength(int lLen);
     }
     Impl This { get { return (Impl)ComObject.Of(self); } }
     public uint Release() { return ComObject.Of(self).Release(); }
     public int GetPointer(byte** ppBuffer) { return This.GetPointer(ppBuffer); }
     public int GetActualDataLength() { return This.GetActualDataLength(); }
+    public int GetSize() { return This.GetSize(); }
+    public int SetActualDataLength(int lLen) { return This.SetActualDataLength(lLen); }
 }
 
 /// <summary>

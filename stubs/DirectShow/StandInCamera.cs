@@ -89,7 +89,7 @@ namespace DirectShow
             pin = new CameraPin(this);
         }
 
-        protected override VideoFormat Format { get { return pin.Current; } }
+        protected override MediaFormat Format { get { return pin.Current; } }
 
         protected override MediaSample NextSample(WaitHandle stopping)
         {

@@ -46,7 +46,7 @@ namespace ICanAnimate2.NewExporting
                     return;
                 }
                 var clip = clips[clipIndex];
-                ExportEncoding.Encode(cancellation, clipFile(clipIndex), width, height, fps, frameCounts[clipIndex],
+                ExportEncoding.Encode(cancellation, clipFile(clipIndex), videoFormat, width, height, fps, frameCounts[clipIndex],
                     (frame, index) => renderController.RenderClipFrame(frame, project, clip,
                         clip.GetFrameIndex(TimeSpan.FromSeconds((double)index / fps)), showWatermark),
                     AudioPlayback.GetClipAudioStream16(project, clip),

@@ -29,7 +29,7 @@ namespace ICanAnimate2.NewExporting
             bool showWatermark = !appModel.RegistrationConfig.IsRegistered();
             var renderController = appModel.MediaRendering.RenderController;
 
-            ExportEncoding.Encode(cancellation, outputFile, width, height, fps, frameCount,
+            ExportEncoding.Encode(cancellation, outputFile, videoFormat, width, height, fps, frameCount,
                 (frame, index) => renderController.RenderProjectFrame(frame, project,
                     TimeSpan.FromSeconds((double)index / fps), FrameQuality.Raw, showWatermark),
                 AudioPlayback.GetProjectAudioStream16(project),
