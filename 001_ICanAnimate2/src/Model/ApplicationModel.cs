@@ -33,8 +33,8 @@ namespace ICanAnimate2.Model {
       AutosaveController = new AutosaveController(ScreenState, Library);
       LiveFeedModel = new LiveFeedModel(ScreenState, logger, renderWindowHandle);
       CaptureModule = LiveFeedModel.CaptureModule;
-      // The registration dialog is queued before any project is opened, because LoadState runs
-      // later.
+      // The registration dialog is queued before any project is opened; a dialog LoadState opens
+      // replaces it, so LoadState shows it again when the trial has expired.
       if(!RegistrationConfig.IsRegistered()) {
         ScreenState.ShowDialog(ModalDialog.Registration, null);
       }
@@ -51,6 +51,9 @@ namespace ICanAnimate2.Model {
 
     public void LoadState(String fileToLoad) {
       ApplicationStateIO.LoadAppState(this, fileToLoad);
+      if(RegistrationConfig.CurrentRegistrationState.Current == RegistrationState.TrialExpired) {
+        ScreenState.ShowDialog(ModalDialog.Registration, null);
+      }
     }
 
     public void NewProject() {
