@@ -8,8 +8,8 @@ namespace ICanAnimate2.Rendering
     {
         /// <summary>
         /// Draws the camera image over the target, filling it as the stored frames do and flipped
-        /// by the feed's transform. With chroma key settings the key colour is cut out, so the
-        /// newest stored frame already in the target shows through.
+        /// by the feed's transform. With chroma key settings the key colour is cut out, so what the
+        /// target already holds (the newest stored frame, or black) shows through.
         /// </summary>
         private void RenderLive(IRenderTarget target, LiveFeedData liveFeed)
         {

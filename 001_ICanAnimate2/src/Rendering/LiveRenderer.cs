@@ -60,9 +60,18 @@ namespace ICanAnimate2.Rendering
                         first = false;
                     }
 
+                    // Pooled targets keep their last user's pixels; with no onion layers nothing
+                    // has drawn into them, so the layer starts black and hides the stale result.
+                    if (onionSkinLayers == 0)
+                    {
+                        layerRT.Begin();
+                        layerRT.Clear(System.Windows.Media.Colors.Black);
+                        layerRT.End();
+                    }
+
                     RenderLive(layerRT, liveFeed);
 
-                    // With no onion layers the feed is drawn fully opaque over the empty result;
+                    // With no onion layers the feed is drawn fully opaque, so it covers the result;
                     // otherwise the feed opacity applies.
                     Blit(layerRT, resultRT, onionSkinLayers == 0 ? 1.0f : (float)liveFeed.Opacity);
                     

@@ -7,9 +7,9 @@ namespace ICanAnimate2.View
     /// <summary>
     /// Attached behaviour for an image that colours can be picked from. Each value of StartPicking
     /// starts a pick: the element takes the mouse, every move runs UpdatePickLocation with the
-    /// pointer as a fraction (0..1) of the element's size, and a left click runs PickOk and ends
-    /// the pick. StartPicking is subscribed while the element is loaded, since its subscription
-    /// runs the view model's side effects.
+    /// pointer as a fraction (0 to just below 1) of the element's size, and a left click runs
+    /// PickOk and ends the pick. StartPicking is subscribed while the element is loaded, since its
+    /// subscription runs the view model's side effects.
     /// </summary>
     public static class ColorPicking
     {
@@ -95,9 +95,11 @@ namespace ICanAnimate2.View
         {
             if (element.ActualWidth <= 0 || element.ActualHeight <= 0) return;
             var position = e.GetPosition(element);
+            // Below 1, so the fraction times an image's size falls on one of its pixels.
+            const double maxFraction = 0.999999;
             var fraction = new Point(
-                Math.Max(0, Math.Min(1, position.X / element.ActualWidth)),
-                Math.Max(0, Math.Min(1, position.Y / element.ActualHeight)));
+                Math.Max(0, Math.Min(maxFraction, position.X / element.ActualWidth)),
+                Math.Max(0, Math.Min(maxFraction, position.Y / element.ActualHeight)));
             Execute(GetUpdatePickLocation(element), fraction);
         }
 

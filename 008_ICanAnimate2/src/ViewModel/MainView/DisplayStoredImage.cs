@@ -78,8 +78,7 @@ namespace ICanAnimate2.ViewModel.MainView
                     .Select(x => true));
 
             // pos is a fraction of the image size. For example, (0.5, 0.25) on 640x480 reads pixel
-            // (320, 120). A fraction of 1.0 lands one past the last pixel; GetPixel then throws
-            // and the catch drops that update.
+            // (320, 120).
             vm.RegisterCommand("UpdatePickLocation").Subscribe(arg => {
                 var pos = (System.Windows.Point)arg;
                 if (pickImage != null) 
