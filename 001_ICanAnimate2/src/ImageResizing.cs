@@ -28,9 +28,9 @@ namespace ICanAnimate2
                     size.Width = (int)((float)bounds.Height * aspectRatio);
                 }
             }
-            // Keeps the source pixel format. The caller owns the returned bitmap, and the input is
-            // not disposed.
-            Bitmap resized = new Bitmap(size.Width, size.Height, image.PixelFormat);
+            // 24bpp RGB whatever the source, as Graphics can't draw into a palette (indexed) format.
+            // The caller owns the returned bitmap, and the input is not disposed.
+            Bitmap resized = new Bitmap(size.Width, size.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             using (Graphics graphics = Graphics.FromImage(resized))
             {
                 graphics.DrawImage(image, 0, 0, size.Width, size.Height);
