@@ -2,13 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Linq;
 using ICanAnimate2.Model;
 
 namespace ICanAnimate2.Rendering
 {
     /// <summary>
     /// Keeps the timeline thumbnails of stop-motion frames, each drawn over checkers so that
-    /// keyed-out parts show, until the frame or its track is invalidated. Thumbnails are kept per
+    /// keyed-out parts show, until the frame or its track is invalidated. A thumbnail is found
+    /// again only for the same Frame at its index, so frames inserted, removed or moved without an
+    /// invalidation never show another frame's picture. Thumbnails are kept per
     /// size and dropped least recently used first once they take more than
     /// CacheSettings.AppBitmapPoolCapacity bytes.
     /// </summary>
@@ -20,6 +23,7 @@ namespace ICanAnimate2.Rendering
             public Clip Clip;
             public StopMotionTrack Track;
             public int Index;
+            public Frame Frame;
             public int Version;
             public int Width;
             public int Height;
@@ -27,8 +31,8 @@ namespace ICanAnimate2.Rendering
             public override bool Equals(object obj)
             {
                 var other = obj as ThumbKey;
-                return other != null && Track == other.Track && Index == other.Index && Version == other.Version &&
-                       Width == other.Width && Height == other.Height;
+                return other != null && Track == other.Track && Index == other.Index && Frame == other.Frame &&
+                       Version == other.Version && Width == other.Width && Height == other.Height;
             }
 
             public override int GetHashCode()
@@ -67,6 +71,7 @@ namespace ICanAnimate2.Rendering
                 Clip = clip,
                 Track = track,
                 Index = index,
+                Frame = track.Frames.ElementAtOrDefault(index),
                 Version = Math.Max(frameVersion, trackVersion),
                 Width = buffer.Width,
                 Height = buffer.Height
