@@ -12,7 +12,7 @@ namespace ICanAnimate2
     {
         /// <summary>
         /// Calls onFrame every interval until lifetime is cancelled; with immediateTick also once
-        /// at once.
+        /// as soon as the dispatcher runs again, after this call has returned.
         /// </summary>
         public static void Every(CancellationToken lifetime, TimeSpan interval, bool immediateTick, Action onFrame)
         {
@@ -20,15 +20,16 @@ namespace ICanAnimate2
             if (lifetime.IsCancellationRequested) return;
 
             var timer = new DispatcherTimer { Interval = interval };
-            timer.Tick += (s, e) =>
+            Action tick = () =>
             {
                 // A tick already queued when lifetime ends is dropped.
                 if (!lifetime.IsCancellationRequested) onFrame();
             };
+            timer.Tick += (s, e) => tick();
             lifetime.Register(timer.Stop);
             timer.Start();
 
-            if (immediateTick) onFrame();
+            if (immediateTick) timer.Dispatcher.BeginInvoke(DispatcherPriority.Normal, tick);
         }
 
         /// <summary>

@@ -21,7 +21,7 @@ namespace ICanAnimate2.Tests.Ui
         }
 
         [Fact]
-        public void EveryTicksAtOnceAndOnTheDispatcherUntilItsLifetimeIsCancelled()
+        public void EveryTicksOnTheDispatcherFromRightAfterTheCallUntilItsLifetimeIsCancelled()
         {
             var lifetime = new CancellationTokenSource();
             int ticks = 0;
@@ -30,7 +30,8 @@ namespace ICanAnimate2.Tests.Ui
             {
                 if (++ticks == 3) lifetime.Cancel();
             });
-            Assert.Equal(1, ticks);
+            // The immediate tick comes after the call, as PlaybackSession's callers expect.
+            Assert.Equal(0, ticks);
 
             PumpFor(TimeSpan.FromMilliseconds(300));
             Assert.Equal(3, ticks);
