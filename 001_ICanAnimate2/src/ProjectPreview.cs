@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using ICanAnimate2.Model;
 using Ionic.Zip;
 
@@ -27,7 +28,9 @@ namespace ICanAnimate2
 		/// </summary>
 		public ShareProgressFuture SavePackage(string fileName)
 		{
-			var zipFile = new ZipFile();
+			// Names outside IBM437 (imported files keep the user's name) are stored as UTF-8, and
+			// Zip64 is used for packages past 65,535 entries or 4 GB.
+			var zipFile = new ZipFile { AlternateEncoding = Encoding.UTF8, AlternateEncodingUsage = ZipOption.AsNecessary, UseZip64WhenSaving = Zip64Option.AsNecessary };
 			zipFile.AddDirectory(this.ProjectFolder);
 			return new ShareProgressFuture(zipFile, fileName);
 		}

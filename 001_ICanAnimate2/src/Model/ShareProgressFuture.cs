@@ -52,9 +52,8 @@ namespace ICanAnimate2.Model
             {
                 // Fraction of entries written, e.g. 3 of 4 saved gives 0.75.
                 double progress = (double)e.EntriesSaved / (double)e.EntriesTotal;
-                // Invoke blocks the saving thread until the UI thread applies the value, so
-                // updates arrive in order.
-                dispatcher.Invoke(new Action(() => { Progress =  progress; }));
+                // Queued at one priority, updates arrive in order, and before Completed.
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { Progress =  progress; }));
             }
         }
 

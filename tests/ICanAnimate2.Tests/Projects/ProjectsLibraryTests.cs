@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using ICanAnimate2.DocumentEnumeration;
 using ICanAnimate2.Model;
-using Ionic.Zip;
+using System.Windows.Threading;
 using Xunit;
 
 namespace ICanAnimate2.Tests.Projects
@@ -97,23 +97,34 @@ namespace ICanAnimate2.Tests.Projects
         [Fact]
         public void ImportUnpacksASharedPackageIntoANewProject()
         {
-            var source = Path.Combine(documents, "source");
-            Directory.CreateDirectory(source);
+            var source = Path.Combine(documents, "Source.icananimate2");
+            Directory.CreateDirectory(Path.Combine(source, "Imported Audio"));
             File.WriteAllText(Path.Combine(source, "preview.xml"),
                 "<ica2Preview formatVersion=\"1\"><dateCreated>0</dateCreated><totalDuration>0</totalDuration><totalFrames>3</totalFrames></ica2Preview>");
-            var package = Path.Combine(documents, "shared.ica2project");
-            using (var zip = new ZipFile())
-            {
-                zip.AddDirectory(source);
-                zip.Save(package);
-            }
+            File.WriteAllBytes(Path.Combine(source, "Imported Audio", "Песня.wav"), new byte[] { 1, 2, 3 });
+            var package = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ica2project");
             var library = NewLibrary();
+            try
+            {
+                var share = library.Previews.Single().SavePackage(package);
+                var frame = new DispatcherFrame();
+                var dispatcher = Dispatcher.CurrentDispatcher;
+                share.PropertyChanged += (s, e) => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = !share.Completed));
+                if (!share.Completed)
+                    Dispatcher.PushFrame(frame);
+                Directory.Delete(source, true);
 
-            library.ImportProject(package, "Shared.icananimate2");
+                library.ImportProject(package, "Shared.icananimate2");
+            }
+            finally
+            {
+                File.Delete(package);
+            }
 
             var preview = library.Previews.Single();
             Assert.Equal("Shared", preview.ProjectName);
             Assert.Equal(3, preview.TotalFrames);
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(preview.ProjectFolder, "Imported Audio", "Песня.wav")));
         }
     }
 }
