@@ -102,24 +102,17 @@ namespace ICanAnimate2.Tests.Projects
             File.WriteAllText(Path.Combine(source, "preview.xml"),
                 "<ica2Preview formatVersion=\"1\"><dateCreated>0</dateCreated><totalDuration>0</totalDuration><totalFrames>3</totalFrames></ica2Preview>");
             File.WriteAllBytes(Path.Combine(source, "Imported Audio", "Песня.wav"), new byte[] { 1, 2, 3 });
-            var package = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".ica2project");
+            var package = Path.Combine(documents, "shared.ica2project");
             var library = NewLibrary();
-            try
-            {
-                var share = library.Previews.Single().SavePackage(package);
-                var frame = new DispatcherFrame();
-                var dispatcher = Dispatcher.CurrentDispatcher;
-                share.PropertyChanged += (s, e) => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = !share.Completed));
-                if (!share.Completed)
-                    Dispatcher.PushFrame(frame);
-                Directory.Delete(source, true);
+            var share = library.Previews.Single().SavePackage(package);
+            var frame = new DispatcherFrame();
+            var dispatcher = Dispatcher.CurrentDispatcher;
+            share.PropertyChanged += (s, e) => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = !share.Completed));
+            if (!share.Completed)
+                Dispatcher.PushFrame(frame);
+            Directory.Delete(source, true);
 
-                library.ImportProject(package, "Shared.icananimate2");
-            }
-            finally
-            {
-                File.Delete(package);
-            }
+            library.ImportProject(package, "Shared.icananimate2");
 
             var preview = library.Previews.Single();
             Assert.Equal("Shared", preview.ProjectName);
