@@ -257,13 +257,13 @@ namespace ICanAnimate2.DocumentEnumeration
 			if (!name.EndsWith(".icananimate2"))
 				name = name + ".icananimate2";
 
-			// The used check runs before the validity check, so an existing name reports Used even
-			// when its characters are invalid.
-			if (NameExists(libraryFolder, name))
-				return FolderNameStatus.Used;
-
+			// The validity check runs first, so a name with characters invalid in paths reports
+			// Invalid before the used check builds a path from it.
 			if (!NameIsValid(name))
 				return FolderNameStatus.Invalid;
+
+			if (NameExists(libraryFolder, name))
+				return FolderNameStatus.Used;
 
 			return FolderNameStatus.ValidAndUnused;
 		}

@@ -23,9 +23,8 @@ namespace ICanAnimate2.Logging
 			foreach(var tup in entries)
 			{
 				sb.AppendLine(String.Format("<item level=\"{0}\">", tup.Item1));
-				// Messages are written without escaping, so text holding "<" or "&" produces
-				// output that is not well-formed XML.
-				sb.AppendLine(tup.Item2);
+				// Messages are escaped, so text holding "<" or "&" keeps the XML well-formed.
+				sb.AppendLine(System.Security.SecurityElement.Escape(tup.Item2));
 				sb.AppendLine("</item>");
 			}
 			sb.AppendLine("</log>");

@@ -33,8 +33,13 @@ namespace ICanAnimate2.Model
                                                                                                                                      FileMode.Open,
                                                                                                                                      FileAccess.Read))
                                                                                                                           {
+                                                                                                                              // The bitmap reads its stream for as long as it lives, so it gets a copy in
+                                                                                                                              // memory rather than the file, which closes here.
+                                                                                                                              var memoryStream = new MemoryStream();
+                                                                                                                              stream.CopyTo(memoryStream);
+                                                                                                                              memoryStream.Position = 0;
                                                                                                                               var ret = (System.Drawing.Bitmap)
-                                                                                                                                        System.Drawing.Image.FromStream(stream);
+                                                                                                                                        System.Drawing.Image.FromStream(memoryStream);
                                                                                                                               return Tuple.Create<Option<System.Drawing.Bitmap>, IDisposable>(
                                                                                                                                   new Some<Bitmap>(ret), new DelegateDisposable(() => ret.Dispose()));
                                                                                                                           }

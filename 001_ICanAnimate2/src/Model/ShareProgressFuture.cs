@@ -33,10 +33,11 @@ namespace ICanAnimate2.Model
         }
 
         /// <summary>
-        /// Runs after Save returns or throws.
+        /// Runs after Save returns or throws; Error holds what Save threw.
         /// </summary>
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            Error = e.Error;
             Completed = true;
         }
 
@@ -73,6 +74,11 @@ namespace ICanAnimate2.Model
                 }
             }
         }
+
+        /// <summary>
+        /// Null when the package was saved.
+        /// </summary>
+        public Exception Error { get; private set; }
 
         public double Progress
         {

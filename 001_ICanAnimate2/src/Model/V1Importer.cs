@@ -172,6 +172,7 @@ namespace ICanAnimate2.Model
             // usable while it exists.
             var memoryStream = new MemoryStream((int)captureStream.Length);
             CopyStream(captureStream, memoryStream);
+            memoryStream.Position = 0;
 
             var bitmap = new System.Drawing.Bitmap(memoryStream);
 

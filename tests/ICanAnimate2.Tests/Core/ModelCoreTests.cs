@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Xml.Linq;
+using ICanAnimate2.Logging;
 using ICanAnimate2.Model;
 using Xunit;
 
@@ -73,6 +75,17 @@ namespace ICanAnimate2.Tests.Core
             cache.Get(3);
 
             Assert.Equal(new[] { 1, 2, 3, 4 }, fills);
+        }
+
+        [Fact]
+        public void MemoryLoggerKeepsMarkupInAMessageAsText()
+        {
+            var logger = new MemoryLogger();
+            logger.LogError("frame <3> & \"clip\"");
+
+            var item = XDocument.Parse(logger.AsXml()).Root.Element("item");
+
+            Assert.Equal("frame <3> & \"clip\"", item.Value.Trim());
         }
     }
 }

@@ -73,6 +73,7 @@ namespace ICanAnimate2.Tests.Projects
             Assert.Equal(FolderNameStatus.Used, library.IsDocumentNameValidAndUnused("Run"));
             library.Rename(walk, "Run");
             Assert.Equal(FolderNameStatus.Invalid, library.IsDocumentNameValidAndUnused("a/b"));
+            Assert.Equal(FolderNameStatus.Invalid, library.IsDocumentNameValidAndUnused("a\0b"));
             library.Rename(walk, "a/b");
             Assert.Equal(new[] { "Run", "Walk" }, library.Previews.Select(x => x.ProjectName).OrderBy(x => x));
 
@@ -94,6 +95,27 @@ namespace ICanAnimate2.Tests.Projects
             Assert.False(Directory.Exists(walk.ProjectFolder));
         }
 
+        static void WaitUntilCompleted(ShareProgressFuture share)
+        {
+            var frame = new DispatcherFrame();
+            var dispatcher = Dispatcher.CurrentDispatcher;
+            share.PropertyChanged += (s, e) => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = !share.Completed));
+            if (!share.Completed)
+                Dispatcher.PushFrame(frame);
+        }
+
+        [Fact]
+        public void ShareReportsAPackageThatCouldNotBeSaved()
+        {
+            var library = NewLibrary();
+            var walk = library.MakeNewProject("Walk").Result;
+            var share = walk.SavePackage(Path.Combine(documents, "no such folder", "Walk.ica2project"));
+
+            WaitUntilCompleted(share);
+
+            Assert.NotNull(share.Error);
+        }
+
         [Fact]
         public void ImportUnpacksASharedPackageIntoANewProject()
         {
@@ -104,12 +126,7 @@ namespace ICanAnimate2.Tests.Projects
             File.WriteAllBytes(Path.Combine(source, "Imported Audio", "Песня.wav"), new byte[] { 1, 2, 3 });
             var package = Path.Combine(documents, "shared.ica2project");
             var library = NewLibrary();
-            var share = library.Previews.Single().SavePackage(package);
-            var frame = new DispatcherFrame();
-            var dispatcher = Dispatcher.CurrentDispatcher;
-            share.PropertyChanged += (s, e) => dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => frame.Continue = !share.Completed));
-            if (!share.Completed)
-                Dispatcher.PushFrame(frame);
+            WaitUntilCompleted(library.Previews.Single().SavePackage(package));
             Directory.Delete(source, true);
 
             library.ImportProject(package, "Shared.icananimate2");

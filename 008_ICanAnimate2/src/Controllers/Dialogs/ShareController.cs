@@ -27,9 +27,11 @@ namespace ICanAnimate2.Controllers.Dialogs
                 args =>
                 {
                     // Both the property name and the value are checked, so Completed changing back
-                    // to false does not switch the view.
+                    // to false does not switch the view. A failed save shows its error instead.
                     if (args.PropertyName == "Completed" && progress.Completed)
                     {
+                        if (progress.Error != null)
+                            view.completeText.Text = XamlTranslate.TranslationManager.TranslateString("ShareFail") + "\n" + progress.Error.Message;
                         view.progressText.Visibility = Visibility.Hidden;
                         view.completeText.Visibility = Visibility.Visible;
                         view.closeButton.Visibility = Visibility.Visible;
