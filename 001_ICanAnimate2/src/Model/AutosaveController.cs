@@ -143,9 +143,10 @@ namespace ICanAnimate2.Model
                 SaveOpenProject();
                 afterSave();
             }
-            catch
+            catch (Exception ex)
             {
                 consecutiveAutosaveFails.Current = 1; // faster than doing the +1 and allows this to be flagged while dropping things
+                lastSaveError.Current = ex.Message;
 
                 autosaveModeAndContinuation.Current = Tuple.Create<AutosaveMode, Func<Unit>>(
                     AutosaveMode.Retry, () =>

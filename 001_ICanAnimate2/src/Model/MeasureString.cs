@@ -81,11 +81,15 @@ namespace ICanAnimate2.Model
                 // ". ." minus ".." leaves one space's advance, and that is added once per trailing
                 // space.
                 float trailingPair = pathTwoDashesPlusTwoSpaces.GetBounds().Width - pathOneDashPlusOneSpace.GetBounds().Width;
+                pathOneDashPlusOneSpace.Dispose();
+                pathTwoDashesPlusTwoSpaces.Dispose();
                 trailingDashWidth = numTrailing * trailingPair;
             }
 
             // Uses Right, not Width, so any left offset is included in the measured width.
-            return graphicsPath.GetBounds().Right + trailingDashWidth;
+            double width = graphicsPath.GetBounds().Right + trailingDashWidth;
+            graphicsPath.Dispose();
+            return width;
         }
     }
 }

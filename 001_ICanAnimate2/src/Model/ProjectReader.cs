@@ -298,8 +298,8 @@ namespace ICanAnimate2.Model
 					foreach (var pointElement in objElement.Element("points").Elements("point")) {
 						points.Add(DecodePoint(pointElement.Attribute("coordinates").Value));
 					}
-					// A polygon with no points leaves obj null. It then reaches the shared code
-					// below, and obj.StartFrame throws a NullReferenceException.
+					// A polygon with no points has nothing to draw and is skipped, as unknown kinds
+					// are.
 					if (points.Count > 0) {
 						var poly = new PathObject();
 						// Polygons are rebuilt as open paths: the first point is the start and
@@ -310,6 +310,9 @@ namespace ICanAnimate2.Model
 							poly.Segments.Add(new LinePathSegment() { EndPoint = points[i]});
 						}
 						obj = poly;
+					}
+					else {
+						continue;
 					}
 				}
 				else if (objElement.Name == "path") {
