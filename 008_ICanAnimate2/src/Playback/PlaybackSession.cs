@@ -31,7 +31,8 @@ namespace ICanAnimate2.Playback
             this.ticksPerFrame = ticksPerFrame;
 
             lastTimerTicks = 0;
-            lastRenderTicks = 0;
+            // One frame before the start, so the first tick renders frame 0.
+            lastRenderTicks = -ticksPerFrame;
 
             stopwatch.Start();
             SimpleTimers.Every(lifetime, TimerInterval, immediateTick: true,

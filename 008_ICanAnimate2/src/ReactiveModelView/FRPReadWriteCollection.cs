@@ -60,16 +60,20 @@ namespace ICanAnimate2.ReactiveModelView
                     }
 
                     items.InsertRange(index, newItems);
-                    OnCollectionChanged(args);
+                    OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, args.NewItems, index));
                 }
                 else if (args.Action == NotifyCollectionChangedAction.Remove)
                 {
                     // Items are found by equality, not by the event's index. One Remove event is
                     // raised per item, with the index it had at that moment. Removing A and B from
-                    // [A, B, C] raises A at 0, then B at 0.
+                    // [A, B, C] raises A at 0, then B at 0. An item not in the list is skipped.
                     foreach (var oldItem in args.OldItems)
                     {
                         int oldIndex = items.IndexOf(oldItem);
+                        if (oldIndex < 0)
+                        {
+                            continue;
+                        }
                         items.RemoveAt(oldIndex);
                         OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, oldItem, oldIndex));
                     }

@@ -258,6 +258,8 @@ namespace ICanAnimate2.ReactiveModelView
         {
             var command = new FRPCommand(canExecute);
             commands.Add(propertyName, command);
+            // Disposing the view model ends the command's canExecute subscription.
+            disposables.Add(command);
             return command.OnExecute;
         }
 
@@ -357,7 +359,7 @@ namespace ICanAnimate2.ReactiveModelView
     /// Command that publishes each Execute parameter on OnExecute. Without a canExecute stream it
     /// is always enabled. With one, it stays enabled until the stream produces its first value.
     /// </summary>
-    public class FRPCommand : ICommand
+    public class FRPCommand : ICommand, IDisposable
     {
         public IObservable<object> OnExecute
         {
@@ -375,7 +377,7 @@ namespace ICanAnimate2.ReactiveModelView
 
         public FRPCommand(IObservable<bool> canExecute)
         {
-            canExecute.Subscribe(x =>
+            canExecuteSubscription = canExecute.Subscribe(x =>
             {
                 latestCanExecute = x;
                 if (CanExecuteChanged != null)
@@ -384,6 +386,17 @@ namespace ICanAnimate2.ReactiveModelView
                     CanExecuteChanged(this, null);
                 }
             });
+        }
+
+        private IDisposable canExecuteSubscription;
+
+        public void Dispose()
+        {
+            if (canExecuteSubscription != null)
+            {
+                canExecuteSubscription.Dispose();
+                canExecuteSubscription = null;
+            }
         }
 
         private bool latestCanExecute = true;

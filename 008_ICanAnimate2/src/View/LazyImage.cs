@@ -109,6 +109,7 @@ namespace ICanAnimate2.View
         {
             // The old image disappears at once; the new one arrives on the next rendering tick.
             image = null;
+            InvalidateVisual();
             if (oldValue != null)
             {
                 oldValue.Invalidated -= Source_Invalidated;

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using MvvmLib.Behaviours;
 
 namespace ICanAnimate2.View
@@ -37,16 +38,33 @@ namespace ICanAnimate2.View
             if (fe == null)
                 return;
 
-            // Handlers are attached on every change to any bool value, including false.
+            // True attaches the handlers and false detaches them; the callback runs only when the
+            // value changes, so they are attached at most once.
             if (!(e.NewValue is bool))
                 return;
 
-            fe.MouseDown += (s, args) => fe.CaptureMouse();
-            fe.MouseUp += (s, args) =>
+            if ((bool)e.NewValue)
             {
-                fe.ReleaseMouseCapture();
-                fe.Focus();
-            };
+                fe.MouseDown += CaptureOnMouseDown;
+                fe.MouseUp += ReleaseOnMouseUp;
+            }
+            else
+            {
+                fe.MouseDown -= CaptureOnMouseDown;
+                fe.MouseUp -= ReleaseOnMouseUp;
+            }
+        }
+
+        static void CaptureOnMouseDown(object sender, MouseButtonEventArgs args)
+        {
+            ((FrameworkElement)sender).CaptureMouse();
+        }
+
+        static void ReleaseOnMouseUp(object sender, MouseButtonEventArgs args)
+        {
+            var fe = (FrameworkElement)sender;
+            fe.ReleaseMouseCapture();
+            fe.Focus();
         }
     }
 }

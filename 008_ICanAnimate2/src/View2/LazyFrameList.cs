@@ -275,6 +275,11 @@ namespace ICanAnimate2.View2
 			bmpCache.StartFrame();
 			int height = (int)this.ActualHeight;
 			int bmpWidth = (int)FrameWidth;
+			// A collapsed row has no height, and a bitmap cannot be zero-sized.
+			if (height == 0)
+			{
+				return;
+			}
 			// The scratch GDI bitmap is reused and rebuilt only when the frame size changes. The
 			// old one is disposed to release its memory.
 			if (frameBmp == null || frameBmp.Width != bmpWidth || frameBmp.Height != height)

@@ -68,8 +68,14 @@ namespace ICanAnimate2.View2
             // Change events raised synchronously inside the setter are dropped by the Where above,
             // so Set does not notify its own handlers.
             suspendNotification = true;
-            this.propertyInfo.SetValue(target, value, null);
-            suspendNotification = false;
+            try
+            {
+                this.propertyInfo.SetValue(target, value, null);
+            }
+            finally
+            {
+                suspendNotification = false;
+            }
         }
     }
 }

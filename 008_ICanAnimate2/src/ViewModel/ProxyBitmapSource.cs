@@ -82,14 +82,14 @@ namespace ICanAnimate2.ViewModel
 
 				var bits = instance.LockBits(new DrawingInt32Rect(0, 0, instance.Width, instance.Height), ImageLockMode.ReadOnly, instance.PixelFormat);
 				
-				// Copies only the requested rows, each to the same row offset in pixels. The
-				// caller's stride is used for source and destination alike; 133 pixels wide gives
-				// 532 bytes per row.
+				// Copies only the requested rectangle, its first row to the caller's offset and each
+				// next row one caller's stride further; a row is the rectangle's width times four
+				// bytes, 133 pixels giving 532.
 				for (int i = sourceRect.Y; i < (sourceRect.Y + sourceRect.Height); i++)
 				{
-					var srcPtr = IntPtr.Add(bits.Scan0, (i * stride));
-					var destPtr = (i * stride);
-					var stuff = stride;
+					var srcPtr = IntPtr.Add(bits.Scan0, (i * bits.Stride) + (sourceRect.X * 4));
+					var destPtr = ((i - sourceRect.Y) * stride) + offset;
+					var stuff = sourceRect.Width * 4;
 
 					Marshal.Copy(srcPtr, (byte[])pixels, destPtr, stuff);
 				}

@@ -38,6 +38,20 @@ namespace ICanAnimate2.Tests.Ui
         }
 
         [Fact]
+        public void PlaybackSessionRendersTheFirstFrameOnItsFirstTick()
+        {
+            var lifetime = new CancellationTokenSource();
+            var renders = 0;
+
+            new ICanAnimate2.Playback.PlaybackSession(lifetime.Token, TimeSpan.FromSeconds(10).Ticks, TimeSpan.FromSeconds(5).Ticks,
+                onFrameRender: offset => renders++, onEnd: () => { });
+            PumpFor(TimeSpan.FromMilliseconds(100));
+            lifetime.Cancel();
+
+            Assert.Equal(1, renders);
+        }
+
+        [Fact]
         public void ListenAttachesTheHandlerUntilItsLifetimeIsCancelled()
         {
             var collection = new ObservableCollection<int>();

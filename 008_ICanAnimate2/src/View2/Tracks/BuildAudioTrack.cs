@@ -479,9 +479,10 @@
 			{
 				// Requires the source to report a duration; Value throws otherwise.
 				TimeSpan clipDuration = audioClip.Source.GetDuration().Value;
-				// Length is held between MinClipLength and the full source duration.
+				// Length is held between MinClipLength and what the source has left after the
+				// clip's source start.
 				TimeSpan desiredLength = Max(audioClip.SourceLength.Current + delta, AudioSettings.MinClipLength);
-				desiredLength = Min(desiredLength, clipDuration);
+				desiredLength = Min(desiredLength, clipDuration - audioClip.SourceStart.Current);
 
 				// Same tagging as the start trim, with its own kind so start and end steps are
 				// told apart.

@@ -352,23 +352,24 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 
 			//Polygon
 
-			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStatePolygon).Subscribe(point =>
-			{
-				// The first click creates the polygon with one point through the command buffer.
-				// Later clicks append points in the drawing state.
-				Point drawingPoint = Point.Multiply(point, ScreenToDrawing(project, frameSize));
-				var newShape = new PolygonMaskShape();
-				newShape.Points.Add(drawingPoint);
-				commands.AddMaskShape(frame, newShape, track, project);
-				currentState.OnNext(new MaskStateDrawingPolygon(newShape));
-			}));
-
 			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStateDrawingPolygon).Subscribe(point =>
 			{
 				Point drawingPoint = Point.Multiply(point, ScreenToDrawing(project, frameSize));
 				var poly = (latestState as MaskStateDrawingPolygon).Shape;
 				commands.AddPolygonMaskPoint(poly, drawingPoint, track, frame, project);
 				currentState.OnNext(new MaskStateDrawingPolygon(poly));
+			}));
+
+			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStatePolygon).Subscribe(point =>
+			{
+				// The first click creates the polygon with one point through the command buffer.
+				// Later clicks append points in the drawing state, whose handler comes first so it
+				// does not see the click that created the polygon.
+				Point drawingPoint = Point.Multiply(point, ScreenToDrawing(project, frameSize));
+				var newShape = new PolygonMaskShape();
+				newShape.Points.Add(drawingPoint);
+				commands.AddMaskShape(frame, newShape, track, project);
+				currentState.OnNext(new MaskStateDrawingPolygon(newShape));
 			}));
 
 

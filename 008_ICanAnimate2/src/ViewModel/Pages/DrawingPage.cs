@@ -150,7 +150,7 @@ namespace ICanAnimate2.ViewModel.Pages
             tempChildVM.RegisterCommand("ChooseImage").Subscribe(x =>
             {
                 Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
-                dlg.Filter = TranslationManager.TranslateString("CaptureImageFiles") + "|*.bmp;*.jpg;*.jpeg;*.png;*.tff;*.tiff";
+                dlg.Filter = TranslationManager.TranslateString("CaptureImageFiles") + "|*.bmp;*.jpg;*.jpeg;*.png;*.tif;*.tiff";
                 dlg.FilterIndex = 1;
 
                 if (dlg.ShowDialog() == true)
@@ -220,9 +220,9 @@ namespace ICanAnimate2.ViewModel.Pages
             if (!objects.Any(x => x is TextObject))
                 return Observable.Repeat((FontFamily)null, 1);
 
-            // The family comes from the first text object only. A name not found in AllFonts makes
-            // First throw InvalidOperationException.
-            return objects.OfType<TextObject>().First().FontFamily.Select(familyName => PageFonts.AllFonts.First(x => x.Source == familyName));
+            // The family comes from the first text object only. A name not found in AllFonts, e.g.
+            // a font not installed here, gives null.
+            return objects.OfType<TextObject>().First().FontFamily.Select(familyName => PageFonts.AllFonts.FirstOrDefault(x => x.Source == familyName));
         }
     }
 
