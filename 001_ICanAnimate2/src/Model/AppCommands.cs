@@ -390,13 +390,11 @@ namespace ICanAnimate2.Model
 
         public void DrawingSetHasLine(Project project, DrawingTrack track, IEnumerable<DrawingObject> objects, bool hasLine)
         {
-            // The undo puts back the first object's value on every object, so objects that had
-            // different values before all take that one value.
             if (objects.Any())
             {
-                var old = objects.First().HasLine.Current;
+                var old = objects.ToDictionary(x => x, x => x.HasLine.Current);
                 ModifyDrawingObjects(project, objects, obj => obj.HasLine.Current = hasLine,
-                    obj => obj.HasLine.Current = old, track);
+                    obj => obj.HasLine.Current = old[obj], track);
             }
         }
 
@@ -404,9 +402,9 @@ namespace ICanAnimate2.Model
         {
             if (objects.Any())
             {
-                var old = objects.First().FillType.Current;
+                var old = objects.ToDictionary(x => x, x => x.FillType.Current);
                 ModifyDrawingObjects(project, objects, obj => obj.FillType.Current = fillType,
-                    obj => obj.FillType.Current = old, track);
+                    obj => obj.FillType.Current = old[obj], track);
             }
         }
 
@@ -414,9 +412,9 @@ namespace ICanAnimate2.Model
         {
             if (objects.Any())
             {
-                var old = objects.First().FillColor.Current;
+                var old = objects.ToDictionary(x => x, x => x.FillColor.Current);
                 ModifyDrawingObjects(project, objects, obj => obj.FillColor.Current = fillColor,
-                    obj => obj.FillColor.Current = old, track);
+                    obj => obj.FillColor.Current = old[obj], track);
             }
         }
 
@@ -424,9 +422,9 @@ namespace ICanAnimate2.Model
         {
             if (objects.Any())
             {
-                var old = objects.First().LineColor.Current;
+                var old = objects.ToDictionary(x => x, x => x.LineColor.Current);
                 ModifyDrawingObjects(project, objects, obj => obj.LineColor.Current = lineColor,
-                    obj => obj.LineColor.Current = old, track);
+                    obj => obj.LineColor.Current = old[obj], track);
             }
         }
 
@@ -434,9 +432,9 @@ namespace ICanAnimate2.Model
         {
             if (objects.Any())
             {
-                var old = objects.First().LineWidth.Current;
+                var old = objects.ToDictionary(x => x, x => x.LineWidth.Current);
                 ModifyDrawingObjects(project, objects, obj => obj.LineWidth.Current = lineWidth,
-                    obj => obj.LineWidth.Current = old, track);
+                    obj => obj.LineWidth.Current = old[obj], track);
             }
         }
 
@@ -445,9 +443,9 @@ namespace ICanAnimate2.Model
             if (objects.Any())
             {
                 var imageResource = project.ImportDrawingImage(imagePath);
-                var old = objects.First().ImageResource.Current;
+                var old = objects.ToDictionary(x => x, x => x.ImageResource.Current);
                 ModifyDrawingObjects(project, objects, obj => obj.ImageResource.Current = imageResource,
-                    obj => obj.ImageResource.Current = old, track);
+                    obj => obj.ImageResource.Current = old[obj], track);
             }
         }
 
@@ -455,9 +453,9 @@ namespace ICanAnimate2.Model
         {
             if (objects.Any())
             {
-                var old = objects.First().FontFamily.Current;
+                var old = objects.ToDictionary(x => x, x => x.FontFamily.Current);
                 ModifyDrawingObjects(project, objects, obj => ((TextObject)obj).FontFamily.Current = fontFamily,
-                    obj => ((TextObject)obj).FontFamily.Current = old, track);
+                    obj => ((TextObject)obj).FontFamily.Current = old[(TextObject)obj], track);
             }
         }
 
@@ -933,6 +931,7 @@ namespace ICanAnimate2.Model
                     var newDrawingObject = obj.Copy();
                     newDrawingObject.StartFrame = gapFrame + 1;
                     DrawingMakeKeyFrameGap(newDrawingObject, gapFrame);
+                    newDrawingObject.FrameSpan = obj.StartFrame + obj.FrameSpan - gapFrame;
                     track.Objects.Add(newDrawingObject);
                     obj.FrameSpan = gapFrame - obj.StartFrame;
                 }
@@ -1041,7 +1040,7 @@ namespace ICanAnimate2.Model
                     else if (track.Key is DrawingTrack)
                     {
                         ReverseFramesInTrack(
-                            track.Select(x => x.Object).OfType<DrawingFrame>(),
+                            track.Select(x => x.Object).OfType<DrawingFrame>().OrderBy(x => x.Index),
                             (DrawingTrack) track.Key);
                     }
                 }
@@ -1059,7 +1058,7 @@ namespace ICanAnimate2.Model
             {
                 // If the frame is the last one of the object, or the track ends here, the original
                 // keeps its pose at frame - 1 as a keyframe and ends before the frame.
-                if (obj.StartFrame + obj.FrameSpan == frame || frame == track.Length.Current - 1)
+                if (obj.StartFrame + obj.FrameSpan == frame + 1 || frame == track.Length.Current - 1)
                 {
                     //intersects end
                     var newObj = obj.Copy();
@@ -1072,7 +1071,7 @@ namespace ICanAnimate2.Model
                     // so the shortened object looks the same as before.
                     obj.KeyFrames[frame - 1] = obj.GetKeyFrame(frame - 1);
                     obj.KeyFrames.Where(x => x.Key >= frame).ToList().ForEach(x => obj.KeyFrames.Remove(x.Key));
-                    obj.FrameSpan = frame - obj.StartFrame - 1;
+                    obj.FrameSpan = frame - obj.StartFrame;
                 } 
                 else if (obj.StartFrame == frame)
                 {
@@ -1103,12 +1102,13 @@ namespace ICanAnimate2.Model
                     var beforeFrame = obj.Copy();
                     beforeFrame.KeyFrames[frame-1] = beforeFrame.GetKeyFrame(frame - 1);
                     beforeFrame.KeyFrames.Where(x => x.Key >= frame).ToList().ForEach(x => beforeFrame.KeyFrames.Remove(x.Key));
-                    beforeFrame.FrameSpan = frame - obj.StartFrame - 1;
+                    beforeFrame.FrameSpan = frame - obj.StartFrame;
                     track.Objects.Add(beforeFrame);
 
                     obj.KeyFrames[frame + 1] = obj.GetKeyFrame(frame + 1);
                     obj.KeyFrames.Where(x => x.Key <= frame).ToList().ForEach(x => obj.KeyFrames.Remove(x.Key));
                     obj.StartFrame = frame + 1;
+                    obj.FrameSpan = obj.FrameSpan - beforeFrame.FrameSpan - 1;
                 }
             }
         }
@@ -1125,7 +1125,7 @@ namespace ICanAnimate2.Model
             }
 
             // indices is reversed while objs is not, so the objects of the i-th selected frame
-            // move to the i-th index counted from the other end. This assumes frames comes in
+            // move to the i-th index counted from the other end. The caller gives frames in
             // timeline order.
             var indices = frames.Select(x => x.Index).Reverse().ToList();
             // Objects are gathered for all frames before any StartFrame changes; reassigning one

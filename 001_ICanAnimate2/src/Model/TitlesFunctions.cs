@@ -34,7 +34,7 @@ namespace ICanAnimate2.Model
 				double fontEmSize = renderSize.Height / record.linesPerScreen;
 				StringFormat stringFormat = StringFormat.GenericTypographic;
 				stringFormat.Alignment = StringAlignment.Center;
-				Font font = new Font(System.Drawing.FontFamily.GenericSansSerif, (float)fontEmSize);
+				Font font = new Font(System.Drawing.FontFamily.GenericSansSerif, (float)fontEmSize, GraphicsUnit.Pixel);
 				// Width is capped at the render width, so long text wraps and adds lines to the
 				// height.
 				SizeF textSize = g.MeasureString(record.text, font, renderSize.Width, stringFormat);

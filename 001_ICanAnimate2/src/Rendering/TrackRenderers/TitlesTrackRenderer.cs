@@ -184,11 +184,11 @@ namespace ICanAnimate2.Rendering.TrackRenderers
         Font font = null;
         if (hasStyle != null)
         {
-          font = new Font(family, (float)fontHeight, hasStyle.Value);
+          font = new Font(family, (float)fontHeight, hasStyle.Value, GraphicsUnit.Pixel);
         }
         else
         {
-          font = new Font(FontFamily.GenericSansSerif, (float)fontHeight);
+          font = new Font(FontFamily.GenericSansSerif, (float)fontHeight, GraphicsUnit.Pixel);
         }
 
         var format = StringFormat.GenericTypographic;
