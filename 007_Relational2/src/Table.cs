@@ -115,11 +115,8 @@ namespace Relational2
             foreach(var val in asTuple.Values)
             {
                 // Each column takes the value's runtime type, so a value declared as object but
-                // holding 5 gives an Int32 column. A null value adds no column.
-                if (val.Value != null)
-                {
-                    desc.AddColumn(val.Key, val.Value.GetType());
-                }
+                // holding 5 gives an Int32 column. A null value gives an object column.
+                desc.AddColumn(val.Key, val.Value != null ? val.Value.GetType() : typeof(object));
             }
             Table result = new Table(desc);
             result.Insert(tuple);
@@ -149,8 +146,8 @@ namespace Relational2
                 }
 
                 // IsAssignableFrom admits derived types, so an object column takes any value while
-                // an Int32 column rejects a long.
-                if (!(columns[val.Key].Type.IsAssignableFrom(val.Value.GetType())))
+                // an Int32 column rejects a long. A null fits any column but a value-type one.
+                if (val.Value == null ? columns[val.Key].Type.IsValueType : !(columns[val.Key].Type.IsAssignableFrom(val.Value.GetType())))
                 {
                     return false;
                 }
@@ -166,8 +163,9 @@ namespace Relational2
         public void Insert(object tuple)
         {
             RTuple asTuple = tuple is RTuple ? (RTuple)tuple : new RTuple(tuple);
-            // A row that fails the check is dropped without an exception or a notification.
-            if (CanInsert(asTuple.Values))
+            // A row that fails the check, or equals one already stored, is dropped without an
+            // exception or a notification.
+            if (CanInsert(asTuple.Values) && !tuples.Contains(asTuple))
             {
                 tuples.Add(asTuple);
                 NotifyListeners(RelationChange.AddedChange(asTuple));

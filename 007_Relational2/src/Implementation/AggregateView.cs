@@ -1,7 +1,8 @@
 /*
  * Folds every tuple of a source relation into one value and exposes it as a single one-column
  * tuple. The value is computed in the constructor and recomputed from the full source on each
- * source change. Subscribers then get the new tuple as added and the previous one as removed.
+ * source change and each read of Tuples. Subscribers then get the new tuple as added and the
+ * previous one as removed.
  */
 using System;
 using System.Collections.Generic;
@@ -54,6 +55,7 @@ namespace Relational2.Implementation
         {
             get 
             {
+                Recalculate();
                 yield return value;
             }
         }

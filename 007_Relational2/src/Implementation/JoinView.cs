@@ -117,7 +117,7 @@ namespace Relational2.Implementation
                 {
                     // With no common columns every pair joins, giving a cross product; otherwise
                     // all shared values must be equal.
-                    if (!noCommonColumns && !commonColumns.All(x => leftItem.Get(x).Equals(rightItem.Get(x))))
+                    if (!noCommonColumns && !commonColumns.All(x => object.Equals(leftItem.Get(x), rightItem.Get(x))))
                     {
                         continue;
                     }

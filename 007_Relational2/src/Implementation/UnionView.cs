@@ -1,6 +1,6 @@
 /*
  * Merges two relations. Reads return the distinct rows of both, and one subscription forwards
- * every change from either side unchanged.
+ * each side's changes to rows the other side does not hold.
  */
 using System;
 using System.Linq;
@@ -20,8 +20,11 @@ namespace Relational2.Implementation
 
 		public IDisposable Subscribe(RelationChangeListener listener)
 		{
-			var leftDispose = left.Subscribe(change => listener.OnChange(change));
-			var rightDispose = right.Subscribe(change => listener.OnChange(change));
+			// A row the other side holds stays in the union, so its addition or removal on one side
+			// is not forwarded; the left side's first change comes before the right's rows are sent.
+			IDisposable rightDispose = null;
+			var leftDispose = left.Subscribe(change => listener.OnChange(rightDispose == null ? change : new RelationChange(change.ItemsAdded.Except(right.Tuples), change.ItemsRemoved.Except(right.Tuples))));
+			rightDispose = right.Subscribe(change => listener.OnChange(new RelationChange(change.ItemsAdded.Except(left.Tuples), change.ItemsRemoved.Except(left.Tuples))));
 
 			// Disposing the returned handle ends both subscriptions, left first.
 			return new AnonymousDisposable(() =>

@@ -34,6 +34,7 @@ namespace ICanAnimate2.Tests.Relational2
             var table = Clips();
             var log = Record(table);
             table.Insert(new { id = 3, length = 30 });
+            table.Insert(new { id = 3, length = 30 });
             table.Update(x => x.id == 1, new { length = 11 });
             table.Delete(x => x.id == 2);
             table.Insert(new { id = 4 });
@@ -103,6 +104,47 @@ namespace ICanAnimate2.Tests.Relational2
             Assert.Equal("+{ total=65 } -{ total=30 }", first.Last());
             Assert.Equal("+{ total=65 } -{ total=30 }", second.Last());
             Assert.Equal(new[] { "+{ total=30 } -" }, second.Take(1));
+        }
+
+        [Fact]
+        public void AggregateReadWithoutSubscribersFollowsTheSource()
+        {
+            var table = Clips();
+            var total = table.Aggregate("total", 0, (acc, x) => acc + (int)((dynamic)x).length);
+            table.Insert(new { id = 3, length = 35 });
+            Assert.Equal(65, total.FirstCell());
+        }
+
+        [Fact]
+        public void UnionSendsOnlyChangesToRowsTheOtherSideLacks()
+        {
+            var left = Clips();
+            var right = Clips();
+            right.Delete(x => x.id == 1);
+            var log = Record(left.Union(right));
+            left.Delete(x => x.id == 2);
+            right.Insert(new { id = 1, length = 10 });
+            right.Insert(new { id = 3, length = 30 });
+            Assert.Equal(new[] {
+                "+{ id=1, length=10 };{ id=2, length=20 } -",
+                "+ -",
+                "+ -",
+                "+ -",
+                "+{ id=3, length=30 } -" }, log);
+        }
+
+        [Fact]
+        public void RowsWithNullValuesAreStoredJoinedAndMadeConstant()
+        {
+            var names = new Table(new TableDesc().AddColumn<int>("id").AddColumn<string>("name"));
+            names.Insert(new { id = 1, name = (string)null });
+            Assert.Equal("{ id=1, name= }", Show(names.Tuples));
+
+            var tags = new Table(new TableDesc().AddColumn<string>("name").AddColumn<int>("tag"));
+            tags.Insert(new { name = "a", tag = 7 });
+            Assert.Empty(names.Join(tags).Tuples);
+
+            Assert.Equal("{ id=2, name= }", Show(Table.Constant(new { id = 2, name = (string)null }).Tuples));
         }
 
         [Fact]
