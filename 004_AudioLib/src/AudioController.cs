@@ -79,7 +79,9 @@ namespace AudioLib
             RecordingFile rf = new RecordingFile(filename, devices, deviceIndex);
             rf.LengthChanged += listener;
             // Starting again on the same path takes over that key, so StopRecording and
-            // GetFileDuration reach the newest recorder.
+            // GetFileDuration reach the newest recorder; the entry it replaces is disposed.
+            if (files.ContainsKey(filename))
+                files[filename].Dispose();
             files[filename] = rf;
         }
 

@@ -52,8 +52,7 @@ namespace AudioLib
 
         /// <summary>
         /// Stays null until the first buffer arrives, because the wave format is only known from
-        /// the listener callback; Dispose treats a non-null writer as the sign that cleanup is
-        /// needed.
+        /// the listener callback; Dispose closes it only when it was opened.
         /// </summary>
         WaveFileWriter writer;
         string filename;
@@ -75,14 +74,17 @@ namespace AudioLib
 
         public override void Dispose()
         {
-            if (writer != null)
+            if (listener != null)
             {
                 // Callbacks are stopped before the writer closes, so WaveDataAvailable cannot
                 // reach the writer after it is gone.
                 this.listener.Dispose();
-                writer.Close();
-                writer.Dispose();
-                // Clearing the writer makes a repeated Dispose do nothing.
+                if (writer != null)
+                {
+                    writer.Close();
+                    writer.Dispose();
+                }
+                // Clearing the listener makes a repeated Dispose do nothing.
                 writer = null;
                 listener = null;
             }
@@ -189,6 +191,12 @@ namespace AudioLib
             // Example: 2.5 s gives 4000 entries; fractions are truncated.
             int summarySize = (int)(SummaryPixelsPerSecond * durationSpan.TotalSeconds);
             this.summary = new byte[summarySize];
+        }
+
+        public override void Dispose()
+        {
+            audioMix.Dispose();
+            base.Dispose();
         }
 
         public override Option<TimeSpan> GetDuration()

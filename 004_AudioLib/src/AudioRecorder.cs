@@ -51,6 +51,8 @@ namespace AudioLib
             catch
             {
             }
+            // Closes an open recording, so its wave file is completed and released.
+            StopRecording();
             waveInStream = null;
         }
 
@@ -86,6 +88,9 @@ namespace AudioLib
         {
             //this method is hella hacked together
             const int bytesPerSample = 2;
+            // Before any recording there is nothing cached, and the level is silence.
+            if (cachedCopy == null)
+                return 0;
             // Example: 0.5 s at 88200 bytes per second is byte 44100; an odd result would be
             // rounded down to stay on a sample boundary.
             long startByte = (long)(position.TotalSeconds * waveInStream.WaveFormat.AverageBytesPerSecond);

@@ -139,11 +139,18 @@ namespace ICanAnimate2.Tests.AudioLib
         class FedDevices : Devices
         {
             public Action<WaveFormat, WaveInEventArgs> Listener;
+            public int Listening;
 
             public override IDisposable StartListening(int deviceIndex, Action<WaveFormat, WaveInEventArgs> listener)
             {
                 Listener = listener;
-                return new DelegateDisposable(() => Listener = null);
+                Listening++;
+                return new DelegateDisposable(() =>
+                {
+                    Listening--;
+                    if (Listener == listener)
+                        Listener = null;
+                });
             }
         }
 
@@ -186,7 +193,30 @@ namespace ICanAnimate2.Tests.AudioLib
         }
 
         [Fact]
-        public void AudioRecorderWritesOnlyBetweenStartAndStopAndKeepsItsPeaks()
+        public void RecordingFileDisposedBeforeItsFirstBufferStopsListening()
+        {
+            var devices = new FedDevices();
+            new RecordingFile(Path.Combine(dir, "empty.wav"), devices, 0).Dispose();
+            Assert.Equal(0, devices.Listening);
+        }
+
+        [Fact]
+        public void StartingAgainOnTheSamePathEndsTheFirstRecording()
+        {
+            var devices = new FedDevices();
+            var controller = new AudioController();
+            typeof(AudioController).GetField("devices", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(controller, devices);
+            string path = Path.Combine(dir, "again.wav");
+
+            controller.StartRecording(0, path, null);
+            devices.Listener(new WaveFormat(44100, 1), new WaveInEventArgs(Constant16(8820, 1000), 8820));
+            controller.StartRecording(0, path, null);
+            Assert.Equal(1, devices.Listening);
+        }
+
+        [Fact]
+        public void AudioRecorderWritesOnlyBetweenStartAndStopKeepsItsPeaksAndClosesOnDispose()
         {
             // The recorder opens and starts its own WaveIn, which needs a device and a window: here
             // both are built without their constructors and the capture handler is fed directly.
@@ -199,6 +229,7 @@ namespace ICanAnimate2.Tests.AudioLib
             Action<short> feed = value => onData(null, new WaveInEventArgs(Constant16(8820, value), 8820));
             string path = Path.Combine(dir, "recorder.wav");
 
+            Assert.Equal(0, recorder.GetMaxSample(TimeSpan.Zero, TimeSpan.FromSeconds(0.01)));
             feed(1000);
             recorder.StartRecording(path);
             feed(16384);
@@ -211,6 +242,12 @@ namespace ICanAnimate2.Tests.AudioLib
             Assert.Equal(TimeSpan.FromSeconds(0.2), AudioFileInspector.GetDuration(path).Value);
             Assert.Equal(0.5, recorder.GetMaxSample(TimeSpan.FromSeconds(0.05), TimeSpan.FromSeconds(0.01)));
             Assert.Equal(0.25, recorder.GetMaxSample(TimeSpan.FromSeconds(0.15), TimeSpan.FromSeconds(0.01)));
+
+            string disposed = Path.Combine(dir, "disposed.wav");
+            recorder.StartRecording(disposed);
+            feed(16384);
+            recorder.Dispose();
+            Assert.Equal(TimeSpan.FromSeconds(0.1), AudioFileInspector.GetDuration(disposed).Value);
         }
     }
 }
