@@ -37,7 +37,13 @@ namespace D3D9Renderer
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             if (disposing)
+            {
+                // Unsubscribing first stops a later reset from rebuilding textures on a disposed
+                // texture.
+                device.DeviceReset -= CreateDeviceResources;
+                device.DeviceLost -= ReleaseDeviceResources;
                 ReleaseDeviceResources(null, null);
+            }
             else
                 ReleaseDeviceResources(null, null);
         }

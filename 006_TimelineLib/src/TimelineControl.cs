@@ -19,6 +19,7 @@ namespace TimelineLib
     public class TimelineControl : Control
     {
         const double DefaultPixelsPerSecond = 500;
+        const double DefaultFramesPerSecond = 12;
         /// <summary>
         /// Within this many pixels of either edge of the centre viewport, each drag-over event
         /// scrolls by DragScrollAmount.
@@ -63,7 +64,7 @@ namespace TimelineLib
             "FramesPerSecond",
             typeof(double),
             typeof(TimelineControl),
-            new FrameworkPropertyMetadata(DefaultPixelsPerSecond, new PropertyChangedCallback(FramesPerSecondChanged))
+            new FrameworkPropertyMetadata(DefaultFramesPerSecond, new PropertyChangedCallback(FramesPerSecondChanged))
         );
         /// <summary>
         /// The metadata default is a single collection shared by every instance; the constructor

@@ -78,8 +78,8 @@ public class Direct3DRenderTarget : IRenderTarget, IDisposable
         // identity, so depth passes through unchanged.
         var result = Matrix4.Identity;
         result.M00 = (float)matrix.M11;
-        result.M10 = (float)matrix.M21;
-        result.M01 = (float)matrix.M12;
+        result.M10 = (float)matrix.M12;
+        result.M01 = (float)matrix.M21;
         result.M11 = (float)matrix.M22;
         result.M03 = (float)matrix.OffsetX;
         result.M13 = (float)matrix.OffsetY;
@@ -236,7 +236,7 @@ public class Direct3DRenderTarget : IRenderTarget, IDisposable
         var worldMatrix = Matrix4.Translation((float)rect.X, (float)rect.Y, 0f)
               * Matrix4.Scale((float)rect.Width, (float)rect.Height, 1f);
 
-        FillGeometry(quadVB, worldMatrix * FromWpfMatrix(this.Transform), 2, brush);
+        FillGeometry(quadVB, FromWpfMatrix(this.Transform) * worldMatrix, 2, brush);
     }
 
     private Vertex PointToVertex(Point point, Vector mins, Vector maxs)

@@ -15,7 +15,7 @@ namespace VideoEncoding
             base.WndProc(ref m);
             // WParam and LParam are cut to 32 bits, so on a 64-bit process any higher bits are
             // dropped.
-            callback((uint)m.Msg, (uint)m.WParam.ToInt32(), m.LParam.ToInt32());
+            callback((uint)m.Msg, (uint)m.WParam.ToInt64(), (int)m.LParam.ToInt64());
         }
 
         public InvisibleWindow(WndProcDelegate callback) 
