@@ -34,7 +34,7 @@ namespace ICanAnimate2.ViewModel
 		public static string ShowImportImageDialog()
 		{
 			var dialog = new OpenFileDialog();
-			dialog.Filter = "Image files" + "|" + "*.bmp;*.jpg;*.jpeg;*.png;*.tff;*.tiff";
+			dialog.Filter = "Image files" + "|" + "*.bmp;*.jpg;*.jpeg;*.png;*.tif;*.tiff";
 			dialog.FilterIndex = 1;
 
 			if (dialog.ShowDialog() == true)

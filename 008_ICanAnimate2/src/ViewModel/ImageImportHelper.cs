@@ -14,7 +14,7 @@ namespace ICanAnimate2.ViewModel
 		public static DrawingObject ImportImage(Project project)
 		{
 			var dialog = new OpenFileDialog();
-			dialog.Filter = TranslationManager.TranslateString("CaptureImageFiles") + "|" + "*.bmp;*.jpg;*.jpeg;*.png;*.tff;*.tiff";
+			dialog.Filter = TranslationManager.TranslateString("CaptureImageFiles") + "|" + "*.bmp;*.jpg;*.jpeg;*.png;*.tif;*.tiff";
 			dialog.FilterIndex = 1;
 
 			if (dialog.ShowDialog() == true)

@@ -34,11 +34,13 @@ namespace ICanAnimate2.Controllers.DocumentsScreen
             var docItemLifetimes = new CancellationTokenSource();
 
             // Cancelling the old token source first ends the item controllers of the previous
-            // list. Each rebuild then hands a fresh token to its new controllers.
+            // list, which are dropped, so rename finds only the current ones. Each rebuild then
+            // hands a fresh token to its new controllers.
             Action refreshPreviews = () =>
             {
                 docItemLifetimes.Cancel();
                 docItemLifetimes = new CancellationTokenSource();
+                documentControllers.Clear();
 
                 // The list is rebuilt from scratch on every change, so the current selection is
                 // not carried over.

@@ -233,7 +233,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
         {
             WpfEventObserver.ButtonClick(lifetime, view.undoButton, () => { project.CommandBuffer.Undo(); });
             WpfEventObserver.ButtonClick(lifetime, view.redoButton, () => { project.CommandBuffer.Redo(); });
-            project.CommandBuffer.BufferChanged.Subscribe(_ => UpdateUndoRedo(view, project.CommandBuffer));
+            project.CommandBuffer.BufferChanged.Subscribe(_ => UpdateUndoRedo(view, project.CommandBuffer), lifetime);
             // Sets the buttons' state right away instead of waiting for the first buffer change.
             UpdateUndoRedo(view, project.CommandBuffer);
         }

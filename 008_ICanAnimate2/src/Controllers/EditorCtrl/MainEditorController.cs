@@ -71,6 +71,12 @@ namespace ICanAnimate2.Controllers.EditorCtrl
                     view.editorContainer.Content = null;
                 }
             });
+            // The last ones end with the controller.
+            lifetime.Register(() =>
+            {
+                if (lastContent != null) lastContent.Dispose();
+                if (lastEditor != null) lastEditor.Dispose();
+            });
             
             // Visibility is worked out again every time the thumb moves.
             clip.ThumbPosition.LatestValue(lifetime, value =>
@@ -125,6 +131,10 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             if (activeTrack is StopMotionTrack)
             {
                 StopMotionTrack track = (StopMotionTrack)activeTrack;
+                if (!viewState.SelectedTimelineItems.Any(x => x.Object is Frame))
+                {
+                    return null;
+                }
 
                 // Uses the lowest position in the track among the selected frames. IndexOf gives
                 // -1 for a frame not in this track, which makes min negative.
@@ -147,6 +157,11 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             }
             else if (activeTrack is DrawingTrack)
             {
+               if (!viewState.SelectedTimelineItems.Any(x => x.Object is DrawingFrame))
+               {
+                   return null;
+               }
+
                // Drawing frames use their stored Index rather than their position in a list, so no
                // bounds check is made.
                int min = viewState.SelectedTimelineItems

@@ -41,6 +41,8 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             // transition.
             EditorTab lastTabSelection = appModel.ScreenState.TabController.TabState.Current.SelectedTab;
             var pageLifetime = new CancellationTokenSource();
+            // The last page ends with the sidebar.
+            lifetime.Register(() => pageLifetime.Cancel());
             appModel.ScreenState.TabController.TabState.LatestValue(lifetime, state =>
               {
                   // The old page's token is cancelled before the new page is built, so its
@@ -110,7 +112,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
         {
             if (activeTrack is DrawingTrack)
             {
-                if (!viewState.SelectedTimelineItems.Any()) return null;
+                if (!viewState.SelectedTimelineItems.Any(x => x.Object is DrawingFrame)) return null;
 
                 int min = viewState.SelectedTimelineItems
                     .Select(x => x.Object)
@@ -128,7 +130,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             }
             if (activeTrack is StopMotionTrack)
             {
-                if (!viewState.SelectedTimelineItems.Any()) return null;
+                if (!viewState.SelectedTimelineItems.Any(x => x.Object is Frame)) return null;
 
                 StopMotionTrack track = (StopMotionTrack)activeTrack;
 

@@ -150,7 +150,7 @@ namespace ICanAnimate2.ViewModel.Pages
             tempChildVM.RegisterCommand("ChooseImage").Subscribe(x =>
             {
                 Microsoft.Win32.OpenFileDialog dlg = new Microsoft.Win32.OpenFileDialog();
-                dlg.Filter = TranslationManager.TranslateString("CaptureImageFiles") + "|*.bmp;*.jpg;*.jpeg;*.png;*.tff;*.tiff";
+                dlg.Filter = TranslationManager.TranslateString("CaptureImageFiles") + "|*.bmp;*.jpg;*.jpeg;*.png;*.tif;*.tiff";
                 dlg.FilterIndex = 1;
 
                 if (dlg.ShowDialog() == true)

@@ -17,7 +17,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.DragDrop
         private double pps;
 
         public readonly TitlesClipType type;
-        private readonly TimeSpan duration;
+        public readonly TimeSpan duration;
 
         public TimeSpan StartTime { get; private set; }
 
@@ -76,7 +76,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.DragDrop
     /// </summary>
     public class DraggedVideoItem
     {
-        private readonly VideoTrack track;
+        public readonly VideoTrack track;
         public readonly int clipId;
         public readonly double MouseDragXOffset;
         private double pps;

@@ -248,7 +248,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Sidebar
 
             // The filter string has the form "label|patterns". FilterIndex is 1-based, so 1
             // selects this only entry.
-            fileBrowser.Filter = TranslationManager.TranslateString("CaptureImageFiles") + "|*.bmp;*.jpg;*.jpeg;*.png;*.tff;*.tiff";
+            fileBrowser.Filter = TranslationManager.TranslateString("CaptureImageFiles") + "|*.bmp;*.jpg;*.jpeg;*.png;*.tif;*.tiff";
             fileBrowser.FilterIndex = 1;
             fileBrowser.Multiselect = true;
 

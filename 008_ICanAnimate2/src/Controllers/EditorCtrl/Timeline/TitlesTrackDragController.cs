@@ -65,7 +65,9 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
             var startTime = TimeSpan.FromSeconds((dropInfo.Position.X - move.MouseDragXOffset) / pps.Current);
             startTime = track.GetFirstFreeSpace(startTime);
 
-            var duration = TitlesFunctions.DurationOf(move.clipId, track, project);
+            // The clip left the track when the drag started, so its duration is the one taken
+            // then.
+            var duration = move.duration;
 
             project.CommandBuffer.AppendBlock();
 

@@ -28,9 +28,8 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
             dragInfo.Data = new DraggedVideoItem(clipId, dragInfo.ItemDragStartPosition.X, track);
             dragInfo.Effects = DragDropEffects.Move;
 
-            // The clip leaves the track as soon as the drag starts, and Drop inserts it again. The
-            // DraggedVideoItem is built above, while the clip is still in the track.
-            track.Clips.Delete(x => ((dynamic)x).id == clipId);
+            // The clip stays in the track until Drop moves it, so a drag that lands on no track
+            // leaves it where it was.
         }
 
         public void Drop(GongSolutions.Wpf.DragDrop.DropInfo dropInfo)
@@ -40,6 +39,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
             // the pointer. For example, (500 px − 100 px) / 50 pps gives 8 s.
             var startTime = TimeSpan.FromSeconds((dropInfo.Position.X - data.MouseDragXOffset) / pps.Current);
 
+            data.track.Clips.Delete(x => ((dynamic)x).id == data.clipId);
             track.Clips.Insert(new
             {
                 id = data.clipId,
