@@ -12,8 +12,9 @@
  *            sample's length, then that many bytes.
  *
  * BeginWriting writes the header, EndWriting closes the file. The inputs are the profile's
- * streams in the order they were added; each starts with its stream's media type, and
- * GetInputProps hands out the input's own properties, so SetMediaType on them changes the input.
+ * streams in the order they were added; each starts with its stream's media type. As with the
+ * real writer, GetInputProps hands out a copy of an input's properties, and a media type set on
+ * it reaches the input only when SetInputProps stores it back.
  */
 using System;
 using System.Collections.Generic;
@@ -49,7 +50,9 @@ namespace WindowsMediaLib
 
         public void GetInputProps(int dwInputNum, out IWMInputMediaProps ppInput)
         {
-            ppInput = inputs[dwInputNum];
+            var input = new InputProps();
+            input.CopyFrom(inputs[dwInputNum]);
+            ppInput = input;
         }
 
         public void SetInputProps(int dwInputNum, IWMInputMediaProps pInput)

@@ -105,7 +105,7 @@ namespace ICanAnimate2.Capture
 
 			return Observable.Create<T>((observer) =>
 			{
-				stream.Subscribe((item) =>
+				var subscription = stream.Subscribe((item) =>
 				{
 					DateTime t = DateTime.UtcNow;
 					if (!lastTimeStamp.HasValue ||
@@ -120,9 +120,9 @@ namespace ICanAnimate2.Capture
 						item.Dispose();
 					}
 				});
-				// The inner subscription is never released, so the source keeps feeding this
-				// operator after unsubscription.
-				return () => { };
+				// Unsubscribing releases the inner subscription, so the source stops feeding this
+				// operator.
+				return () => subscription.Dispose();
 			});
 		}
 
@@ -133,20 +133,20 @@ namespace ICanAnimate2.Capture
 		{
 			return Observable.Create<T>((observer) =>
 			{
-				stream.Subscribe((item) => {
+				var subscription = stream.Subscribe((item) => {
 					if (predicate(item))
 						observer.OnNext(item);
 					else
 						item.Dispose();
 				});
-				return () => { };
+				return () => subscription.Dispose();
 			});
 		}
 
 		/// <summary>
 		/// Stretches the source image to a certain aspect. That means, that the
-		/// result is the same as the source but cropped or extended to have a
-		/// certain aspect.
+		/// result is the source scaled up along one side to have a certain aspect,
+		/// so a picture whose pixels are not square shows at its picture aspect.
 		/// </summary>
 		public static System.Drawing.Bitmap StretchToAspect(this System.Drawing.Bitmap source, double targetAspect)
 		{
@@ -248,8 +248,10 @@ namespace ICanAnimate2.Capture
 			var range = propertyRanges[property];
 			var capture = videoCapture.GetPropertyState(property);
 
-			// Switching auto on or off also resets the value to the device default.
+			// Switching auto on or off also resets the value to the device default, so the cached
+			// value no longer holds.
 			videoCapture.SetPropertyState(property, new PropertyState(range.Default, isAuto));
+			cachedPropertyValue.Remove(property);
 		}
 
 		/// <summary>

@@ -237,11 +237,11 @@ namespace ICanAnimate2.Capture {
       selectedCaptureStream = stream;
       if (stream != null) {
         latestFormats = FormatFunctions.SortedFormatsForStream(stream);
-        // When the stream is null the previous selectedStreamFormat is kept as it was.
         selectedStreamFormat = FormatFunctions.DefaultFormat(latestFormats);
       }
       else {
         latestFormats = Enumerable.Empty<StreamFormat>();
+        selectedStreamFormat = null;
       }
 
       // The feed is rebuilt before subscribers hear of the change, so they see the new device

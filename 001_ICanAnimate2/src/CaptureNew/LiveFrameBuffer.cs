@@ -34,9 +34,13 @@ namespace ICanAnimate2.CaptureNew {
       lock (this) {
         usageCount++;
       }
-      action(latestSample);
-      lock (this) {
-        usageCount--;
+      try {
+        action(latestSample);
+      }
+      finally {
+        lock (this) {
+          usageCount--;
+        }
       }
     }
 

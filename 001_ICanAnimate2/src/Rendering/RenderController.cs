@@ -30,7 +30,7 @@ namespace ICanAnimate2.Rendering
             ILogger logger)
         {
             // The flag is written from the stream's thread and read on every render with no
-            // synchronisation.
+            // synchronisation, so a render stops the stopwatch only if it started one.
             showPerfCounterStream.Subscribe(x => showPerfCounter = x);
 
             if (Drawing2D.Direct3DRenderer.Direct3DFactory.IsSupported && !forceSoftware)
@@ -71,7 +71,7 @@ namespace ICanAnimate2.Rendering
             // counted.
             ProjectRenderer.Render(target, project, offset, renderFactory, storedRenderer, frameQuality);
 
-            if (showPerfCounter)
+            if (sw != null)
             {
                 sw.Stop();     
                 RenderPerfCounter(sw, target);
@@ -100,7 +100,7 @@ namespace ICanAnimate2.Rendering
 
             liveRenderer.RenderLive(target, project, clip, frame, onionSkinLayers, liveFeed);
 
-            if (showPerfCounter)
+            if (sw != null)
             {
                 sw.Stop();     
                 RenderPerfCounter(sw, target);
@@ -123,7 +123,7 @@ namespace ICanAnimate2.Rendering
 
             storedRenderer.RenderStored(target, project, clip, frame, FrameQuality.Preview);
 
-            if (showPerfCounter)
+            if (sw != null)
             {
                 sw.Stop();     
                 RenderPerfCounter(sw, target);

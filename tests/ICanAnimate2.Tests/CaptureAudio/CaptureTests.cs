@@ -86,5 +86,37 @@ namespace ICanAnimate2.Tests.CaptureAudio
                 module.Shutdown();
             }
         }
+
+        [Fact]
+        public void TogglingAutoReportsTheDevicesDefaultValue()
+        {
+            var module = new CaptureModule(Observable.Return(true), Observable.Return(false), new MemoryLogger(), null, IntPtr.Zero);
+            var changes = new List<Tuple<DeviceProperty, CameraPropertyState>>();
+            try
+            {
+                module.GetCameraPropertyChanges().Subscribe(changes.Add);
+                // Brightness runs -64..64 on the stand-in camera, default 0.
+                module.SetCameraProperty(DeviceProperty.Brightness, 0.75);
+                module.SetCameraPropertyIsAuto(DeviceProperty.Brightness, true);
+                var state = changes.Last(x => x.Item1 == DeviceProperty.Brightness).Item2;
+                Assert.True(state.IsAuto);
+                Assert.Equal(0.5, state.Value);
+            }
+            finally
+            {
+                module.SetCameraPropertyIsAuto(DeviceProperty.Brightness, false);
+                module.Shutdown();
+            }
+        }
+
+        [Fact]
+        public void UnsubscribingFromSampledOrFilteredFramesDetachesFromTheSource()
+        {
+            var source = new Subject<IDisposable>();
+            source.SampleDisposable(TimeSpan.Zero).Subscribe(x => { }).Dispose();
+            Assert.False(source.HasObservers);
+            source.WhereDisposable(x => true).Subscribe(x => { }).Dispose();
+            Assert.False(source.HasObservers);
+        }
     }
 }

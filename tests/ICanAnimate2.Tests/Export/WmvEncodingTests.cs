@@ -93,6 +93,35 @@ namespace ICanAnimate2.Tests.Export
         }
 
         [Fact]
+        public void TheAudioInputTakesTheRequestedPcmFormat()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wmv");
+            try
+            {
+                // The stand-in's one audio format is 44.1 kHz stereo; the input is 22.05 kHz mono.
+                var state = WmvEncoding.CreateEncoder(file, width, height, fps, PixelFormat.Format24bppRgb, true, 22050, 1, 16, 1764);
+                WmvEncoding.Begin(state);
+                WmvEncoding.End(state);
+                WmvEncoding.Dispose(state);
+                using (var reader = new BinaryReader(File.OpenRead(file)))
+                {
+                    // "WMSI", the input count and the video input; then the audio input's WAVEFORMATEX.
+                    reader.ReadBytes(8 + 48);
+                    reader.ReadBytes(reader.ReadInt32());
+                    reader.ReadBytes(48);
+                    var format = reader.ReadBytes(reader.ReadInt32());
+                    Assert.Equal(1, BitConverter.ToInt16(format, 2));
+                    Assert.Equal(22050, BitConverter.ToInt32(format, 4));
+                    Assert.Equal(44100, BitConverter.ToInt32(format, 8));
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void AnExportedWmvReadsBackAsAVideo()
         {
             var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wmv");

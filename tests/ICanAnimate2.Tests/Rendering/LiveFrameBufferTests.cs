@@ -31,5 +31,14 @@ namespace ICanAnimate2.Tests.Rendering
                 Assert.Throws<System.ArgumentException>(() => first.Width);
             }
         }
+
+        [Fact]
+        public void AReaderThatThrowsStillLetsTheSampleBeReplaced()
+        {
+            var buffer = new LiveFrameBuffer();
+            Assert.Throws<System.InvalidOperationException>(() =>
+                buffer.WithLatest(sample => { throw new System.InvalidOperationException("render failed"); }));
+            Assert.True(buffer.ReplaceIfNotInUse(() => new Bitmap(2, 2)));
+        }
     }
 }

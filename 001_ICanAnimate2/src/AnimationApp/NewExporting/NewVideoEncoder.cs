@@ -3,8 +3,8 @@
  * constructed. Each pass of the loop asks the caller, on the dispatcher's thread, for one block of
  * audio and one video frame. It copies each into a Windows Media sample and advances a shared
  * timestamp by one frame duration. The loop ends when the video callback reports no more frames or
- * when Cancel has set the flag. The writer is then finished and released, and exportComplete is
- * raised on the dispatcher.
+ * when Cancel has set the flag, or when a write or fill fails. The writer is then finished and
+ * released, and exportComplete is raised on the dispatcher.
  */
 using System;
 using System.Drawing;
@@ -91,52 +91,60 @@ namespace ICanAnimate2.NewExporting
             audioBuffer.numBytes = audioBufferSize;
             audioBuffer.data = new byte[audioBuffer.numBytes];
             int frameCount = 0;
-            while (!finishedVideo)
+            try
             {
-                Trace.WriteLine("Frame " + frameCount + ": ");
-
-                // Write audio
-                this.dispatcher.Invoke((Action)(() =>
-                    this.fillAudioBuffer(audioBuffer)), null);
-
-                // The array is pinned so its address stays fixed while the sample callback copies
-                // from it; input 1 is the audio input set up in CreateEncoder.
-                var handle = GCHandle.Alloc(audioBuffer.data, GCHandleType.Pinned);
-                WmvEncoding.WriteSample(encoderState, 1, time.Ticks, audioBuffer.numBytes, false,
-                    buf => CopyMemory(buf, handle.AddrOfPinnedObject(), (uint)audioBuffer.numBytes));
-                handle.Free();
-
-                // Write video
-                this.dispatcher.Invoke(((Action)(()=> 
-                    finishedVideo = !fillVideoBuffer(videoBuffer))), null);
-
-                // On the last pass audio has already been written but no frame follows, so the
-                // audio runs one block past the final frame.
-                if (!finishedVideo)
+                while (!finishedVideo)
                 {
-                    var lockData = videoBuffer.LockBits(
-                        new Rectangle(0, 0, videoBuffer.Width, videoBuffer.Height),
-                        System.Drawing.Imaging.ImageLockMode.ReadOnly,
-                        videoBuffer.PixelFormat);
-                    // Stride can be negative for bottom-up bitmaps, so its absolute value times
-                    // the height gives the byte count of the locked rows.
-                    int dataSize = Math.Abs(lockData.Stride * lockData.Height);
-                    WmvEncoding.WriteSample(encoderState, 0, time.Ticks, dataSize, false,
-                        buf => CopyMemory(buf, lockData.Scan0, (uint)dataSize));
-                    videoBuffer.UnlockBits(lockData);
-                }
-                time += frameDuration;
-                ++frameCount;
+                    Trace.WriteLine("Frame " + frameCount + ": ");
 
-                // Cancellation is checked only after a whole pass, so a frame in progress is
-                // always completed and the file is still ended and released normally.
-                lock (this)
-                {
-                    if (this.cancelled)
+                    // Write audio
+                    this.dispatcher.Invoke((Action)(() =>
+                        this.fillAudioBuffer(audioBuffer)), null);
+
+                    // The array is pinned so its address stays fixed while the sample callback copies
+                    // from it; input 1 is the audio input set up in CreateEncoder.
+                    var handle = GCHandle.Alloc(audioBuffer.data, GCHandleType.Pinned);
+                    WmvEncoding.WriteSample(encoderState, 1, time.Ticks, audioBuffer.numBytes, false,
+                        buf => CopyMemory(buf, handle.AddrOfPinnedObject(), (uint)audioBuffer.numBytes));
+                    handle.Free();
+
+                    // Write video
+                    this.dispatcher.Invoke(((Action)(()=> 
+                        finishedVideo = !fillVideoBuffer(videoBuffer))), null);
+
+                    // On the last pass audio has already been written but no frame follows, so the
+                    // audio runs one block past the final frame.
+                    if (!finishedVideo)
                     {
-                        break;
+                        var lockData = videoBuffer.LockBits(
+                            new Rectangle(0, 0, videoBuffer.Width, videoBuffer.Height),
+                            System.Drawing.Imaging.ImageLockMode.ReadOnly,
+                            videoBuffer.PixelFormat);
+                        // Stride can be negative for bottom-up bitmaps, so its absolute value times
+                        // the height gives the byte count of the locked rows.
+                        int dataSize = Math.Abs(lockData.Stride * lockData.Height);
+                        WmvEncoding.WriteSample(encoderState, 0, time.Ticks, dataSize, false,
+                            buf => CopyMemory(buf, lockData.Scan0, (uint)dataSize));
+                        videoBuffer.UnlockBits(lockData);
+                    }
+                    time += frameDuration;
+                    ++frameCount;
+
+                    // Cancellation is checked only after a whole pass, so a frame in progress is
+                    // always completed and the file is still ended and released normally.
+                    lock (this)
+                    {
+                        if (this.cancelled)
+                        {
+                            break;
+                        }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                // A failed write or fill ends the export with the frames written so far.
+                Trace.WriteLine("Export failed: " + ex);
             }
 
             //

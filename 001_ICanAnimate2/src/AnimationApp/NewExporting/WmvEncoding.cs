@@ -115,6 +115,8 @@ namespace ICanAnimate2.NewExporting
                     handle.Free();
                     audioInputType.formatPtr = IntPtr.Zero;
                 }
+                // Stores the audio media type on input 1.
+                state.writer.SetInputProps(AUDIO_INPUT, audioInputProps);
             }
 
             //Create the input type for video

@@ -93,9 +93,10 @@ namespace ICanAnimate2.NewExporting
                 Marshal.StructureToPtr(vidHeader, p.formatPtr, true);
 
                 // SetMediaType gets a pointer to a pinned copy of the edited header. formatPtr is
-                // cleared before the outer finally, so FreeWMMediaType never sees the managed
-                // pinned address.
+                // restored before the outer finally, so FreeWMMediaType frees the media type's own
+                // format block and never sees the managed pinned address.
                 var pactive = GCHandle.Alloc(vidHeader, GCHandleType.Pinned);
+                var format = p.formatPtr;
                 try
                 {
                     p.formatPtr = pactive.AddrOfPinnedObject();
@@ -103,7 +104,7 @@ namespace ICanAnimate2.NewExporting
                 }
                 finally
                 {
-                    p.formatPtr = IntPtr.Zero;
+                    p.formatPtr = format;
                     pactive.Free();
                 }
                 return true;
