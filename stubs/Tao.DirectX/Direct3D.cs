@@ -1,5 +1,5 @@
 /*
- * Stand-in for Tao.DirectX, the Direct3D 9 and D3DX bindings that 002_D3D9Renderer is built on.
+ * Stand-in for Tao.DirectX, the Direct3D 9 and D3DX bindings that D3D9Renderer is built on.
  * Direct3D 9 can't be had on this machine and is not rebuilt here: Direct3DCreate9 answers null,
  * as it does where no Direct3D 9 runtime is installed, so D3D9Renderer.Device.IsSupported() is
  * false and the program renders in software. The native interfaces are empty value types used

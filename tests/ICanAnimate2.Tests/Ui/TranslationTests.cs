@@ -68,7 +68,7 @@ namespace ICanAnimate2.Tests.Ui
             var root = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(root.FullName, "ICanAnimate2.sln")))
                 root = root.Parent;
-            var source = Path.Combine(root.FullName, "008_ICanAnimate2", "src");
+            var source = Path.Combine(root.FullName, "ICanAnimate2");
             var keys = Directory.GetFiles(source, "*.cs", SearchOption.AllDirectories)
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), "TranslateString\\(\"(\\w+)\"\\)|\"(EditorTab\\w+)\"").Cast<Match>())
                 .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value)
