@@ -25,11 +25,11 @@ namespace ICanAnimate2.Controllers.Dialogs
             ExportSetupController.BuildSetup(lifetime, setupView, project, () =>
             {
                 model.ScreenState.ShowDialog(ModalDialog.None, null);
-            }, (ouputType, size, format) =>
+            }, (outputType, size, format) =>
             {
                 // The output type is the setup list index: 0 is a single video and 1 is separate
                 // clips. Any other value throws.
-                if (ouputType == 0)
+                if (outputType == 0)
                 {
                     // If the save dialog is cancelled, the callback never runs and the setup view
                     // stays shown.
@@ -48,7 +48,7 @@ namespace ICanAnimate2.Controllers.Dialogs
                             });
                     });
                 }
-                else if (ouputType == 1)
+                else if (outputType == 1)
                 {
                     PickExportFolder((folder) =>
                     {
@@ -64,7 +64,7 @@ namespace ICanAnimate2.Controllers.Dialogs
                         });
                     });
                 }
-                else throw new ApplicationException("Unrecognized export type " + ouputType);
+                else throw new ApplicationException("Unrecognized export type " + outputType);
             }
             );
         }
