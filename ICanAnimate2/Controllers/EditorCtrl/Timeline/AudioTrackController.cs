@@ -49,10 +49,10 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
                 if (change.Action == NotifyCollectionChangedAction.Remove) {
                     foreach (var audioClip in change.OldItems)
                     {
-                        var foo = (AudioClip)audioClip;
+                        var removedClip = (AudioClip)audioClip;
                         // Items are matched by a Tag equal to the clip Id. At most one item is
                         // removed per removed clip.
-                        var toremove = viewParts.ListBox.Items.Cast<FrameworkElement>().FirstOrDefault(x => (int)x.Tag == foo.Id);
+                        var toremove = viewParts.ListBox.Items.Cast<FrameworkElement>().FirstOrDefault(x => (int)x.Tag == removedClip.Id);
                         if (toremove != null) { viewParts.ListBox.Items.Remove(toremove); }
                     }
                 }                

@@ -43,7 +43,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
 
             FrameListDragHelper.InitDragHandler(view, track.Id);
 
-            FrameListDragHelper.InitDropHandler(view, (sourceTrackId, sourceInidices, dropIndexAfterRemove) => 
+            FrameListDragHelper.InitDropHandler(view, (sourceTrackId, sourceIndices, dropIndexAfterRemove) => 
                 {
                     var sourceTrack = clip.Tracks
                         .OfType<StopMotionTrack>()
@@ -54,7 +54,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
                     {
                         // The flag is a captured local, so passing it by ref lets DropFrames
                         // update the same variable that the selection handlers read.
-                        DropFrames(appModel, project, clip, view, ref suspendSelectionEvents, sourceTrack, sourceInidices, track, dropIndexAfterRemove, viewState);
+                        DropFrames(appModel, project, clip, view, ref suspendSelectionEvents, sourceTrack, sourceIndices, track, dropIndexAfterRemove, viewState);
                     }
                 });
 

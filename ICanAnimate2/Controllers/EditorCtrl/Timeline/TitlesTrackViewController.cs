@@ -63,14 +63,14 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
 
                     var titlesType = (TitlesClipType) item.Get("type");
 		            // Both values are zero until this clip's row appears in the relation.
-		            var titlesClip = ValueBuilder.FromSingleRelation(lifetime,
+		            var startTime = ValueBuilder.FromSingleRelation(lifetime,
 		                                                             track.Clips.Where(x => x.id == itemId),
 		                                                             "startTime", TimeSpan.Zero);
 		            var durationInClip = ValueBuilder.FromSingleRelation(lifetime,
 		                                                                 track.Durations(project).Where(x => x.id == itemId),
 		                                                                 "duration", TimeSpan.Zero);
 
-	                BuildItemController(lifetime, container, itemView, titlesType, itemId, pps, titlesClip, durationInClip);
+	                BuildItemController(lifetime, container, itemView, titlesType, itemId, pps, startTime, durationInClip);
 					
                     view.list.Items.Add(container);
 	            }
