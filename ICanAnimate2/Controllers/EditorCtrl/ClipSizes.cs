@@ -53,11 +53,11 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             var realPixelsPerFrame = timelineHeightMultiplier * timelineZoom * multiplier; // FRAMEHEIGHT
             var effectiveFps = project.Fps.Current / clip.FrameMultiplier.Current;
             // Example: 134 pixels per frame at 12 effective fps is 1608 pixels per second.
-            var pixelsPerSeconds = realPixelsPerFrame * effectiveFps;
+            var pixelsPerSecond = realPixelsPerFrame * effectiveFps;
 
             smHeightStream.OnNext(timelineHeightMultiplier * 50);//50 height is normal
             pixelsPerFrameStream.OnNext(realPixelsPerFrame);
-            pixelsPerSecondStream.OnNext(pixelsPerSeconds);
+            pixelsPerSecondStream.OnNext(pixelsPerSecond);
             effectiveFpsStream.OnNext(effectiveFps);
         }
 

@@ -128,7 +128,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             view.ZoomSliderValue.OnUserChange(() =>
             {
                 //when the user changes it, reset the scroll position so that the user doesn't loose his/her place
-                double rightMarginPercentChange = view.timelineControl.HorizontalOffset;
+                double oldOffset = view.timelineControl.HorizontalOffset;
 
                 var oldZoom = lastZoom;
                 var newZoom = view.zoomSlider.Value;
@@ -137,7 +137,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
                 {
                     // Example: an offset of 300 at zoom 1.0 becomes 600 at zoom 2.0, keeping the
                     // same content in view. No rescale happens when the old zoom is 0.
-                    var offset = (rightMarginPercentChange * newZoom) / oldZoom;
+                    var offset = (oldOffset * newZoom) / oldZoom;
                     view.TimelineHorizontalScroll.Set(offset);
                 }
                 lastZoom = newZoom;
@@ -188,8 +188,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
             project.AspectRatio.Listen(lifetime, () =>
             {
                 //recreate our bitmaps of the resolution we're using for playback.
-                var as_size = project.AspectRatio.Current.AsSize();
-                playback.UpdateAspectRatio(as_size);
+                playback.UpdateAspectRatio(project.AspectRatio.Current.AsSize());
             });
 
             // synchronize the clip's thumb position with the timeline and playback. we don't do this within TimelineTracks because
@@ -216,15 +215,15 @@ namespace ICanAnimate2.Controllers.EditorCtrl
                  {
                      // Aims half a frame before the end, but never below 5% of a frame. Setting a
                      // value 1 ms earlier first makes the final assignment a change.
-                     TimeSpan thresholdTest = clip.Duration() - clip.DurationOfFrames(0.5);
+                     TimeSpan endPosition = clip.Duration() - clip.DurationOfFrames(0.5);
 
-                     if (thresholdTest < clip.DurationOfFrames(0.05))
+                     if (endPosition < clip.DurationOfFrames(0.05))
                      {
-                         thresholdTest = clip.DurationOfFrames(0.05);
+                         endPosition = clip.DurationOfFrames(0.05);
                      }
 
-                     clip.ThumbPosition.Current = thresholdTest - TimeSpan.FromMilliseconds(1);
-                     clip.ThumbPosition.Current = thresholdTest;
+                     clip.ThumbPosition.Current = endPosition - TimeSpan.FromMilliseconds(1);
+                     clip.ThumbPosition.Current = endPosition;
                  });
   
         }
