@@ -167,7 +167,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
                int min = viewState.SelectedTimelineItems
                     .Select(x => x.Object)
                     .OfType<DrawingFrame>()
-                    .Select(x => (int)x.Index)
+                    .Select(x => x.Index)
                     .Min();
 
                 DrawingTrack track = (DrawingTrack)activeTrack;

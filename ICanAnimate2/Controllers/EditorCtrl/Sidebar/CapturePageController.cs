@@ -191,7 +191,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Sidebar
                 });
 
 
-            ((IObservable<Color>)appModel.ScreenState.ViewModelMessaging.LiveColorPicked).Subscribe(x =>
+            appModel.ScreenState.ViewModelMessaging.LiveColorPicked.Subscribe(x =>
                 {
                     viewState.SetChromaColor(x);
                     // A picked colour turns keying on, so the result is visible at once.

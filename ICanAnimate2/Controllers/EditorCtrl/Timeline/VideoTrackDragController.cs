@@ -39,7 +39,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
             // the pointer. For example, (500 px − 100 px) / 50 pps gives 8 s.
             var startTime = TimeSpan.FromSeconds((dropInfo.Position.X - data.MouseDragXOffset) / pps.Current);
 
-            data.track.Clips.Delete(x => ((dynamic)x).id == data.clipId);
+            data.track.Clips.Delete(x => x.id == data.clipId);
             track.Clips.Insert(new
             {
                 id = data.clipId,
