@@ -45,10 +45,10 @@ namespace ICanAnimate2.Controllers
             switch (screen.ScreenType.Current)
             {
                 case AppScreenType.Projects:
-                    DocumentsView view1 = new DocumentsView();
+                    DocumentsView view = new DocumentsView();
                     // The controller is not stored. Only the view goes back to the container.
-                    DocumentsController c1 = new DocumentsController(lifetime, appModel, commands, queries, view1);
-                    return view1;
+                    new DocumentsController(lifetime, appModel, commands, queries, view);
+                    return view;
                 case AppScreenType.Clips:
                     return BuildClipsView(lifetime, screen.CurrentProject, appModel, commands, queries);
                 case AppScreenType.EditClip:
@@ -62,14 +62,14 @@ namespace ICanAnimate2.Controllers
         static FrameworkElement BuildClipsView(CancellationToken lifetime, Project project, ApplicationModel appModel, AppCommands commands, AppQueries queries)
         {
             ProjectClipsView view = new ProjectClipsView();
-            ClipsController c = new ClipsController(lifetime, view, project, appModel, commands, queries);
+            new ClipsController(lifetime, view, project, appModel, commands, queries);
             return view;
         }
 
         static FrameworkElement BuildEditClipView(CancellationToken lifetime, Project project, Clip clip, ApplicationModel appModel, AppCommands commands, AppQueries queries)
         {
             ClipView view = new ClipView();
-            EditorScreenController c = new EditorScreenController(lifetime, view, project.ProjectId, project, clip, appModel, commands, queries, appModel.ScreenState.ViewState);
+            new EditorScreenController(lifetime, view, project.ProjectId, project, clip, appModel, commands, queries, appModel.ScreenState.ViewState);
             return view;
         }
     }

@@ -49,7 +49,6 @@ namespace ICanAnimate2.Controllers.Dialogs
             BindingListener.WhenChanged(lifetime, view.aspectRatios, ListBox.SelectedItemProperty, (AspectRatioDisplay value) =>
             {
                 project.AspectRatio.Current = value.AspectRatio;
-                var size = value.AspectRatio.AsSize();
             });
         }
     }

@@ -42,8 +42,7 @@ namespace ICanAnimate2.Controllers.DocumentsScreen
                 // list.
                 using (var bitmap = queries.GetProjectPreviewFrame(x, preview))
                 {
-                    var bitmapsource = bitmap.ToBitmapSource();
-                    return bitmapsource;
+                    return bitmap.ToBitmapSource();
                 }
             }))
             {
@@ -115,7 +114,7 @@ namespace ICanAnimate2.Controllers.DocumentsScreen
         {
             var frames = document.TotalFrames == 1 
                 ? "1 frame" 
-                : document.TotalFrames + " " + TranslationManager.TranslateString("ProjectsFrames"); ;
+                : document.TotalFrames + " " + TranslationManager.TranslateString("ProjectsFrames");
             return string.Format("{0}\n{1}: {2}",
                 frames,
                 TranslationManager.TranslateString("ProjectsLastModified"),

@@ -89,7 +89,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl
                 case EditorTab.Capture:
                     {
                         var capturePageView = new CapturePageView();
-                        var capTabController = new Controllers.EditorCtrl.Sidebar.CapturePageController(lifetime, capturePageView, project, clip, appModel, commands, queries, viewState);
+                        new Controllers.EditorCtrl.Sidebar.CapturePageController(lifetime, capturePageView, project, clip, appModel, commands, queries, viewState);
                         return capturePageView;
                     }
 

@@ -150,12 +150,10 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline
                 TrackCommands.DeleteTrack(project.CommandBuffer, clip, track, appModel);
             };
 
-            var contextMenu = new ContextMenu
+            return new ContextMenu
             {
                 Items = { menuItem }
             };
-
-            return contextMenu;
         }
     }
 }

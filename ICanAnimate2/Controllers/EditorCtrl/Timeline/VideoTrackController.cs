@@ -85,7 +85,6 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline {
                                                             if (element != null)
                                                                 view.list.Items.Remove(element);
                                                         }
-                                                        ;
                                                     }
             );
 
@@ -105,9 +104,7 @@ namespace ICanAnimate2.Controllers.EditorCtrl.Timeline {
                                                                            // Replaces the whole current editor selection with
                                                                            // this one clip instead of adding to it.
                                                                            viewState.ApplySelectionChange(new SetDelta(new[] {theSelectedItem}, viewState.SelectedTimelineItems), track);
-                                                                           ;
                                                                        }
-                                                                       ;
                                                                    }
             );
 
