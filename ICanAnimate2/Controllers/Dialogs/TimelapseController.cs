@@ -33,7 +33,7 @@ namespace ICanAnimate2.Controllers.Dialogs
             view.timeValue.Text = timeValue.ToString();
             // Index 0 is Seconds; combo items must stay in TimeUnits order because the index is
             // cast to the enum.
-            view.timeUnits.SelectedIndex = 0;
+            view.timeUnits.SelectedIndex = (int)DefaultTimeUnits;
 
             Action refreshButtons = () =>
                 {

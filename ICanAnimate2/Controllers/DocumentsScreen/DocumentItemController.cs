@@ -71,7 +71,7 @@ namespace ICanAnimate2.Controllers.DocumentsScreen
             });
             WpfEventObserver.KeyDown(lifetime, view.editorName, args =>
             {
-                if (args.Key == Key.Return || args.Key == Key.Return)
+                if (args.Key == Key.Return)
                 {
                     args.Handled = true;
                     OkEditing(appModel, this.ProjectPreview, view);

@@ -143,7 +143,7 @@ namespace ICanAnimate2.Controllers.DocumentsScreen
                     ShowDeletePrompt();
                     args.Handled = true;
                 }
-                else if (args.Key == Key.Return || args.Key == Key.Return)
+                else if (args.Key == Key.Return)
                 {
                     OpenSelected();
                     args.Handled = true;
