@@ -36,18 +36,18 @@ namespace ICanAnimate2.ReactiveModelView
                 // view change.
                 var same = change.ItemsAdded.Intersect(change.ItemsRemoved);
 
-                foreach (var remove in change.ItemsAdded.Except(same))
+                foreach (var added in change.ItemsAdded.Except(same))
                 {
                     // New views are appended, at the index equal to the current count.
-                    viewChanges.OnNext(new ItemAdded<TView>(AddMapping(remove), viewCollection.Count));
+                    viewChanges.OnNext(new ItemAdded<TView>(AddMapping(added), viewCollection.Count));
                 }
 
-                foreach (var add in change.ItemsRemoved.Except(same))
+                foreach (var removed in change.ItemsRemoved.Except(same))
                 {
                     // The view is looked up before the maps are cleared, as afterwards the tuple
                     // no longer finds it.
-                    TView viewToRemove = ViewFromModel(add);
-                    modelToUI.Remove(add);
+                    TView viewToRemove = ViewFromModel(removed);
+                    modelToUI.Remove(removed);
                     uiToModel.Remove(viewToRemove);
                     // A view not in the collection sends no removal.
                     if (viewCollection.Contains(viewToRemove))
