@@ -87,8 +87,8 @@ namespace ICanAnimate2.ReactiveModelView
 
             if(e.NewValue != null && e.NewValue is ISelectionPipe)
             {
-                ISelectionPipe arrayPipe = (ISelectionPipe)e.NewValue;
-                instances.Add(listbox, new SelectionPropertyInstance(listbox, arrayPipe));
+                ISelectionPipe pipe = (ISelectionPipe)e.NewValue;
+                instances.Add(listbox, new SelectionPropertyInstance(listbox, pipe));
             }
         }
 
