@@ -30,12 +30,12 @@ namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
         {
             // Matrix is a struct, so Invert below changes only this local copy. The mapping must
             // be invertible or Invert throws.
-            var screenToDrawing = context.screenToDrawing();
+            var drawingToScreen = context.screenToDrawing();
             
-            screenToDrawing.Invert();
+            drawingToScreen.Invert();
             // The test is done in screen space, so closing the shape needs a press within 5 pixels
             // of the start at any zoom.
-            if ((CurrentState.Shape.StartPoint * screenToDrawing - point).Length < 5)
+            if ((CurrentState.Shape.StartPoint * drawingToScreen - point).Length < 5)
             {
                 context.commands.DrawingClosePath(CurrentState.Shape, context.track);
                 return new DrawingStatePolygon();
