@@ -300,7 +300,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlayDrawing
             var width = state.Shape.GetWidth(state.CaretPosition);
             var p1 = new Point(width, 0);
             var p2 = new Point(width, 1);
-            var frameMatrix = ((DrawingObject)state.Shape).GetKeyFrame(frame).GetMatrix();
+            var frameMatrix = state.Shape.GetKeyFrame(frame).GetMatrix();
             var screenP1 = Point.Multiply(Point.Multiply(p1, frameMatrix), drawingToScreen);
             var screenP2 = Point.Multiply(Point.Multiply(p2, frameMatrix), drawingToScreen);
             return new Tuple<Point, Point>(screenP1, screenP2);
