@@ -89,9 +89,9 @@ namespace ICanAnimate2.ViewModel
 				{
 					var srcPtr = IntPtr.Add(bits.Scan0, (i * bits.Stride) + (sourceRect.X * 4));
 					var destPtr = ((i - sourceRect.Y) * stride) + offset;
-					var stuff = sourceRect.Width * 4;
+					var rowBytes = sourceRect.Width * 4;
 
-					Marshal.Copy(srcPtr, (byte[])pixels, destPtr, stuff);
+					Marshal.Copy(srcPtr, (byte[])pixels, destPtr, rowBytes);
 				}
 
 				// Nothing is cached, so each copy renders and discards its own bitmap.
