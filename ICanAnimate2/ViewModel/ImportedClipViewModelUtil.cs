@@ -38,7 +38,7 @@ namespace ICanAnimate2.ViewModel
 
 		public static FRPViewModel MakeImportedClipViewModel(AudioProjectResource source, Project project, ApplicationModel appModel)
 		{
-			var result = new FRPViewModel(0, source);
+			var result = new FRPViewModel((int)DragTypes.ImportedAudioClip, source);
 			result.RegisterOutput<string>("Name", Observable.Return(AudioDisplayName(source)));
 
 			var durationTimeSpan = source.GetDuration();
