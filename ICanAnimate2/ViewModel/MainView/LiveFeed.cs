@@ -57,9 +57,6 @@ namespace ICanAnimate2.ViewModel.MainView
             var imageProviders = new Subject<View.ILiveImageProvider>();
             vm.RegisterOutput("LiveImageProvider", imageProviders);
 
-            var sw = new System.Diagnostics.Stopwatch();
-            sw.Start();
-
             // Only the most recently made provider receives frame invalidations; earlier ones get
             // no more.
             LiveProvider latestProvider = null;
