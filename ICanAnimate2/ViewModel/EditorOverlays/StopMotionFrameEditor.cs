@@ -32,7 +32,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
             var image = project.ImageCache.GetFrameImage(frame, FrameQuality.Thumb);
             if(image.IsSome)
             {
-                frameSize = new Size((double)image.Value.Value.Width, (double)image.Value.Value.Height);
+                frameSize = new Size(image.Value.Value.Width, image.Value.Value.Height);
                 // Only the pixel size is needed, so the thumbnail is released right after it is
                 // read.
                 image.Value.Dispose();
@@ -131,9 +131,9 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 
 			//Handles
 
-			var tempSelect = currentState.OfType<MaskStateVertexItemSelected>().Select(x => x.Shape);
-			var tempSelect2 = currentState.OfType<MaskStateVertexDraggingHandle>().Select(x => x.Shape);
-			var vertexSelected = Observable.Merge(tempSelect, tempSelect2);
+			var vertexSelectedShape = currentState.OfType<MaskStateVertexItemSelected>().Select(x => x.Shape);
+			var vertexDraggedShape = currentState.OfType<MaskStateVertexDraggingHandle>().Select(x => x.Shape);
+			var vertexSelected = Observable.Merge(vertexSelectedShape, vertexDraggedShape);
 			// Vertex handles show only while a shape is selected or being reshaped with the vertex
 			// tool. Every other state emits an empty list.
 			var showHandles = Observable.Merge(currentState.Where(x => !(x is MaskStateVertexItemSelected || x is MaskStateVertexDraggingHandle)).Select(x => Enumerable.Empty<Rect>()), vertexSelected.Select(x => HandlesForShape(x, DrawingToScreen(project, frameSize))));
@@ -141,7 +141,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 			
 			//Mouse Events
 
-			var mousePos = dc.RegisterCommand("MouseLeftButtonDown").Select(x => MouseEventToPoint(x));
+			var mouseDown = dc.RegisterCommand("MouseLeftButtonDown").Select(x => MouseEventToPoint(x));
 			var mouseUp = dc.RegisterCommand("MouseLeftButtonUp").Select(x => MouseEventToPoint(x));
 			var mouseMove = dc.RegisterCommand("MouseMove").Select(x => MouseEventToPoint(x));
 
@@ -151,7 +151,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 
 			//Mask drawing and Vertex handle state
 
-			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStateVertex).Subscribe(point => 
+			dc.AddToDisposeList(mouseDown.Where(x => latestState is MaskStateVertex).Subscribe(point => 
 			{
 				// Hit testing is done in drawing coordinates. The first shape in MaskShapes order
 				// that is hit wins.
@@ -160,7 +160,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 				if (selectedShape != null) currentState.OnNext(new MaskStateVertexItemSelected(selectedShape));
 				else currentState.OnNext(new MaskStateVertex());
 			}));
-			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStateVertexItemSelected).Subscribe(point => 
+			dc.AddToDisposeList(mouseDown.Where(x => latestState is MaskStateVertexItemSelected).Subscribe(point => 
 			{
 				var selectedShape = ((MaskStateVertexItemSelected)latestState).Shape;
 				var handles = HandlesForShape(selectedShape, DrawingToScreen(project, frameSize));
@@ -185,17 +185,17 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 			}));
 			dc.AddToDisposeList(mouseMove.Where(x => latestState is MaskStateVertexDraggingHandle).Subscribe(point => 
 			{
-				var oldShape = (latestState as MaskStateVertexDraggingHandle);
+				var oldState = (latestState as MaskStateVertexDraggingHandle);
 				// Each move applies only the change since the previous move. The state is then
 				// re-emitted with the new position as the next baseline.
-				var delta = Vector.Multiply(point - oldShape.LastMousePos, ScreenToDrawing(project, frameSize));
-				commands.MoveMaskHandle(oldShape.Shape, oldShape.HandleIndex, delta, track, frame, project);
-				currentState.OnNext(new MaskStateVertexDraggingHandle(oldShape.Shape, oldShape.HandleIndex, point));
+				var delta = Vector.Multiply(point - oldState.LastMousePos, ScreenToDrawing(project, frameSize));
+				commands.MoveMaskHandle(oldState.Shape, oldState.HandleIndex, delta, track, frame, project);
+				currentState.OnNext(new MaskStateVertexDraggingHandle(oldState.Shape, oldState.HandleIndex, point));
 			}));
 
 			//Selection
 
-			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStateSelect || latestState is MaskStateItemSelected).Subscribe(point => 
+			dc.AddToDisposeList(mouseDown.Where(x => latestState is MaskStateSelect || latestState is MaskStateItemSelected).Subscribe(point => 
 			{
 				// Resize handles lie outside the shape's bounds, so they are checked before hit
 				// testing the shape itself.
@@ -230,7 +230,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
                 }
 			}));
 
-			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStateItemSelectedRotate).Subscribe(point => 
+			dc.AddToDisposeList(mouseDown.Where(x => latestState is MaskStateItemSelectedRotate).Subscribe(point => 
 			{
                 var shape = ((MaskStateItemSelectedRotate)latestState).Shape;
                 var scaledBounds = Rect.Transform(shape.Bounds(), DrawingToScreen(project, frameSize));
@@ -263,14 +263,12 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 
 			dc.AddToDisposeList(mouseMove.Where(x => latestState is MaskStateResizing).Subscribe(point => 
 			{
-				var oldShape = (latestState as MaskStateResizing);
-				var delta = point - oldShape.LastMousePos;
-
+				var oldState = (latestState as MaskStateResizing);
 				var toDrawing = ScreenToDrawing(project, frameSize);
 
-                var last = Point.Multiply(oldShape.LastMousePos, toDrawing);
+                var last = Point.Multiply(oldState.LastMousePos, toDrawing);
                 var pt = Point.Multiply(point, toDrawing);
-                var anchor = Point.Multiply(oldShape.anchor, toDrawing);
+                var anchor = Point.Multiply(oldState.anchor, toDrawing);
 
 				var lastDelta = last - anchor;
                 var curDelta = pt - anchor;
@@ -282,21 +280,19 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 				var scale = new Vector(lastDelta.X == 0 ? 1 : curDelta.X / lastDelta.X, lastDelta.Y == 0 ? 1 : curDelta.Y / lastDelta.Y);
 				Matrix matrix = new Matrix();
 			    matrix.ScaleAt(scale.X, scale.Y, anchor.X, anchor.Y);
-                commands.TransformMaskShape(oldShape.Shape, matrix, track, frame, project);
+                commands.TransformMaskShape(oldState.Shape, matrix, track, frame, project);
 				
-				currentState.OnNext(new MaskStateResizing(oldShape.Shape, oldShape.anchor, point));
+				currentState.OnNext(new MaskStateResizing(oldState.Shape, oldState.anchor, point));
 			}));
 
 			dc.AddToDisposeList(mouseMove.Where(x => latestState is MaskStateRotating).Subscribe(point => 
 			{
-				var oldShape = (latestState as MaskStateRotating);
-				var delta = point - oldShape.LastMousePos;
-
+				var oldState = (latestState as MaskStateRotating);
 				var toDrawing = ScreenToDrawing(project, frameSize);
 
-				var last = Point.Multiply(oldShape.LastMousePos, toDrawing);
+				var last = Point.Multiply(oldState.LastMousePos, toDrawing);
 				var pt = Point.Multiply(point, toDrawing);
-				var anchor = Point.Multiply(oldShape.anchor, toDrawing);
+				var anchor = Point.Multiply(oldState.anchor, toDrawing);
 
 				var lastV = last - anchor;
 				var curV = pt - anchor;
@@ -305,9 +301,9 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 				var angle = Vector.AngleBetween(lastV, curV);
 				Matrix matrix = new Matrix();
 				matrix.RotateAt(angle, anchor.X, anchor.Y);
-				commands.TransformMaskShape(oldShape.Shape, matrix, track, frame, project);
+				commands.TransformMaskShape(oldState.Shape, matrix, track, frame, project);
 
-				currentState.OnNext(new MaskStateRotating(oldShape.Shape, oldShape.anchor, point));
+				currentState.OnNext(new MaskStateRotating(oldState.Shape, oldState.anchor, point));
 			}));
 
 			dc.AddToDisposeList(mouseUp.Where(x => latestState is MaskStateRotating).Subscribe(point => 
@@ -352,7 +348,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 
 			//Polygon
 
-			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStateDrawingPolygon).Subscribe(point =>
+			dc.AddToDisposeList(mouseDown.Where(x => latestState is MaskStateDrawingPolygon).Subscribe(point =>
 			{
 				Point drawingPoint = Point.Multiply(point, ScreenToDrawing(project, frameSize));
 				var poly = (latestState as MaskStateDrawingPolygon).Shape;
@@ -360,7 +356,7 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
 				currentState.OnNext(new MaskStateDrawingPolygon(poly));
 			}));
 
-			dc.AddToDisposeList(mousePos.Where(x => latestState is MaskStatePolygon).Subscribe(point =>
+			dc.AddToDisposeList(mouseDown.Where(x => latestState is MaskStatePolygon).Subscribe(point =>
 			{
 				// The first click creates the polygon with one point through the command buffer.
 				// Later clicks append points in the drawing state, whose handler comes first so it
@@ -504,10 +500,10 @@ namespace ICanAnimate2.ViewModel.EditorOverlays
             {
                 if(shape is PolygonMaskShape)
                 {
-                    var tempShape = (PolygonMaskShape)shape;
+                    var polygon = (PolygonMaskShape)shape;
                     // The points are copied before transforming, so each output is a snapshot that
                     // later edits do not change.
-                    yield return new PointCollection(tempShape.Points.ToList().Select(x => Point.Multiply(x, transform)));
+                    yield return new PointCollection(polygon.Points.ToList().Select(x => Point.Multiply(x, transform)));
                 }
             }
         }
