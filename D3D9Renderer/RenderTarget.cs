@@ -5,45 +5,6 @@ using System.Runtime.ExceptionServices;
 
 namespace D3D9Renderer
 {
-	public partial class VertexBuffer : IDisposable
-	{
-		unsafe IDirect3DVertexBuffer9* vertexBuffer;
-
-		/// <summary>
-		/// Bytes per vertex for Fvf: position 12, diffuse colour 4 and one 2D texture coordinate 8,
-		/// total 24. Keep both in step.
-		/// </summary>
-		internal int VertexSize
-		{
-			get
-			{
-				return 24;
-			}
-		}
-
-		internal uint Fvf
-		{
-			get
-			{
-                return ((uint)((D3DFVF.XYZ | D3DFVF.DIFFUSE) | D3DFVF.TEX1));
-			}
-		}
-
-		internal unsafe IDirect3DVertexBuffer9* BufferPtr
-		{
-			get
-			{
-				return this.vertexBuffer;
-			}
-		}
-
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
-        }
-	}
-
 	public partial class RenderTarget : IDisposable
 	{
 		int width;

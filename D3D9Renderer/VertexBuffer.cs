@@ -17,9 +17,44 @@ namespace D3D9Renderer
 		public float Ty;
 	}
 
-	public partial class VertexBuffer
+	public class VertexBuffer : IDisposable
 	{
+		unsafe IDirect3DVertexBuffer9* vertexBuffer;
 		int vertexCount;
+
+		/// <summary>
+		/// Bytes per vertex for Fvf: position 12, diffuse colour 4 and one 2D texture coordinate 8,
+		/// total 24. Keep both in step.
+		/// </summary>
+		internal int VertexSize
+		{
+			get
+			{
+				return 24;
+			}
+		}
+
+		internal uint Fvf
+		{
+			get
+			{
+                return ((uint)((D3DFVF.XYZ | D3DFVF.DIFFUSE) | D3DFVF.TEX1));
+			}
+		}
+
+		internal unsafe IDirect3DVertexBuffer9* BufferPtr
+		{
+			get
+			{
+				return this.vertexBuffer;
+			}
+		}
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
 
 		/// <summary>The buffer is in the managed pool, so it outlives a device reset.</summary>
 		public unsafe VertexBuffer( Device device, int vertexCount )
