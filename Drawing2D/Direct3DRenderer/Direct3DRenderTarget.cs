@@ -150,8 +150,8 @@ public class Direct3DRenderTarget : IRenderTarget, IDisposable
                                           ColorToArray3(cb.EvenColor));
             // The shader receives reciprocals of the tile counts, so 8 tiles across gives 0.125,
             // and a count of 0 is treated as 1 to avoid dividing by zero.
-            float squareWidthReciprocal = cb.HorizontalTiles != 0 ? 1f / (float)cb.HorizontalTiles : 1f;
-            float squareHeightReciprocal = cb.VerticalTiles != 0 ? 1f / (float)cb.VerticalTiles : 1f;
+            float squareWidthReciprocal = cb.HorizontalTiles != 0 ? 1f / cb.HorizontalTiles : 1f;
+            float squareHeightReciprocal = cb.VerticalTiles != 0 ? 1f / cb.VerticalTiles : 1f;
             device.SetPixelShaderConstant(shaders.Checkers, "squareSize",
                                           new[] { squareWidthReciprocal, squareHeightReciprocal });
         }
