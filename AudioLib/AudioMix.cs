@@ -57,7 +57,7 @@ namespace AudioLib
             // already a multiple of the 8-byte frame; other values are rounded down to a frame
             // boundary.
             long pos = (long)(offset.TotalSeconds * mixer.WaveFormat.AverageBytesPerSecond);
-            long blockAlign = (long)mixer.WaveFormat.BlockAlign;
+            long blockAlign = mixer.WaveFormat.BlockAlign;
             pos = (pos / blockAlign) * blockAlign;
             mixer.Seek(pos, SeekOrigin.Begin);
         }

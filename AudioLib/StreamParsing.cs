@@ -1,7 +1,7 @@
 /*
  * Turns a raw wav or mp3 stream into a playable WaveStream wrapped in Some, or None when it cannot
  * be parsed. Wav float data is reduced to 16-bit, mp3 is always decoded to PCM and brought to
- * 16-bit 44.1 kHz, and wav is brought to that format only when requresPcm16at44khz is set. All
+ * 16-bit 44.1 kHz, and wav is brought to that format only when requiresPcm16at44khz is set. All
  * exceptions are caught, so callers test IsSome instead of handling errors.
  */
 using System;
@@ -13,12 +13,12 @@ namespace AudioLib
 {
     public static class StreamParsing
     {
-        public static Option<WaveStream> GetStream(Stream source, AudioType type, bool requresPcm16at44khz)
+        public static Option<WaveStream> GetStream(Stream source, AudioType type, bool requiresPcm16at44khz)
         {
             switch (type)
             {
                 case AudioType.Wave:
-                    return GetWavStream(source, requresPcm16at44khz);
+                    return GetWavStream(source, requiresPcm16at44khz);
                 case AudioType.MP3:
                     return GetMp3Stream(source);
                 default:
@@ -27,7 +27,7 @@ namespace AudioLib
             }
         }
 
-        public static Option<WaveStream> GetWavStream(Stream source, bool requresPcm16at44khz)
+        public static Option<WaveStream> GetWavStream(Stream source, bool requiresPcm16at44khz)
         {
             try
             {
@@ -50,7 +50,7 @@ namespace AudioLib
                     throw new NotSupportedException("Wave file encoding not supported: " + stream.WaveFormat.Encoding);
                 }
 
-                if (requresPcm16at44khz)
+                if (requiresPcm16at44khz)
                 {
                     if (stream.WaveFormat.BitsPerSample == 24)
                     {

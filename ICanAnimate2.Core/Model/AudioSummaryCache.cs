@@ -121,7 +121,7 @@ namespace ICanAnimate2.Model
         {
             using (var input = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             {
-                Option<WaveStream> maybeStream = StreamParsing.GetStream(input, audioType, requresPcm16at44khz: true);
+                Option<WaveStream> maybeStream = StreamParsing.GetStream(input, audioType, requiresPcm16at44khz: true);
 
                 if (maybeStream.IsSome)
                 {
