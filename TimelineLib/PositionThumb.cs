@@ -32,7 +32,6 @@ namespace TimelineLib
         {
             base.OnRender(drawingContext);
 
-            Pen pen = new Pen(new SolidColorBrush(Colors.Black), 1);
             LinearGradientBrush brush = new LinearGradientBrush { StartPoint = new Point(0, 0), EndPoint = new Point(1, 0) };
             brush.GradientStops.Add(new GradientStop(Color.FromArgb(255, 255, 137, 0), 0));
             brush.GradientStops.Add(new GradientStop(Color.FromArgb(255, 255, 238, 0), 0.5));

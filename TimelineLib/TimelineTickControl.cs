@@ -20,7 +20,7 @@ namespace TimelineLib
         /// each other.
         /// </summary>
         const double StrongTickMinSpace = 50;
-        const double FontSize = 12;
+        const double LabelFontSize = 12;
 
         private KVirtualScrollHelper virtualScrollHelper;
 
@@ -120,15 +120,14 @@ namespace TimelineLib
             {
                 if (LabelsAreFrameNumbers)
                 {
-                    FormattedText label = new FormattedText(frameIndex.ToString(), CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), FontSize, TextBrush);
+                    FormattedText label = new FormattedText(frameIndex.ToString(), CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), LabelFontSize, TextBrush);
                     drawingContext.DrawText(label, new Point(x - label.Width / 2, 1));
                 }
                 else
                 {
                     // Time labels are seconds with two decimals; frame 6 at 12 fps shows 0.50.
-                    double left = (double)frameIndex / Fps;
-                    double rounded = Math.Round(left, 2);
-                    FormattedText label = new FormattedText(string.Format("{0:0.00}", left), CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), FontSize, TextBrush);
+                    double seconds = frameIndex / Fps;
+                    FormattedText label = new FormattedText(string.Format("{0:0.00}", seconds), CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"), LabelFontSize, TextBrush);
                     drawingContext.DrawText(label, new Point(x - label.Width / 2, 1));
                 }
             }
