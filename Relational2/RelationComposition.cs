@@ -27,7 +27,7 @@ namespace Relational2
             {
                 // Folds from the left: for a, b, c the result is Union(Union(a, b), c). A single
                 // relation is returned as is.
-                rel = (Relation)LinqExtensions.Union(rel, relations[i]);
+                rel = LinqExtensions.Union(rel, relations[i]);
             }
             return rel;
         }

@@ -142,8 +142,7 @@ namespace Relational2.Implementation
                         list.Add(new KeyValuePair<string,object>(commonColumn, leftItem.Get(commonColumn)));
                     }
 
-                    RTuple joined = new RTuple(list);
-                    yield return joined;
+                    yield return new RTuple(list);
                 }
             }
         }

@@ -10,7 +10,7 @@ namespace Relational2
     /// <summary>
     /// Register for notifications on change.
     /// </summary>
-    public static class SubscriptionExtentions
+    public static class SubscriptionExtensions
     {
         /// <summary>
         /// Subscribe to a relation for changes using a callback.
