@@ -137,13 +137,13 @@ namespace ICanAnimate2.Rendering.TrackRenderers
 
       // Each fade takes a third of a second: at 0.1 s shown the strength is 0.3, and it reaches
       // 1.0 from 1/3 s in until 1/3 s before the end.
-      var fadeInStreangth = Math.Min(1.0, showTime.TotalSeconds * 3);
-      var fadeOutStreangth = Math.Min(1.0, (titleDuration.TotalSeconds - showTime.TotalSeconds) * 3);
+      var fadeInStrength = Math.Min(1.0, showTime.TotalSeconds * 3);
+      var fadeOutStrength = Math.Min(1.0, (titleDuration.TotalSeconds - showTime.TotalSeconds) * 3);
       // The smaller of the two wins, so a title shorter than 2/3 s never reaches full strength.
-      var fadeStreangth = Math.Min(fadeInStreangth, fadeOutStreangth);
+      var fadeStrength = Math.Min(fadeInStrength, fadeOutStrength);
       // Subtitles skip the fade and are always drawn fully opaque.
       if (fade == false)
-        fadeStreangth = 1.0;
+        fadeStrength = 1.0;
 
       // The GDI bitmap is copied into a factory bitmap because the render target draws only
       // through factory brushes.
@@ -152,7 +152,7 @@ namespace ICanAnimate2.Rendering.TrackRenderers
       
       var wpfBrush = new Drawing2D.TextureBrush(d2dBmp);
       // Alpha on the brush applies the fade to the whole text layer at once.
-      wpfBrush.Alpha = fadeStreangth;
+      wpfBrush.Alpha = fadeStrength;
       target.DrawRectangle(new System.Windows.Rect(0, 0, target.PixelWidth, target.PixelHeight), wpfBrush);
       
       factory.Free(d2dBmp);
@@ -179,12 +179,12 @@ namespace ICanAnimate2.Rendering.TrackRenderers
         double fontHeight = sz.Height / tuple.linesPerScreen;
 
         var family = ICanAnimate2.Model.MeasureString.GetFontFamilyOrDefault((string)tuple.fontFamily);
-        var hasStyle = GetValidStyle(family, FontStyle.Regular);
+        var style = GetValidStyle(family, FontStyle.Regular);
         
         Font font = null;
-        if (hasStyle != null)
+        if (style != null)
         {
-          font = new Font(family, (float)fontHeight, hasStyle.Value, GraphicsUnit.Pixel);
+          font = new Font(family, (float)fontHeight, style.Value, GraphicsUnit.Pixel);
         }
         else
         {
