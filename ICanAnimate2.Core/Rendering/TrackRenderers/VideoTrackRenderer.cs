@@ -37,11 +37,11 @@ namespace ICanAnimate2.Rendering.TrackRenderers
 
             if (clips.Tuples.Any())
             {
-                dynamic d = clips.Tuples.First();
-                var resource = (ProjectResource)d.resource;
+                dynamic activeClip = clips.Tuples.First();
+                var resource = (ProjectResource)activeClip.resource;
                 // Offset into the source video: the clip's source start plus how far the frame
                 // time is past the clip's start. A negative result is clamped to zero.
-                var sourceStart = d.sourceStart + time - d.startTime;
+                var sourceStart = activeClip.sourceStart + time - activeClip.startTime;
 
                 if (sourceStart < TimeSpan.Zero)
                     sourceStart = TimeSpan.Zero;
