@@ -62,11 +62,11 @@ namespace ICanAnimate2.NewExporting
             // Setup
             //
             var frameDuration = TimeSpan.FromSeconds(1.0 / this.settings.Fps);
-            int audioBlocksPerSecond = 4;
+            int audioBlockAlign = 4;
             // Bytes of 16-bit stereo audio per frame are 44100 samples times 4 bytes. At 25 fps,
             // 0.04 s × 176400 = 7056 bytes, which is already a multiple of 4.
-            int audioBufferSize = (int)(frameDuration.TotalSeconds * (44100 * audioBlocksPerSecond));
-            audioBufferSize = (audioBufferSize / audioBlocksPerSecond) * audioBlocksPerSecond; // Round to multiple of 4 bytes = 16 bits, 2 channels
+            int audioBufferSize = (int)(frameDuration.TotalSeconds * (44100 * audioBlockAlign));
+            audioBufferSize = (audioBufferSize / audioBlockAlign) * audioBlockAlign; // Round to multiple of 4 bytes = 16 bits, 2 channels
             encoderState = WmvEncoding.CreateEncoder(
                                     this.settings.OutputFileName,
                                     this.settings.Width,
