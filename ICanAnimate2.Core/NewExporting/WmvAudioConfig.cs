@@ -23,11 +23,11 @@ namespace ICanAnimate2.NewExporting
         {
             // The cast is a COM interface query on the same profile manager object, giving access
             // to codec enumeration.
-            var manager2 = (IWMCodecInfo3)profileManager;
+            var codecInfo = (IWMCodecInfo3)profileManager;
             IWMStreamConfig firstCodec = null;
             IWMStreamConfig matchingCodec = null;
 
-            WithCodecFormats(manager2,
+            WithCodecFormats(codecInfo,
                 config =>
                 {
                     if (firstCodec == null)

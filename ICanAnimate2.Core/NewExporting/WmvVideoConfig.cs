@@ -24,12 +24,12 @@ namespace ICanAnimate2.NewExporting
             int bitrate,
             int timePerFrame)
         {
-            var manager2 = (IWMCodecInfo3)profileManager;
+            var codecInfo = (IWMCodecInfo3)profileManager;
             IWMStreamConfig firstCodec = null;
             IWMStreamConfig matchingCodec = null;
 
             //Find a codec for the specific size
-            WithCodecFormats(manager2,
+            WithCodecFormats(codecInfo,
                 config =>
                 {
                     // firstCodec is set before AcceptFormat runs, so the fallback exists even if
@@ -53,13 +53,13 @@ namespace ICanAnimate2.NewExporting
 
         static bool AcceptFormat(IWMStreamConfig config, int width, int height, int bitrate, int timePerFrame)
         {
-            var p = GetMediaType(config);
+            var mediaType = GetMediaType(config);
             var vault = (IWMPropertyVault)config;
             var mediaProps = (IWMVideoMediaProps)config;
             try
             {
                 // Non-WVC1 formats return before any setting is changed.
-                if (p.subType != MediaSubType.WVC1)
+                if (mediaType.subType != MediaSubType.WVC1)
                     return false;
                 config.SetBitrate(bitrate);
                 // 5000 << 1 passes a buffer window of 10000.
@@ -78,7 +78,7 @@ namespace ICanAnimate2.NewExporting
                 var vidHeader = new VideoInfoHeader();
                 // The codec's default header is read, and only the rectangles, bitrate, time per
                 // frame and bitmap size are changed, so its other defaults are kept.
-                Marshal.PtrToStructure(p.formatPtr, vidHeader);
+                Marshal.PtrToStructure(mediaType.formatPtr, vidHeader);
                 vidHeader.SrcRect = new Rectangle(0, 0, width, height);
                 vidHeader.TargetRect = new Rectangle(0, 0, width, height);
                 mediaProps.SetMaxKeyFrameSpacing(5000000);
@@ -90,28 +90,28 @@ namespace ICanAnimate2.NewExporting
                 vidHeader.BmiHeader.Size = 0;
                 // StructureToPtr with fDeleteOld set to true overwrites the header in the media
                 // type's own format block.
-                Marshal.StructureToPtr(vidHeader, p.formatPtr, true);
+                Marshal.StructureToPtr(vidHeader, mediaType.formatPtr, true);
 
                 // SetMediaType gets a pointer to a pinned copy of the edited header. formatPtr is
                 // restored before the outer finally, so FreeWMMediaType frees the media type's own
                 // format block and never sees the managed pinned address.
-                var pactive = GCHandle.Alloc(vidHeader, GCHandleType.Pinned);
-                var format = p.formatPtr;
+                var pinnedHeader = GCHandle.Alloc(vidHeader, GCHandleType.Pinned);
+                var formatPtr = mediaType.formatPtr;
                 try
                 {
-                    p.formatPtr = pactive.AddrOfPinnedObject();
-                    mediaProps.SetMediaType(p);
+                    mediaType.formatPtr = pinnedHeader.AddrOfPinnedObject();
+                    mediaProps.SetMediaType(mediaType);
                 }
                 finally
                 {
-                    p.formatPtr = format;
-                    pactive.Free();
+                    mediaType.formatPtr = formatPtr;
+                    pinnedHeader.Free();
                 }
                 return true;
             }
             finally
             {
-                WMUtils.FreeWMMediaType(p);
+                WMUtils.FreeWMMediaType(mediaType);
             }
         }
 
