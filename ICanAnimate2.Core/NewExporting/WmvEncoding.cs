@@ -65,7 +65,6 @@ namespace ICanAnimate2.NewExporting
             int inputNum;
             IWMInputMediaProps inputProps;
             AMMediaType inputType;
-            int ImageByteSize;
             GCHandle inputTypeHandle;
 
             //Setup audio
