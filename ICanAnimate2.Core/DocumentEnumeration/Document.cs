@@ -75,7 +75,7 @@ namespace ICanAnimate2.DocumentEnumeration
 			try
 			{
 				// Determine preview path
-				var previewPath = Path.Combine(projectFolder, "preview.xml");
+				var previewPath = Path.Combine(projectFolder, DocumentConstants.PreviewFilename);
 
 				// Load info from normal document
 				var doc = XDocument.Load(previewPath);
@@ -94,7 +94,7 @@ namespace ICanAnimate2.DocumentEnumeration
 					var preview = rootElement.Element("preview");
 					// Always yields four slots; a missing attribute "frameN" leaves null in that
 					// slot.
-					previews = Enumerable.Range(0, 4)
+					previews = Enumerable.Range(0, DocumentConstants.NumPreviewFrames)
 						.Select((index) =>
 						{
 							var attribute = preview.Attribute("frame" + index.ToString());
@@ -104,12 +104,12 @@ namespace ICanAnimate2.DocumentEnumeration
 				}
 				else
 				{
-					previews = new string[4];
+					previews = new string[DocumentConstants.NumPreviewFrames];
 				}
 			}
 			catch(Exception)
 			{
-				previews = new string[4];
+				previews = new string[DocumentConstants.NumPreviewFrames];
 				dateCreated = DateTime.UtcNow;
 				lastModified = DateTime.UtcNow;
 				totalDuration = TimeSpan.Zero;
@@ -135,7 +135,7 @@ namespace ICanAnimate2.DocumentEnumeration
 		{
 			try
 			{
-				var path = Path.Combine(document.ProjectFolder, "preview.xml");
+				var path = Path.Combine(document.ProjectFolder, DocumentConstants.PreviewFilename);
 				var settings = new System.Xml.XmlWriterSettings();
 				settings.Encoding = Encoding.UTF8;
 				settings.NewLineHandling = System.Xml.NewLineHandling.Replace;
@@ -212,7 +212,7 @@ namespace ICanAnimate2.DocumentEnumeration
 		public static IEnumerable<string> GetAllProjectFolders(string libraryFolder)
 		{
 			// Only folders ending in ".icananimate2" count as projects.
-			return Directory.EnumerateDirectories(libraryFolder, "*.icananimate2");
+			return Directory.EnumerateDirectories(libraryFolder, "*" + DocumentConstants.ProjectFolderExtension);
 		}
 
 		public static void MoveProjectFolder(string oldFolder, string newFolder)
@@ -244,7 +244,7 @@ namespace ICanAnimate2.DocumentEnumeration
 			// Determine an unused project name
 			do
 			{
-				name = String.Format(newProjectNameTemplate, suffix) + ".icananimate2";
+				name = String.Format(newProjectNameTemplate, suffix) + DocumentConstants.ProjectFolderExtension;
 				suffix++;
 			}
 			while (NameExists(libraryFolder, name));
@@ -254,8 +254,8 @@ namespace ICanAnimate2.DocumentEnumeration
 
 		public static FolderNameStatus IsNameValidAndUnused(string libraryFolder, string name)
 		{
-			if (!name.EndsWith(".icananimate2"))
-				name = name + ".icananimate2";
+			if (!name.EndsWith(DocumentConstants.ProjectFolderExtension))
+				name = name + DocumentConstants.ProjectFolderExtension;
 
 			// The validity check runs first, so a name with characters invalid in paths reports
 			// Invalid before the used check builds a path from it.

@@ -21,7 +21,7 @@ namespace ICanAnimate2.Rendering
         /// </summary>
         public IEnumerable<Bitmap> RenderPreviewFrames(Project project)
         {
-            var previewCount = 4;
+            var previewCount = DocumentEnumeration.DocumentConstants.NumPreviewFrames;
             var frameInterval = TimeSpan.FromTicks(project.GetTotalDuration().Ticks / previewCount);
 
             // The sequence is lazy, so every enumeration renders the frames again and returns new
