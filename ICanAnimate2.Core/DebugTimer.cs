@@ -24,8 +24,7 @@ namespace ICanAnimate2
         
         public void Trace()
         {
-            var percent = sw.Elapsed.TotalMilliseconds;
-            System.Diagnostics.Trace.WriteLine(name + " " + percent);
+            System.Diagnostics.Trace.WriteLine(name + " " + sw.Elapsed.TotalMilliseconds);
         }
     }
 }
