@@ -21,7 +21,7 @@ namespace ICanAnimate2
             if (ticks < DateTime.MinValue.Ticks || ticks > DateTime.MaxValue.Ticks)
                 return DateTime.MinValue;
 
-            return new DateTime((Int64)ticks, DateTimeKind.Utc);
+            return new DateTime(ticks, DateTimeKind.Utc);
         }
     }
 }
