@@ -33,9 +33,9 @@ namespace ICanAnimate2
         {
             foreach (var entry in entries)
             {
-                var obj = entry.Value;
-                if (obj is IDisposable)
-                    (obj as IDisposable).Dispose();
+                var value = entry.Value;
+                if (value is IDisposable)
+                    (value as IDisposable).Dispose();
             }
             entries.Clear();
         }

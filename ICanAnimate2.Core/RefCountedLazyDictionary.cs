@@ -36,12 +36,12 @@ namespace ICanAnimate2
 			deallocEnabled = true;
 
 			//ok unalloc objects
-			foreach (var obj in mapping.Where(x => x.Value.Item1 <= 0).ToList())
+			foreach (var entry in mapping.Where(x => x.Value.Item1 <= 0).ToList())
 			{
-				obj.Value.Item3.Dispose();
-				mapping.Remove(obj.Key);
+				entry.Value.Item3.Dispose();
+				mapping.Remove(entry.Key);
 				if (ValueUnloaded != null)
-					ValueUnloaded(obj.Key, obj.Value.Item2);
+					ValueUnloaded(entry.Key, entry.Value.Item2);
 
 			}
 		}
