@@ -44,11 +44,11 @@ namespace ICanAnimate2.ReactiveModel
         public void Clear()
         {
             // The delta is built from the items collection itself before Clear runs.
-            var d = new SetDelta(new List<object>(), this.items);
+            var delta = new SetDelta(new List<object>(), this.items);
 
             items.Clear();
 
-            this.changesOut.OnNext(d);
+            this.changesOut.OnNext(delta);
         }
 
         public void Add(T item)
