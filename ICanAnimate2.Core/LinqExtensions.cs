@@ -21,13 +21,13 @@ namespace ICanAnimate2
 
             T item = collection.First();
             TCompare value = func(item);
-            foreach (var onei in collection)
+            foreach (var candidate in collection)
             {
-                var onev = func(onei);
-                if (onev.CompareTo(value) > 0)
+                var candidateValue = func(candidate);
+                if (candidateValue.CompareTo(value) > 0)
                 {
-                    value = onev;
-                    item = onei;
+                    value = candidateValue;
+                    item = candidate;
                 }
             }
 
@@ -49,13 +49,13 @@ namespace ICanAnimate2
 
             T item = collection.First();
             TCompare value = func(item);
-            foreach (var onei in collection)
+            foreach (var candidate in collection)
             {
-                var onev = func(onei);
-                if (onev.CompareTo(value) < 0)
+                var candidateValue = func(candidate);
+                if (candidateValue.CompareTo(value) < 0)
                 {
-                    value = onev;
-                    item = onei;
+                    value = candidateValue;
+                    item = candidate;
                 }
             }
 
