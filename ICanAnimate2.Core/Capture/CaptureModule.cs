@@ -364,8 +364,8 @@ namespace ICanAnimate2.Capture {
       IEnumerable<StreamFormat> list = stream.SupportedFormats.Where(x => x.Compression == 0);
       if (list.Count() == 0) {
         // If no uncompressed, take the compressed format of the top supported format
-        var taketopcompression = stream.SupportedFormats[0].Compression;
-        list = stream.SupportedFormats.Where(x => x.Compression == taketopcompression);
+        var topCompression = stream.SupportedFormats[0].Compression;
+        list = stream.SupportedFormats.Where(x => x.Compression == topCompression);
       }
       // Select distinct formats and sort by resolution, lowest first
       return list
