@@ -53,13 +53,13 @@ namespace ICanAnimate2
 
             // Splits at digit and non-digit boundaries: "frame10.png" becomes "frame", "10",
             // ".png".
-            var a1 = _re.Split(x);
-            var a2 = _re.Split(y);
+            var xParts = _re.Split(x);
+            var yParts = _re.Split(y);
             int i = 0;
 
-            while (i < a1.Length && i < a2.Length)
+            while (i < xParts.Length && i < yParts.Length)
             {
-                int r = PartCompare(a1[i], a2[i]);
+                int r = PartCompare(xParts[i], yParts[i]);
                 if (0 != r) return r;
                 i++;
             }
