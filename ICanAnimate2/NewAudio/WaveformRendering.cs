@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using ICanAnimate2.Model;
 
 namespace ICanAnimate2.NewAudio
 {
@@ -25,13 +26,12 @@ namespace ICanAnimate2.NewAudio
                     // pixelsPerSecond must be positive.
                     TimeSpan stepSize = TimeSpan.FromSeconds(1 / pixelsPerSecond);
                     for (int x = xStart; x < xEnd; ++x) {
-                        int minMax;
                         // The summary holds 1600 entries per second, e.g. t = 2.5 s reads entry
                         // 4000.
-                        int summaryStart = (int)(1600 * t.TotalSeconds);
+                        int summaryStart = (int)(AudioSummaryCache.WaveSummaryPixelsPerSecond * t.TotalSeconds);
                         // Maps an entry of 0..255 onto half the height, e.g. height 100 and entry
                         // 255 gives 50 (full height), entry 128 gives 25.
-                        minMax = getSummaryEntry(summaryStart) * bitmap.Height / (2 * 255);
+                        int minMax = getSummaryEntry(summaryStart) * bitmap.Height / (2 * 255);
                         int middle = bitmap.Height / 2;
                         if (minMax >= 1) {
                             graphics.DrawLine(waveformPen, x, middle - minMax, x, middle + minMax);
