@@ -14,12 +14,12 @@ namespace ICanAnimate2.View2.Tracks
 			TimeSpan duration,
 			double dragMouseXOffset)
 		{
-			this.audioClipId = audioClipId;
+			this.AudioClipId = audioClipId;
 			this.Duration = duration;
 			this.DragMouseXOffset = dragMouseXOffset;
 		}
 
-		public int audioClipId { get; private set; }
+		public int AudioClipId { get; private set; }
 
 		public TimeSpan Duration { get; private set; }
 

@@ -50,7 +50,7 @@
 
 				// Keeps the track at least as wide as its content; a 10 s track at 50 px/s needs
 				// 500 px.
-				var d0 = AudioTrackWidth(pixelsPerSecondStream, track).Subscribe(x =>
+				var widthSubscription = AudioTrackWidth(pixelsPerSecondStream, track).Subscribe(x =>
 				{
 					regionWindow.MinWidth = x;
 				});
@@ -68,11 +68,11 @@
 					if (parts.SuspendSelectionEvents)
 						return;
 
-					var selectedClipIds = regionWindow.SelectedItems
+					var selectedClips = regionWindow.SelectedItems
 						.Cast<ListBoxItem>()
 						.Select(x => (int)x.Tag)
 						.Select(clipId => new SelectedTimelineObject(track, track.AudioClips.First(y => y.Id == clipId)));
-					viewState.SelectedTimelineItems.ReplaceWith(selectedClipIds);
+					viewState.SelectedTimelineItems.ReplaceWith(selectedClips);
 				};
 
 				Controllers.EditorCtrl.Timeline.SelectionHelpers.WatchChanges<AudioClip>(
@@ -142,7 +142,7 @@
 						var from = TimeSpan.FromSeconds((e.GetPosition(regionWindow).X - dragData.DragMouseXOffset) / pps);
 						// The dragged clip's own id is excluded, so its current position does not
 						// count as occupied.
-						var proposed = track.GetFirstFreeSpace(from, dragData.audioClipId);
+						var proposed = track.GetFirstFreeSpace(from, dragData.AudioClipId);
 						var left = proposed.TotalSeconds * pps;
 						var width = dragData.Duration.TotalSeconds * pps;
 						parts.Adorner.AreaToFill = new Rect(left, 0, width, regionWindow.ActualHeight);
@@ -175,9 +175,9 @@
 					{
 						var dragData = (AudioClipDragData)e.Data.GetData(typeof(AudioClipDragData));
 						var desiredStart = TimeSpan.FromSeconds((e.GetPosition(regionWindow).X - dragData.DragMouseXOffset) / pps);
-						var sourceTrack = clip.Tracks.OfType<AudioTrack>().FirstOrDefault(x => x.AudioClips.Any(y => y.Id == dragData.audioClipId));
+						var sourceTrack = clip.Tracks.OfType<AudioTrack>().FirstOrDefault(x => x.AudioClips.Any(y => y.Id == dragData.AudioClipId));
 						if (sourceTrack != null)
-							DropAudioClipFromTimeline(project, sourceTrack, dragData.audioClipId, track, desiredStart);
+							DropAudioClipFromTimeline(project, sourceTrack, dragData.AudioClipId, track, desiredStart);
 					}
 					else if (e.Data.GetData(typeof(AudioLibraryDragData)) != null)
 					{
@@ -190,7 +190,7 @@
 
 
 
-				return Tuple.Create(parts, (IDisposable)d0);
+				return Tuple.Create(parts, (IDisposable)widthSubscription);
 			}
 
 			private static void DropAudioClipFromTimeline(Project project, AudioTrack sourceTrack,
@@ -544,7 +544,7 @@
 				{
 					TimeSpan xOffsetTS = TimeSpan.FromSeconds(xOffset / RenderPixelsPerSecond);
 					WaveformRendering.FillWaveformBitmap(buffer, 0, buffer.Width, xOffsetTS, RenderPixelsPerSecond,
-						(int index) => index < state.Resource.SummaryData.Count ? state.Resource.SummaryData[index] : (byte)00);
+						(int index) => index < state.Resource.SummaryData.Count ? state.Resource.SummaryData[index] : (byte)0);
 				}
 				);
 
