@@ -30,7 +30,7 @@ namespace ICanAnimate2.Playback
                 playbackViewController.UpdateAspectRatio(aspectSize);
             });
 
-            var disp =
+            var playToggleSubscription =
             view.PlayChecked.OnUserChange(() =>
             {
                 if (view.playButton.IsChecked == true)
@@ -75,7 +75,7 @@ namespace ICanAnimate2.Playback
                     appModel.LiveFeedModel.SetIsPlaying(false);
                 }
             });
-            lifetime.Register(() => disp.Dispose());
+            lifetime.Register(() => playToggleSubscription.Dispose());
 
             EventObserver.Listen<RoutedEventHandler, RoutedEventArgs>(lifetime,
                 adder: h => view.reviewButton.Click += h,
@@ -126,14 +126,14 @@ namespace ICanAnimate2.Playback
                 {
                     // offset is the time elapsed since the session began, so the clip time is
                     // startTicks plus offset.
-                    var timeSpan = startTicks + offset;
+                    var clipTicks = startTicks + offset;
                     var bitmap = playbackViewController.BeginRender();
-                    var frameIndex = clip.GetFrameIndex(TimeSpan.FromTicks(timeSpan));
+                    var frameIndex = clip.GetFrameIndex(TimeSpan.FromTicks(clipTicks));
                     appModel.MediaRendering.RenderController.RenderClipFrame(bitmap, project, clip, frameIndex, false);
                     playbackViewController.EndRender();
 
                     // The thumb follows playback while it runs; onEnd then overwrites it.
-                    clip.ThumbPosition.Current = TimeSpan.FromTicks(timeSpan);
+                    clip.ThumbPosition.Current = TimeSpan.FromTicks(clipTicks);
                 },
                 onEnd: () =>
                 {
