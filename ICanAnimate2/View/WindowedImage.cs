@@ -57,11 +57,9 @@ namespace ICanAnimate2.View
                 var visibleRegion = virtualScrollHelper.GetVisibleRegion();
                 if (!visibleRegion.IsEmpty)
                 {
-                    var scale = new ScaleTransform(1, 1);
-
                     // Maps source pixels to control pixels. For example, a 1024-wide source in a
                     // 512-wide control gives ScaleX 0.5.
-                    scale = new ScaleTransform(ActualWidth / (Source.SourceWidth)
+                    var scale = new ScaleTransform(ActualWidth / (Source.SourceWidth)
                                                 , ActualHeight / (Source.SourceHeight));
 
                     drawingContext.PushTransform(scale);
