@@ -51,10 +51,10 @@ namespace ICanAnimate2.View2
 					// On a drop into the same list, the gap is shifted left by the number of
 					// dragged frames before it, which gives the insert position once they are
 					// removed. Dragging frames 1 and 2 to gap 5 yields 3.
-					int g = data.DragSource == frameList ? dropIndex - (data.FrameIndices.Where(x => x < dropIndex).Count()) : dropIndex;
+					int insertIndex = data.DragSource == frameList ? dropIndex - (data.FrameIndices.Where(x => x < dropIndex).Count()) : dropIndex;
 					if (handler != null)
 					{
-						handler(data.SourceTrackId, data.FrameIndices, g);
+						handler(data.SourceTrackId, data.FrameIndices, insertIndex);
 					}
 				}
 
