@@ -1,7 +1,7 @@
 using System;
 using dsw = System.Drawing;
 using img = System.Windows.Media.Imaging;
-using wpf = ICanAnimate2.View;
+using ICanAnimate2.View;
 using wpfm = System.Windows.Media;
 
 namespace ICanAnimate2.View2.Tracks
@@ -9,7 +9,7 @@ namespace ICanAnimate2.View2.Tracks
 	/// <summary>
 	/// Just bridges the concept of the IPagedImageProvider used throughout the UI, to the track view model.
 	/// </summary>
-	public class PagedImageProxy: wpf.IPagedImageProvider
+	public class PagedImageProxy: IPagedImageProvider
 	{
 		/// <summary>
 		/// Width of the source bitmap.
