@@ -40,11 +40,11 @@ namespace MediaCapture
             {
                 window = new InvisibleWindow(WndProc);
 
-                Module1.DEV_BROADCAST_DEVICEINTERFACE filter = new Module1.DEV_BROADCAST_DEVICEINTERFACE();
-                filter.dbcc_size = sizeof(Module1.DEV_BROADCAST_DEVICEINTERFACE);
-                filter.dbcc_devicetype = Module1.DBT_DEVTYP_DEVICEINTERFACE;
-                filter.dbcc_classguid = Module1.KSCATEGORY_CAPTURE;
-                hdevnotify = Module1.RegisterDeviceNotification(window.Handle, &filter, Module1.DEVICE_NOTIFY_WINDOW_HANDLE);
+                NativeMethods.DEV_BROADCAST_DEVICEINTERFACE filter = new NativeMethods.DEV_BROADCAST_DEVICEINTERFACE();
+                filter.dbcc_size = sizeof(NativeMethods.DEV_BROADCAST_DEVICEINTERFACE);
+                filter.dbcc_devicetype = NativeMethods.DBT_DEVTYP_DEVICEINTERFACE;
+                filter.dbcc_classguid = NativeMethods.KSCATEGORY_CAPTURE;
+                hdevnotify = NativeMethods.RegisterDeviceNotification(window.Handle, &filter, NativeMethods.DEVICE_NOTIFY_WINDOW_HANDLE);
             }
             catch (Exception e)
             {
@@ -130,18 +130,18 @@ namespace MediaCapture
 
         void WndProc(uint msg, uint wParam, int lParam)
         {
-            if (msg != Module1.WM_DEVICECHANGE)
+            if (msg != NativeMethods.WM_DEVICECHANGE)
                 return;
 
-            if (wParam == Module1.DBT_DEVICEARRIVAL)
+            if (wParam == NativeMethods.DBT_DEVICEARRIVAL)
             {
                 DoAdd(videoDevices, FindStreams(CLSID_VideoInputDeviceCategory));
                 DoAdd(audioDevices, FindStreams(CLSID_AudioInputDeviceCategory));
             }
-            else if (wParam == Module1.DBT_DEVICEREMOVECOMPLETE && lParam != 0)
+            else if (wParam == NativeMethods.DBT_DEVICEREMOVECOMPLETE && lParam != 0)
             {
-                var broadcast = (Module1.DEV_BROADCAST_DEVICEINTERFACE*)lParam;
-                if (broadcast->dbcc_devicetype == Module1.DBT_DEVTYP_DEVICEINTERFACE)
+                var broadcast = (NativeMethods.DEV_BROADCAST_DEVICEINTERFACE*)lParam;
+                if (broadcast->dbcc_devicetype == NativeMethods.DBT_DEVTYP_DEVICEINTERFACE)
                     DeviceRemoved(new string(&broadcast->dbcc_name));
             }
         }
@@ -173,7 +173,7 @@ namespace MediaCapture
             // dispose path runs first.
             if (hdevnotify != null)
             {
-                Module1.UnregisterDeviceNotification(hdevnotify);
+                NativeMethods.UnregisterDeviceNotification(hdevnotify);
                 hdevnotify = null;
             }
         }
@@ -186,7 +186,7 @@ namespace MediaCapture
 
             if (hdevnotify != null)
             {
-                Module1.UnregisterDeviceNotification(hdevnotify);
+                NativeMethods.UnregisterDeviceNotification(hdevnotify);
                 hdevnotify = null;
             }
         }

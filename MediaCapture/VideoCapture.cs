@@ -150,7 +150,7 @@ namespace MediaCapture
             if (pages->GetPages(&pageIds) == S_OK)
             {
                 IBaseFilter* filter = source;
-                Module1.OleCreatePropertyFrame(owner, 0, 0, name, 1, (void**)&filter, (int)pageIds.cElems, pageIds.pElems, 0, 0, IntPtr.Zero);
+                NativeMethods.OleCreatePropertyFrame(owner, 0, 0, name, 1, (void**)&filter, (int)pageIds.cElems, pageIds.pElems, 0, 0, IntPtr.Zero);
                 CoTaskMemFree(pageIds.pElems);
             }
             pages->Release();

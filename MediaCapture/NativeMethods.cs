@@ -6,7 +6,7 @@ namespace MediaCapture
     /// <summary>
     /// The module's imports from Windows: device change notifications and the property frame.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class NativeMethods
     {
         internal const int WM_DEVICECHANGE = 0x0219;
         internal const int DBT_DEVICEARRIVAL = 0x8000;
