@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Security;
 
-namespace b 
+namespace CrtImplementationDetails 
 {
     /// <summary>
     /// Keeps the registered cleanup handlers on a stack, so enumeration runs them newest first.
