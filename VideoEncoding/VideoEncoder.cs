@@ -90,7 +90,7 @@ namespace VideoEncoding
         Action exportComplete;
 
         /// <summary>
-        /// Presumably used to marshal completion back to the owning thread.
+        /// The owning thread, where the fill callbacks and the completion are run.
         /// </summary>
         private Dispatcher dispatcher;
 
