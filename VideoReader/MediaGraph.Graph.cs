@@ -65,7 +65,7 @@ namespace VideoReader
 		/// <summary>
 		/// Stops the graph and releases its interfaces and the window.
 		/// </summary>
-		void fv()
+		void ReleaseUnmanagedResources()
 		{
 			if (isDisposed)
 				return;

@@ -26,12 +26,12 @@ namespace VideoReader
 
 		protected unsafe IMediaControl* mediaControl;
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool m) 
+		protected virtual void Dispose(bool disposing)
 		{
 			// Cleanup runs only when the argument is true; with false this method does nothing.
-			if (m) 
+			if (disposing)
 			{
-				fv();
+				ReleaseUnmanagedResources();
 			}
 		}
 		

@@ -117,10 +117,10 @@ namespace VideoReader
 		/// <summary>
 		/// Stops the graph (in the base), then releases the filters.
 		/// </summary>
-		protected override void Dispose(bool m)
+		protected override void Dispose(bool disposing)
 		{
-			base.Dispose(m);
-			if (!m)
+			base.Dispose(disposing);
+			if (!disposing)
 				return;
 
 			if (seeking != null)
