@@ -50,60 +50,60 @@ namespace ICanAnimate2.Model {
       }
 
       if (projectElement.Element("importedAudio") != null) {
-        foreach (XElement id in projectElement.Element("importedAudio").Elements("audioFile")) {
-          string source = id.Attribute("relativePath").Value;
+        foreach (XElement audioFileElement in projectElement.Element("importedAudio").Elements("audioFile")) {
+          string source = audioFileElement.Attribute("relativePath").Value;
           project.ImportedAudio.Add(new AudioProjectResource(project, source));
         }
       }
 
       if (projectElement.Element("importedVideo") != null) {
-        foreach (XElement id in projectElement.Element("importedVideo").Elements("resource")) {
-          string source = id.Attribute("relativePath").Value;
+        foreach (XElement resourceElement in projectElement.Element("importedVideo").Elements("resource")) {
+          string source = resourceElement.Attribute("relativePath").Value;
           project.ImportedVideo.Add(new ProjectResource(project, source));
         }
       }
 
       if (projectElement.Element("importedDrawingImages") != null) {
-        foreach (XElement id in projectElement.Element("importedDrawingImages").Elements("file")) {
-          string source = id.Attribute("relativePath").Value;
+        foreach (XElement fileElement in projectElement.Element("importedDrawingImages").Elements("file")) {
+          string source = fileElement.Attribute("relativePath").Value;
           project.ImportedDrawingImages.Add(new ProjectResource(project, source));
         }
       }
 
-      foreach (XElement ClipElement in projectElement.Element("clips").Elements("clip")) {
-        Clip clip = project.AddEmptyClip(ClipElement.Attribute("name").Value);
-        if (ClipElement.Attribute("frameCounter") != null) {
-          clip.FrameCounter = int.Parse(ClipElement.Attribute("frameCounter").Value);
+      foreach (XElement clipElement in projectElement.Element("clips").Elements("clip")) {
+        Clip clip = project.AddEmptyClip(clipElement.Attribute("name").Value);
+        if (clipElement.Attribute("frameCounter") != null) {
+          clip.FrameCounter = int.Parse(clipElement.Attribute("frameCounter").Value);
         }
 
-        if (ClipElement.Element("backgroundColor") != null) {
-          clip.BackgroundColor.Current = DecodeColor(ClipElement.Element("backgroundColor").Value);
+        if (clipElement.Element("backgroundColor") != null) {
+          clip.BackgroundColor.Current = DecodeColor(clipElement.Element("backgroundColor").Value);
         }
         
 
-        if (ClipElement.Element("introTransition") != null) {
+        if (clipElement.Element("introTransition") != null) {
           try {
-            clip.IntroTransition.Current = (TransitionType)Enum.Parse(typeof(TransitionType), (string)ClipElement.Element("introTransition"));
+            clip.IntroTransition.Current = (TransitionType)Enum.Parse(typeof(TransitionType), (string)clipElement.Element("introTransition"));
           } catch { 
             // unknown transition!
           }
         }
 
-        if (ClipElement.Element("frameMultiplier") != null) {
-          clip.FrameMultiplier.Current = (int)ClipElement.Element("frameMultiplier");
+        if (clipElement.Element("frameMultiplier") != null) {
+          clip.FrameMultiplier.Current = (int)clipElement.Element("frameMultiplier");
         }
 
-        foreach (var id in ClipElement.Element("tracks").Elements()) {
-          if (id.Name == "stopMotionTrack") {
-            clip.Tracks.Add(ReadStopMotionTrack(project, id));
-          } else if (id.Name == "audioTrack") {
-            clip.Tracks.Add(ReadAudioTrack(project, id));
-          } else if (id.Name == "drawingTrack") {
-            clip.Tracks.Add(ReadDrawingTrack(project, id));
-          } else if (id.Name == "videoTrack") {
-            clip.Tracks.Add(ReadVideoTrack(project, id));
-          } else if (id.Name == "titlesTrack") {
-            clip.Tracks.Add(ReadTitlesTrack(project, id));
+        foreach (var trackElement in clipElement.Element("tracks").Elements()) {
+          if (trackElement.Name == "stopMotionTrack") {
+            clip.Tracks.Add(ReadStopMotionTrack(project, trackElement));
+          } else if (trackElement.Name == "audioTrack") {
+            clip.Tracks.Add(ReadAudioTrack(project, trackElement));
+          } else if (trackElement.Name == "drawingTrack") {
+            clip.Tracks.Add(ReadDrawingTrack(project, trackElement));
+          } else if (trackElement.Name == "videoTrack") {
+            clip.Tracks.Add(ReadVideoTrack(project, trackElement));
+          } else if (trackElement.Name == "titlesTrack") {
+            clip.Tracks.Add(ReadTitlesTrack(project, trackElement));
           }
         }
       }
@@ -112,11 +112,11 @@ namespace ICanAnimate2.Model {
       if (transitionsElement != null) {
         var startColor = DecodeColor(transitionsElement.Attribute("startColor").Value);
         var endColor = DecodeColor(transitionsElement.Attribute("endColor").Value);
-        foreach (var id in transitionsElement.Elements()) {
-          TransitionType transitionType = TransitionNameToType(id.Name.ToString());
+        foreach (var transitionElement in transitionsElement.Elements()) {
+          TransitionType transitionType = TransitionNameToType(transitionElement.Name.ToString());
           if (transitionType != TransitionType.None) {
-            int beforeClipIndex = (int)id.Attribute("beforeClip");
-            TimeSpan duration = TimeSpan.FromTicks((long)id.Attribute("duration"));
+            int beforeClipIndex = (int)transitionElement.Attribute("beforeClip");
+            TimeSpan duration = TimeSpan.FromTicks((long)transitionElement.Attribute("duration"));
 
             if (beforeClipIndex < project.Clips.Count) {
               project.Clips[beforeClipIndex].IntroTransition.Current = transitionType;
