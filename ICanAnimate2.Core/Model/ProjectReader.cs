@@ -70,10 +70,10 @@ namespace ICanAnimate2.Model
             if (viewStateElement != null)
             {
                 XElement activeClipIndexElement = viewStateElement.Element("activeClipIndex");
-                int aci;
-                if (activeClipIndexElement != null && Int32.TryParse(activeClipIndexElement.Value, out aci))
+                int parsedIndex;
+                if (activeClipIndexElement != null && Int32.TryParse(activeClipIndexElement.Value, out parsedIndex))
                 {
-                    activeClipIndex = aci;
+                    activeClipIndex = parsedIndex;
                 }
             }
 
@@ -416,8 +416,8 @@ namespace ICanAnimate2.Model
 			// Groups must be read after all objects, because they refer to objects by index in
 			// track.Objects.
 			if (trackElement.Element("groups") != null) {
-				foreach (var gelement in trackElement.Element("groups").Elements()) {
-					track.Groups.Add(ReadDrawingGroup(track, gelement));
+				foreach (var groupElement in trackElement.Element("groups").Elements()) {
+					track.Groups.Add(ReadDrawingGroup(track, groupElement));
 				}
 			}
 			
@@ -439,9 +439,9 @@ namespace ICanAnimate2.Model
 				// objects were appended in file order. Unknown object kinds are skipped, which
 				// shifts the positions of later objects. Indices out of range are silently
 				// dropped.
-				int oid = (int) o;
-				if (oid >= 0 && oid < track.Objects.Count) {
-					result.DrawingObjects.Add(track.Objects[oid]);
+				int objectIndex = (int) o;
+				if (objectIndex >= 0 && objectIndex < track.Objects.Count) {
+					result.DrawingObjects.Add(track.Objects[objectIndex]);
 				}
 			}
 			return result;
