@@ -26,8 +26,8 @@ namespace ICanAnimate2.Model {
       MediaRendering = new MediaRendering(renderWindowHandle, forceSoftwareRendering, logger);
       MediaAudio = new MediaAudio(logger);
       RegistrationConfig = RegistrationIO.LoadRegistration();
-      String sFolder = DocumentPathParser.GetAbsolutePath(LocalSettings.FromFile(ApplicationConstants.SkuSettings.LocalSettingsFile).DocumentsFolder);
-      Library = new ProjectsLibrary(sFolder, this, newProjectNameTemplate, new ProjectPreviewRenderer(MediaRendering.RenderController));
+      String documentsFolder = DocumentPathParser.GetAbsolutePath(LocalSettings.FromFile(ApplicationConstants.SkuSettings.LocalSettingsFile).DocumentsFolder);
+      Library = new ProjectsLibrary(documentsFolder, this, newProjectNameTemplate, new ProjectPreviewRenderer(MediaRendering.RenderController));
       ScreenState = new ScreenState(Library, lifetime);
       Recording = new RecordingController(MediaAudio.AudioController, MediaAudio.AudioCaptureModule, ScreenState, lifetime);
       AutosaveController = new AutosaveController(ScreenState, Library);
