@@ -100,7 +100,7 @@ namespace ICanAnimate2.Model {
 
     private static Boolean CanImportFile(String filename) {
       // The extension check is case sensitive, so a name ending in ".ICA2PROJECT" is not imported.
-      return filename != null && filename.EndsWith(".ica2project") && System.IO.File.Exists(filename);
+      return filename != null && filename.EndsWith(ApplicationConstants.PackageExtension) && System.IO.File.Exists(filename);
     }
 
     private static Boolean CanOpenProject(String projectFolder, ApplicationModel model) {

@@ -21,7 +21,7 @@ namespace ICanAnimate2.Model
 		/// </summary>
 		public static Project LoadProject(string projectFolder, int projectId, ApplicationModel appModel, out Clip activeClip)
 		{
-			XElement projectElement = XDocument.Load(Path.Combine(projectFolder, "project.xml")).Element("ica2Project");
+			XElement projectElement = XDocument.Load(Path.Combine(projectFolder, ProjectStructureConstants.ProjectFilename)).Element("ica2Project");
 			
 			// A missing formatVersion attribute throws a NullReferenceException before the version
 			// is checked.

@@ -29,7 +29,7 @@ namespace ICanAnimate2.Model
 
             // The temp file sits in the same folder as the target, so the final move is a rename
             // on the same volume.
-            string tempProjectFileName = System.IO.Path.Combine(project.Folder, "project.xml" + TempExtension);
+            string tempProjectFileName = System.IO.Path.Combine(project.Folder, ProjectStructureConstants.ProjectFilename + TempExtension);
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Encoding = Encoding.UTF8;
             // Line breaks inside text values, such as multi-line titles, are normalised to the
@@ -156,7 +156,7 @@ namespace ICanAnimate2.Model
             writer.Close();
 
             // rename temp file to main project file
-            string mainProjectFile = System.IO.Path.Combine(project.Folder, "project.xml");
+            string mainProjectFile = System.IO.Path.Combine(project.Folder, ProjectStructureConstants.ProjectFilename);
 
             // File.Move throws if the target already exists, so the old file has to be deleted
             // first.
