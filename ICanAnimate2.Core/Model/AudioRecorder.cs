@@ -65,7 +65,7 @@ namespace ICanAnimate2.Model
 
             // Targets 1600 summary entries per second to match the cache's pixel rate; at 88200
             // bytes per second that is about 55 bytes, aligned up to whole sample frames.
-            long summaryBytes = (long)(format.AverageBytesPerSecond / 1600.0);
+            long summaryBytes = (long)(format.AverageBytesPerSecond / AudioSummaryCache.WaveSummaryPixelsPerSecond);
 
             summaryBytes = SampleAggregator.AlignUp(summaryBytes, bytesPerSample);
 

@@ -160,7 +160,7 @@ namespace ICanAnimate2.Model
         public void DiskIOError()
         {
             // go to a ridiculous amount of failures since we can't be guaranteed an autosave succeeded
-            consecutiveAutosaveFails.Current = 3;
+            consecutiveAutosaveFails.Current = ApplicationConstants.MaxAutosaveFails;
         }
 
         /// <summary>

@@ -116,14 +116,14 @@ namespace ICanAnimate2.Model
         public static int CreateCentered(int newId, TimeSpan startTime, MyTitlesTrack track)
         {
             track.Clips.Insert(new { id = newId, type = TitlesClipType.Centered, startTime = startTime});
-			track.CenteredTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = 16.0, textColor = TitlesDefaults.DefaultTextColor});
+			track.CenteredTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = CenteredTitlesDefaults.DefaultFontHeight, textColor = TitlesDefaults.DefaultTextColor});
 			return newId;
         }
 
         public static int CreateSubtitles(int newId, TimeSpan startTime, MyTitlesTrack track)
         {
             track.Clips.Insert(new { id = newId, type = TitlesClipType.Subtitles, startTime = startTime });
-            track.SubtitlesTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = 16.0, textColor = TitlesDefaults.DefaultTextColor });
+            track.SubtitlesTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = CenteredTitlesDefaults.DefaultFontHeight, textColor = TitlesDefaults.DefaultTextColor });
             return newId;
         }
 

@@ -16,8 +16,8 @@ namespace ICanAnimate2.Model
 		public ViewState()
 		{
 			// Default onion skinning values
-			OnionSkinLayers = new Value<int>(0);
-			OnionSkinBalance = new Value<double>(0.5);
+			OnionSkinLayers = new Value<int>(ApplicationDefaults.DefaultOnionSkinLayers);
+			OnionSkinBalance = new Value<double>(ApplicationDefaults.DefaultOnionSkinBalance);
 			OnionSkinOverride = new Value<bool>(false);
 
 			CaptureChromaKeySettings = new Value<ChromaKeySettings>(ApplicationDefaults.DefaultChromaKeySettings);
