@@ -636,7 +636,7 @@ namespace ICanAnimate2.Model
 
             // The old value is read before the update so that undo can write it back. First()
             // throws when no row has this id.
-            object oldValue = ((Relation) table).Where(x => x.id == id).Tuples.First().Get(field);
+            object oldValue = table.Where(x => x.id == id).Tuples.First().Get(field);
 
             project.CommandBuffer.ApplyAppended(
                 () => { table.Update(x => x.id == id, RTuple.MakeSingle(field, newValue)); },

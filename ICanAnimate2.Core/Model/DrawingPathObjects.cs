@@ -57,7 +57,7 @@ namespace ICanAnimate2.Model
             }
             double leftBound = GetWidth(left);
             double rightBound = GetWidth(left + 1);
-            int caret = (objectPoint.X - leftBound) / (double)(rightBound - leftBound) < 0.5 ? left : left + 1;
+            int caret = (objectPoint.X - leftBound) / (rightBound - leftBound) < 0.5 ? left : left + 1;
             return new Tuple<bool, int>(true, caret);
         }
 

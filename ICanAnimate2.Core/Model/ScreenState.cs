@@ -94,7 +94,7 @@ namespace ICanAnimate2.Model
 			var nonTrackSelections = this.ViewState.SelectedTimelineItems.Where(y => y.Track != track).ToList();
 			if (nonTrackSelections.Count > 0)
 			{
-				this.ViewState.SelectedTimelineItems.ChangesIn.OnNext(new SetDelta((IEnumerable<SelectedTimelineObject>)Enumerable.Empty<SelectedTimelineObject>(), (IEnumerable<SelectedTimelineObject>)nonTrackSelections));
+				this.ViewState.SelectedTimelineItems.ChangesIn.OnNext(new SetDelta(Enumerable.Empty<SelectedTimelineObject>(), nonTrackSelections));
 			}
 		}
 

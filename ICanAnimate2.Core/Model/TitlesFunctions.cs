@@ -51,7 +51,7 @@ namespace ICanAnimate2.Model
         {
             // The clip's type picks which detail table holds its data; an unknown id or type gives
             // null.
-            switch ((TitlesClipType)(track.Clips.Where(x => x.id == id).Select("type").FirstCellOrDefault<TitlesClipType>()))
+            switch (track.Clips.Where(x => x.id == id).Select("type").FirstCellOrDefault<TitlesClipType>())
             {
                 case TitlesClipType.ScrollUp:
                     return track.ScrollUpTable.Where(x => x.id == id).Tuples.FirstOrDefault();

@@ -72,7 +72,7 @@ namespace ICanAnimate2.Model
             
             var duration = appModel.MediaRendering.VideoCache.GetDuration(projectResource.AbsolutePath);
 
-            track.Clips.Insert((object)new
+            track.Clips.Insert(new
             {
                 id = id,
                 resource = projectResource,
