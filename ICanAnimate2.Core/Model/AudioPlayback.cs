@@ -35,9 +35,7 @@ namespace ICanAnimate2.Model
         {
             IEnumerable<MixClip> audio = GetProjectClips(project);
 
-            IDisposable disposable = MixPlayback.Play(audio, startTime);
-
-            return disposable;
+            return MixPlayback.Play(audio, startTime);
         }
 
         /// <summary>

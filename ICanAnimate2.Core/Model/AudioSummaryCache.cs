@@ -162,9 +162,7 @@ namespace ICanAnimate2.Model
 
                             double sample = SampleAggregator.GetMaxSample(data, audioStream.WaveFormat.BitsPerSample / 8, typeof(Int16));
 
-                            var value = (byte)(sample * 255);
-
-                            output[i] = value;
+                            output[i] = (byte)(sample * 255);
                         }
                     }
 

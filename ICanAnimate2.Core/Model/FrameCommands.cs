@@ -22,8 +22,7 @@ namespace ICanAnimate2.Model
                                             viewState.SelectedTimelineItems.FirstOrDefault(x => x.Object == frame);
                                         if (selectedTrackFrame != null)
                                         {
-                                            var index = track.Frames.IndexOf(frame);
-                                            var desiredIndex = index;
+                                            var desiredIndex = track.Frames.IndexOf(frame);
 
                                             // if last frame just deleted, the thing will range check automatically
                                             // so we must too so that we compare to the right thing.

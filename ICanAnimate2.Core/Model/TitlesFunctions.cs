@@ -14,8 +14,7 @@ namespace ICanAnimate2.Model
             int smallerDimension = 480;
             // Rendering height is fixed at 480; width is 640 for Standard aspect ratio, otherwise
             // 853 (480 * 16 / 9 in integer division).
-            Size renderSize = new Size(project.AspectRatio.Current == AspectRatio.Standard ? smallerDimension * 4 / 3 : smallerDimension * 16 / 9, smallerDimension);
-            return renderSize;
+            return new Size(project.AspectRatio.Current == AspectRatio.Standard ? smallerDimension * 4 / 3 : smallerDimension * 16 / 9, smallerDimension);
         }
         
 
@@ -93,8 +92,7 @@ namespace ICanAnimate2.Model
             Relation scrollUpDurations = track.ScrollUpTable.Calculate<dynamic>("duration", x => ScrollUpDuration(project, x)).Select("id", "duration");
 			Relation centeredDurations = track.CenteredTable.Select("id", "duration");
 			Relation subtitlesDurations = track.SubtitlesTable.Select("id", "duration");
-            var union = RelationComposition.Union(scrollUpDurations, centeredDurations, subtitlesDurations);
-            return union;
+            return RelationComposition.Union(scrollUpDurations, centeredDurations, subtitlesDurations);
         }
 
         public static Relation EndTimes(this MyTitlesTrack track, Project project)
