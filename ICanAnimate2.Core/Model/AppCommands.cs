@@ -1207,16 +1207,16 @@ namespace ICanAnimate2.Model
                 return;
             }
             // CloneLatest may return null when there is no live frame; then nothing is captured.
-            using (var v = appModel.LiveFeedModel.LiveFrameBuffer.CloneLatest())
+            using (var latestFrame = appModel.LiveFeedModel.LiveFrameBuffer.CloneLatest())
             {
-                if (v != null)
+                if (latestFrame != null)
                 {
                     project.CommandBuffer.BeginBlock();
                     for (int i = 0; i < numFrames; i++)
                     {
                         // Each frame gets its own clone, because CreateFrame takes over the
                         // bitmap.
-                        var clone = (Bitmap)v.Clone();
+                        var clone = (Bitmap)latestFrame.Clone();
                         var frameOption = project.CreateFrame(clone);
                         if (frameOption.IsNone)
                         {
@@ -1236,7 +1236,7 @@ namespace ICanAnimate2.Model
                     project.CommandBuffer.EndBlock();
 
                     appModel.ScreenState.ViewModelMessaging.NotifyFrameCaptured();
-                    v.Dispose();
+                    latestFrame.Dispose();
                 }
             }
         }

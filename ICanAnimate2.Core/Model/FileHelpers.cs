@@ -13,17 +13,17 @@ namespace ICanAnimate2.Model
             // returned is always lower-case.
             filename = filename.ToLowerInvariant();
             List<string> existingFilenames = Directory.GetFiles(directory).Select(file => Path.GetFileName(file).ToLowerInvariant()).ToList();
-            string myName = filename;
-            int num = 2;
+            string candidate = filename;
+            int number = 2;
             // The first free candidate wins: for "shot.png" with "shot.png" and "shot2.png" taken,
             // this returns "shot3.png". Numbering starts at 2.
-            while (existingFilenames.Contains(myName))
+            while (existingFilenames.Contains(candidate))
             {
-                myName = string.Format("{0}{1}{2}", Path.GetFileNameWithoutExtension(filename), num, Path.GetExtension(filename));
-                ++num;
+                candidate = string.Format("{0}{1}{2}", Path.GetFileNameWithoutExtension(filename), number, Path.GetExtension(filename));
+                ++number;
             }
 
-            return myName;
+            return candidate;
         }
     }
 }
