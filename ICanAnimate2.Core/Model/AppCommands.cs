@@ -636,7 +636,7 @@ namespace ICanAnimate2.Model
 
             // The old value is read before the update so that undo can write it back. First()
             // throws when no row has this id.
-            object oldValue = ((Relation) table).Where(x => x.id == id).Tuples.First().Get(field);
+            object oldValue = table.Where(x => x.id == id).Tuples.First().Get(field);
 
             project.CommandBuffer.ApplyAppended(
                 () => { table.Update(x => x.id == id, RTuple.MakeSingle(field, newValue)); },
@@ -1207,16 +1207,16 @@ namespace ICanAnimate2.Model
                 return;
             }
             // CloneLatest may return null when there is no live frame; then nothing is captured.
-            using (var v = appModel.LiveFeedModel.LiveFrameBuffer.CloneLatest())
+            using (var latestFrame = appModel.LiveFeedModel.LiveFrameBuffer.CloneLatest())
             {
-                if (v != null)
+                if (latestFrame != null)
                 {
                     project.CommandBuffer.BeginBlock();
                     for (int i = 0; i < numFrames; i++)
                     {
                         // Each frame gets its own clone, because CreateFrame takes over the
                         // bitmap.
-                        var clone = (Bitmap)v.Clone();
+                        var clone = (Bitmap)latestFrame.Clone();
                         var frameOption = project.CreateFrame(clone);
                         if (frameOption.IsNone)
                         {
@@ -1236,7 +1236,7 @@ namespace ICanAnimate2.Model
                     project.CommandBuffer.EndBlock();
 
                     appModel.ScreenState.ViewModelMessaging.NotifyFrameCaptured();
-                    v.Dispose();
+                    latestFrame.Dispose();
                 }
             }
         }

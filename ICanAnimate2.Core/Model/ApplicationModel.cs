@@ -26,8 +26,8 @@ namespace ICanAnimate2.Model {
       MediaRendering = new MediaRendering(renderWindowHandle, forceSoftwareRendering, logger);
       MediaAudio = new MediaAudio(logger);
       RegistrationConfig = RegistrationIO.LoadRegistration();
-      String sFolder = DocumentPathParser.GetAbsolutePath(LocalSettings.FromFile(ApplicationConstants.SkuSettings.LocalSettingsFile).DocumentsFolder);
-      Library = new ProjectsLibrary(sFolder, this, newProjectNameTemplate, new ProjectPreviewRenderer(MediaRendering.RenderController));
+      String documentsFolder = DocumentPathParser.GetAbsolutePath(LocalSettings.FromFile(ApplicationConstants.SkuSettings.LocalSettingsFile).DocumentsFolder);
+      Library = new ProjectsLibrary(documentsFolder, this, newProjectNameTemplate, new ProjectPreviewRenderer(MediaRendering.RenderController));
       ScreenState = new ScreenState(Library, lifetime);
       Recording = new RecordingController(MediaAudio.AudioController, MediaAudio.AudioCaptureModule, ScreenState, lifetime);
       AutosaveController = new AutosaveController(ScreenState, Library);
@@ -100,7 +100,7 @@ namespace ICanAnimate2.Model {
 
     private static Boolean CanImportFile(String filename) {
       // The extension check is case sensitive, so a name ending in ".ICA2PROJECT" is not imported.
-      return filename != null && filename.EndsWith(".ica2project") && System.IO.File.Exists(filename);
+      return filename != null && filename.EndsWith(ApplicationConstants.PackageExtension) && System.IO.File.Exists(filename);
     }
 
     private static Boolean CanOpenProject(String projectFolder, ApplicationModel model) {

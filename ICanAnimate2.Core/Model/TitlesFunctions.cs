@@ -14,8 +14,7 @@ namespace ICanAnimate2.Model
             int smallerDimension = 480;
             // Rendering height is fixed at 480; width is 640 for Standard aspect ratio, otherwise
             // 853 (480 * 16 / 9 in integer division).
-            Size renderSize = new Size(project.AspectRatio.Current == AspectRatio.Standard ? smallerDimension * 4 / 3 : smallerDimension * 16 / 9, smallerDimension);
-            return renderSize;
+            return new Size(project.AspectRatio.Current == AspectRatio.Standard ? smallerDimension * 4 / 3 : smallerDimension * 16 / 9, smallerDimension);
         }
         
 
@@ -51,7 +50,7 @@ namespace ICanAnimate2.Model
         {
             // The clip's type picks which detail table holds its data; an unknown id or type gives
             // null.
-            switch ((TitlesClipType)(track.Clips.Where(x => x.id == id).Select("type").FirstCellOrDefault<TitlesClipType>()))
+            switch (track.Clips.Where(x => x.id == id).Select("type").FirstCellOrDefault<TitlesClipType>())
             {
                 case TitlesClipType.ScrollUp:
                     return track.ScrollUpTable.Where(x => x.id == id).Tuples.FirstOrDefault();
@@ -93,8 +92,7 @@ namespace ICanAnimate2.Model
             Relation scrollUpDurations = track.ScrollUpTable.Calculate<dynamic>("duration", x => ScrollUpDuration(project, x)).Select("id", "duration");
 			Relation centeredDurations = track.CenteredTable.Select("id", "duration");
 			Relation subtitlesDurations = track.SubtitlesTable.Select("id", "duration");
-            var union = RelationComposition.Union(scrollUpDurations, centeredDurations, subtitlesDurations);
-            return union;
+            return RelationComposition.Union(scrollUpDurations, centeredDurations, subtitlesDurations);
         }
 
         public static Relation EndTimes(this MyTitlesTrack track, Project project)
@@ -116,14 +114,14 @@ namespace ICanAnimate2.Model
         public static int CreateCentered(int newId, TimeSpan startTime, MyTitlesTrack track)
         {
             track.Clips.Insert(new { id = newId, type = TitlesClipType.Centered, startTime = startTime});
-			track.CenteredTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = 16.0, textColor = TitlesDefaults.DefaultTextColor});
+			track.CenteredTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = CenteredTitlesDefaults.DefaultFontHeight, textColor = TitlesDefaults.DefaultTextColor});
 			return newId;
         }
 
         public static int CreateSubtitles(int newId, TimeSpan startTime, MyTitlesTrack track)
         {
             track.Clips.Insert(new { id = newId, type = TitlesClipType.Subtitles, startTime = startTime });
-            track.SubtitlesTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = 16.0, textColor = TitlesDefaults.DefaultTextColor });
+            track.SubtitlesTable.Insert(new { id = newId, text = "", duration = CenteredTitlesDefaults.DefaultDuration, fontFamily = TitlesDefaults.DefaultFontFamily, fontHeight = CenteredTitlesDefaults.DefaultFontHeight, textColor = TitlesDefaults.DefaultTextColor });
             return newId;
         }
 
