@@ -52,7 +52,7 @@ namespace ICanAnimate2.DebugConsole
             commandLine.KeyDown +=
                 (s, e) =>
                 {
-                    if (e.Key == Key.Return || e.Key == Key.Enter)
+                    if (e.Key == Key.Return)
                     {
                         // The box is cleared after the command runs, so the next command starts
                         // empty.

@@ -84,7 +84,7 @@ namespace ICanAnimate2.ViewModel
 				.Select(x => (x as MvvmLib.EventParameters).EventArgs as System.Windows.Input.KeyEventArgs);
 			// Handled is set so Return and Escape are not processed further by other handlers.
 			editorKeyDown
-				.Where(x => x.Key == System.Windows.Input.Key.Return || x.Key == System.Windows.Input.Key.Return)
+				.Where(x => x.Key == System.Windows.Input.Key.Return)
 				.Do(x => x.Handled = true)
 				.Subscribe(x =>
 				{
